@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using System.IO;
+
+
+namespace Rennetor.ComAddIn.AddIn
+{
+    public class MphDoc
+    {
+        public static string Save()
+        {
+            Bridge.BridgeCommands.CallJavaCmds commandId 
+                = Bridge.BridgeCommands.CallJavaCmds.SAVEMPHCMD;
+            string[] arguments = new string[2] { "desktop1", "save" };
+            string r = Bridge.BridgeCommands.CallJava(commandId, arguments);
+            return r;
+        }
+
+        public static string SaveAs(string mphFilePath)
+        {
+            Bridge.BridgeCommands.CallJavaCmds commandId 
+                = Bridge.BridgeCommands.CallJavaCmds.SAVEMPHCMD;
+            string[] arguments = new string[3] { "desktop1", "save", mphFilePath };
+            string r = Bridge.BridgeCommands.CallJava(commandId, arguments);
+            return r;
+        }
+
+        public static string SaveAs(bool promptUserForStorage)
+        {
+            Bridge.BridgeCommands.CallJavaCmds commandId 
+                = Bridge.BridgeCommands.CallJavaCmds.SAVEMPHCMD;
+            string[] arguments = new string[3] { 
+                "desktop1", 
+                "saveas", 
+                promptUserForStorage.ToString().ToLower() 
+            };
+            string r = Bridge.BridgeCommands.CallJava(commandId, arguments);
+            return r;
+        }
+
+        public static void SetExternalSaveDataFolder(
+            string desktopTag, 
+            string externalSaveDataFolderName)
+        {
+            _saveDataFolderName = externalSaveDataFolderName;
+            _desktopTag = desktopTag;
+        }
+
+        public static bool ResetSaveData()
+        {
+            if (_saveDataFolderName != null && _desktopTag != null)
+            {
+                if (_saveDataFolderName.Length > 0)
+                {
+                    string[] arguments = new string[2] { _desktopTag, _saveDataFolderName };
+                    string r = Bridge.BridgeCommands.CallJava(
+                        Bridge.BridgeCommands.CallJavaCmds.RESETSAVEDATA, 
+                        arguments);
+                    if (r.ToLower().Trim().CompareTo("success") == 0)
+                    {
+                        return true;
+                    }
+                    return false;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                throw new Exception(
+                    "Can't set external save data for mph when the external save data folder name isn't set.");
+            }
+        }
+
+        public static bool SetSaveData(List<FileInfo> saveData)
+        {
+            if (_saveDataFolderName != null && _desktopTag != null)
+            {
+                if (saveData.Count > 0 && _saveDataFolderName.Length > 0)
+                {
+                    string[] arguments = new string[saveData.Count + 2];
+                    arguments[0] = _desktopTag;
+                    arguments[1] = _saveDataFolderName;
+                    string[] fileNames = saveData.ConvertAll(FileInfoToString).ToArray();
+                    System.Array.Copy(fileNames, 0, arguments, 2, fileNames.Length);
+                    string r = Bridge.BridgeCommands.CallJava(
+                        Bridge.BridgeCommands.CallJavaCmds.ADDSAVEDATA, 
+                        arguments);
+                    if (r.ToLower().Trim().CompareTo("success") == 0)
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                throw new Exception(
+                    "Can't set external save data for mph when the external save data folder name isn't set.");
+            }
+        }
+
+        public static string FileInfoToString(FileInfo fi)
+        {
+            return fi.FullName;
+        }
+
+        private static string _saveDataFolderName;
+        private static string _desktopTag;
+    }
+}

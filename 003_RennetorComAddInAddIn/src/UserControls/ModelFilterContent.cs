@@ -1,0 +1,4 @@
+namespace Rennetor.ComAddIn.AddIn.UserControls
+{
+    public enum ModelFilterContent { AllModelsContent, LiveLinkForSolidWorksOneWindow };
+}

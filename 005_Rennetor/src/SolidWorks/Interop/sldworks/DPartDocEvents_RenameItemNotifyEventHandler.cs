@@ -1,0 +1,11 @@
+namespace SolidWorks.Interop.sldworks
+{
+  using System.Runtime.CompilerServices;
+  using System.Runtime.InteropServices;
+  
+  /// <summary>
+  /// Part rename handler with the entity kind, the old name and the new name.
+  /// </summary>
+  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DPartDocEvents_RenameItemNotifyEventHandler")]
+  public delegate int DPartDocEvents_RenameItemNotifyEventHandler(int EntityType, [MarshalAs(UnmanagedType.BStr)] string oldName, [MarshalAs(UnmanagedType.BStr)] string NewName);
+}

@@ -1,0 +1,11 @@
+namespace SolidWorks.Interop.sldworks
+{
+  using System.Runtime.CompilerServices;
+  using System.Runtime.InteropServices;
+  
+  /// <summary>
+  /// Receives the command id and the user command id before the command opens.
+  /// </summary>
+  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_CommandOpenPreNotifyEventHandler")]
+  public delegate int DSldWorksEvents_CommandOpenPreNotifyEventHandler(int Command, int UserCommand);
+}

@@ -1,0 +1,12 @@
+namespace zalvitia
+{
+    /// <summary>
+    /// Chooses whether a model is built from the open CAD document or loaded from an mph file.
+    /// </summary>
+    internal enum ModelLoadOption
+    {
+        NewModelFromSolidWorksDoc,
+        MphFromSolidWorksDoc,
+        Mph
+    }
+}
