@@ -14,9 +14,10 @@ namespace Rennetor.Bidirectional.Base
     {
         /// <summary>
         /// Takes the drive root from the system directory, e.g. "C:\Windows\System32" gives "C:\",
-        /// so the folder is "C:\RennetorTemp" with no trailing separator.
+        /// so the folder is "C:\RennetorTemp" with no trailing separator. Where there is no system
+        /// directory (Mono) the file system's root is taken.
         /// </summary>
-        protected string debugFolder = System.Environment.SystemDirectory.Substring(0, 3) + "RennetorTemp";
+        protected string debugFolder = Path.GetPathRoot(System.Environment.SystemDirectory.Length > 0 ? System.Environment.SystemDirectory : "/") + "RennetorTemp";
         protected string _lastError = string.Empty;
 
         public abstract int setEquations(int nEquations, string[] names, string[] values);
@@ -104,7 +105,7 @@ namespace Rennetor.Bidirectional.Base
                     // Metadata is offered only through the named-pipe "mex" endpoint below, not
                     // over HTTP.
                     smb.HttpGetEnabled = false;
-                    smb.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+                    SetPolicyVersion(smb);
                     _bidirServiceHost.Description.Behaviors.Add(smb);
                     _bidirServiceHost.AddServiceEndpoint(ServiceMetadataBehavior.MexContractName, MetadataExchangeBindings.CreateMexNamedPipeBinding(), "mex");
                 }
@@ -126,6 +127,14 @@ namespace Rennetor.Bidirectional.Base
                 System.Windows.Forms.MessageBox.Show(e.Message + "Rennetor will NOT be able to run the LiveLink with this instance of the CAD-program. This is probably because an instance of the same CAD-program is already running");
             }
         }                
+
+        // Kept apart so that a runtime without MetadataExporter.PolicyVersion (Mono) fails only
+        // here, inside the caller's try, and not when StartBidirectionalService is compiled.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetPolicyVersion(ServiceMetadataBehavior smb)
+        {
+            smb.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+        }
 
         public void CloseServiceHost()
         {

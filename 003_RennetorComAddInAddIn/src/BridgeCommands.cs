@@ -78,7 +78,11 @@ namespace Rennetor.ComAddIn.AddIn
 			SAVEPREFERENCES,
 			SHUTDOWNSERVER,
 			CONVERTTOPARASOLID,
-			GETUNITSINCOMSOL
+			GETUNITSINCOMSOL,
+			SAVEMPHCMD,
+			SETPREF,
+			GETPREFSIZE,
+			CLOSEPREFWINDOW
 		}
 		
 		private static System.Windows.Forms.Timer swtTimer;

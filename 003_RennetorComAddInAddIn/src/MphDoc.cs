@@ -12,32 +12,32 @@ namespace Rennetor.ComAddIn.AddIn
     {
         public static string Save()
         {
-            Bridge.BridgeCommands.CallJavaCmds commandId 
-                = Bridge.BridgeCommands.CallJavaCmds.SAVEMPHCMD;
+            BridgeCommands.CallJavaCmds commandId 
+                = BridgeCommands.CallJavaCmds.SAVEMPHCMD;
             string[] arguments = new string[2] { "desktop1", "save" };
-            string r = Bridge.BridgeCommands.CallJava(commandId, arguments);
+            string r = BridgeCommands.CallJava(commandId, arguments);
             return r;
         }
 
         public static string SaveAs(string mphFilePath)
         {
-            Bridge.BridgeCommands.CallJavaCmds commandId 
-                = Bridge.BridgeCommands.CallJavaCmds.SAVEMPHCMD;
+            BridgeCommands.CallJavaCmds commandId 
+                = BridgeCommands.CallJavaCmds.SAVEMPHCMD;
             string[] arguments = new string[3] { "desktop1", "save", mphFilePath };
-            string r = Bridge.BridgeCommands.CallJava(commandId, arguments);
+            string r = BridgeCommands.CallJava(commandId, arguments);
             return r;
         }
 
         public static string SaveAs(bool promptUserForStorage)
         {
-            Bridge.BridgeCommands.CallJavaCmds commandId 
-                = Bridge.BridgeCommands.CallJavaCmds.SAVEMPHCMD;
+            BridgeCommands.CallJavaCmds commandId 
+                = BridgeCommands.CallJavaCmds.SAVEMPHCMD;
             string[] arguments = new string[3] { 
                 "desktop1", 
                 "saveas", 
                 promptUserForStorage.ToString().ToLower() 
             };
-            string r = Bridge.BridgeCommands.CallJava(commandId, arguments);
+            string r = BridgeCommands.CallJava(commandId, arguments);
             return r;
         }
 
@@ -56,8 +56,8 @@ namespace Rennetor.ComAddIn.AddIn
                 if (_saveDataFolderName.Length > 0)
                 {
                     string[] arguments = new string[2] { _desktopTag, _saveDataFolderName };
-                    string r = Bridge.BridgeCommands.CallJava(
-                        Bridge.BridgeCommands.CallJavaCmds.RESETSAVEDATA, 
+                    string r = BridgeCommands.CallJava(
+                        BridgeCommands.CallJavaCmds.RESETSAVEDATA, 
                         arguments);
                     if (r.ToLower().Trim().CompareTo("success") == 0)
                     {
@@ -88,8 +88,8 @@ namespace Rennetor.ComAddIn.AddIn
                     arguments[1] = _saveDataFolderName;
                     string[] fileNames = saveData.ConvertAll(FileInfoToString).ToArray();
                     System.Array.Copy(fileNames, 0, arguments, 2, fileNames.Length);
-                    string r = Bridge.BridgeCommands.CallJava(
-                        Bridge.BridgeCommands.CallJavaCmds.ADDSAVEDATA, 
+                    string r = BridgeCommands.CallJava(
+                        BridgeCommands.CallJavaCmds.ADDSAVEDATA, 
                         arguments);
                     if (r.ToLower().Trim().CompareTo("success") == 0)
                     {

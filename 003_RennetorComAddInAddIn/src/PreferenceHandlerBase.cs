@@ -7,11 +7,11 @@ namespace Rennetor.ComAddIn.AddIn
 	{
 		public static string SetPreference(string preferenceName, string preferenceType, string preferenceValue)
 		{
-			Bridge.BridgeCommands.CallJavaCmds commandId = Bridge.BridgeCommands.CallJavaCmds.SETPREF;
+			BridgeCommands.CallJavaCmds commandId = BridgeCommands.CallJavaCmds.SETPREF;
 
 			string[] arguments = new string[3]{preferenceName, preferenceType, preferenceValue};
 			
-			return Bridge.BridgeCommands.CallJava(commandId, arguments);
+			return BridgeCommands.CallJava(commandId, arguments);
 		}
     }
 }

@@ -1,0 +1,82 @@
+// Stand-in for the simulation program's Java desktop and the in-process bridge to it. The real
+// bridge starts a JVM from the install root and passes string commands both ways; this one keeps
+// what the add-in sends, answers it, and lets a typed command or a test call into .NET as the
+// desktop would.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace Rennetor.ComAddIn.Bridge
+{
+    /// <summary>
+    /// Java-to-.NET call: a command id and its string arguments, answered with a string.
+    /// </summary>
+    public delegate string CallDotNetDelegate(string commandId, params string[] arguments);
+
+    public static class JavaBridge
+    {
+        /// <summary>
+        /// Raised for every call the desktop makes into .NET.
+        /// </summary>
+        public static event CallDotNetDelegate CallDotNetFunc;
+
+        /// <summary>
+        /// Each call the add-in made into Java, as the id followed by its arguments.
+        /// </summary>
+        public static readonly List<string[]> Received = new List<string[]>();
+
+        /// <summary>
+        /// Replies the desktop gives by command id; an id that is not listed is answered "".
+        /// </summary>
+        public static readonly Dictionary<string, string> Replies = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Where the desktop says what it got; null keeps it quiet.
+        /// </summary>
+        public static TextWriter Log = Console.Out;
+
+        public static bool IsRunning { get; private set; }
+        public static string CsRoot { get; private set; }
+        public static string ProductName { get; private set; }
+
+        public static void Initialize(string csRoot, string assyRoot, string productName, bool debug)
+        {
+            CsRoot = csRoot;
+            ProductName = productName;
+            IsRunning = true;
+            Log?.WriteLine("java: desktop started for " + productName + " from " + csRoot);
+        }
+
+        public static void Destroy()
+        {
+            IsRunning = false;
+            CallDotNetFunc = null;
+            Log?.WriteLine("java: desktop stopped");
+        }
+
+        public static string CallJava(string commandId, string[] args)
+        {
+            args = args ?? new string[0];
+            List<string> call = new List<string> { commandId };
+            call.AddRange(args);
+            Received.Add(call.ToArray());
+            Log?.WriteLine("java <- " + string.Join(" ", call));
+            string reply;
+            return Replies.TryGetValue(commandId, out reply) ? reply : string.Empty;
+        }
+
+        /// <summary>
+        /// A call from the desktop into .NET, as the bridge raises it.
+        /// </summary>
+        public static string CallDotNet(string commandId, params string[] args)
+        {
+            if (CallDotNetFunc == null)
+            {
+                throw new InvalidOperationException("The bridge is not connected");
+            }
+            string reply = CallDotNetFunc(commandId, args);
+            Log?.WriteLine("java -> " + commandId + ": " + reply);
+            return reply;
+        }
+    }
+}
