@@ -399,6 +399,11 @@ namespace Rennetor.ComAddIn.AddIn
                     compressedBytes = new byte[fileEntry.CompressedSize64];
                 }
                 infile.Read(compressedBytes, 0, compressedBytes.Length);
+                // Method 0: the entry is stored as it is.
+                if (intCompMethod[0] == 0)
+                {
+                    return compressedBytes;
+                }
 
                 //now we have a compressed byte array, use DeflateStream to decompress.
                 using (MemoryStream compMemoryStream = new MemoryStream(compressedBytes))
