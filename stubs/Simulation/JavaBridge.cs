@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 
 namespace Rennetor.ComAddIn.Bridge
 {
@@ -62,7 +64,62 @@ namespace Rennetor.ComAddIn.Bridge
             Received.Add(call.ToArray());
             Log?.WriteLine("java <- " + string.Join(" ", call));
             string reply;
-            return Replies.TryGetValue(commandId, out reply) ? reply : string.Empty;
+            if (Replies.TryGetValue(commandId, out reply))
+            {
+                return reply;
+            }
+            switch (commandId)
+            {
+                case "ADDSAVEDATA":
+                    SaveData[args[1]] = new List<string>(args.Skip(2));
+                    return "success";
+                case "RESETSAVEDATA":
+                    SaveData.Remove(args[1]);
+                    return "success";
+                case "SAVEMPHCMD":
+                    return SaveModel(args.Length > 2 && args[1] == "save" ? args[2] : ModelPath);
+                default:
+                    return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The save data files the add-in handed over, by the folder they are stored under in the
+        /// .mph.
+        /// </summary>
+        public static readonly Dictionary<string, List<string>> SaveData = new Dictionary<string, List<string>>();
+
+        /// <summary>
+        /// Where the model was last saved; null before the first save.
+        /// </summary>
+        public static string ModelPath { get; set; }
+
+        /// <summary>
+        /// Writes the model as a plain .mph: a zip with a model.xml and the save data files.
+        /// </summary>
+        private static string SaveModel(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return "cancel";
+            }
+            File.Delete(path);
+            using (ZipArchive mph = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                using (StreamWriter model = new StreamWriter(mph.CreateEntry("model.xml").Open()))
+                {
+                    model.Write("<model/>");
+                }
+                foreach (KeyValuePair<string, List<string>> folder in SaveData)
+                {
+                    foreach (string file in folder.Value)
+                    {
+                        mph.CreateEntryFromFile(file, folder.Key + "/" + Path.GetFileName(file));
+                    }
+                }
+            }
+            ModelPath = path;
+            return "success";
         }
 
         /// <summary>
