@@ -71,7 +71,7 @@ namespace AcadCOM
             }
 
             StartBidirectionalService(
-                "net.pipe://pipe/" + "com.rennetor.bidirectional.llacad.42a",
+                "net.pipe://" + (Environment.OSVersion.Platform == PlatformID.Unix ? "localhost" : "pipe") + "/" + "com.rennetor.bidirectional.llacad.42a",
                 "llacad",
                 false);
         }
