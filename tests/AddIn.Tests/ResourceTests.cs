@@ -11,6 +11,12 @@ namespace AddIn.Tests
     /// </summary>
     public class ResourceTests
     {
+        /// <summary>
+        /// One instance for the run, as the add-in makes one: a later instance wipes the icons the
+        /// first extracted.
+        /// </summary>
+        internal static readonly CsResources Resources = new CsResources("llsw_test");
+
         [Fact]
         public void PathsFindTheInstallRootAndTheSettingsFolder()
         {
@@ -36,10 +42,9 @@ namespace AddIn.Tests
         [Fact]
         public void IconsAndSplashAreExtractedToTheSettingsFolder()
         {
-            var resources = new CsResources("llsw_test");
-            Assert.NotNull(resources.GetResourceImage("rennetor_small.png"));
-            Assert.Null(resources.GetResourceImage("missing.png"));
-            Assert.True(resources.ExtractSplashImageResource().Exists);
+            Assert.NotNull(Resources.GetResourceImage("rennetor_small.png"));
+            Assert.Null(Resources.GetResourceImage("missing.png"));
+            Assert.True(Resources.ExtractSplashImageResource().Exists);
         }
 
         [Fact]
