@@ -38,6 +38,11 @@ namespace Rennetor.ComAddIn.AddIn
 			System.Environment.SetEnvironmentVariable("LMCOMSOL_LICENSE_FILE", (CsRoot + "\\license\\license.dat"));
 		}
 		
+        /// <summary>
+        /// Developer mode: the add-in shows its development menus. Off unless a host sets it.
+        /// </summary>
+        public static bool DevelopMode { get; set; }
+
         public static Addin Instance
         {
             get

@@ -82,7 +82,9 @@ namespace Rennetor.ComAddIn.AddIn
 			SAVEMPHCMD,
 			SETPREF,
 			GETPREFSIZE,
-			CLOSEPREFWINDOW
+			CLOSEPREFWINDOW,
+			GetResourceLocationVersion,
+			GetResourceLocationIcons
 		}
 		
 		private static System.Windows.Forms.Timer swtTimer;

@@ -456,6 +456,49 @@ namespace Rennetor.ComAddIn.AddIn
             return false;
         }
 
+        /// <summary>
+        /// ReadMphModelInfo plus two checks made before opening a model: canNotEdit is true when
+        /// another user holds the model's lock file (&lt;mph&gt;.lock, holding the user name), and
+        /// isPasswordProtected is set when an entry of the archive is encrypted.
+        /// </summary>
+        public static MphModelInfo ReadMphModelInfo2(FileInfo mphFile, out bool canNotEdit)
+        {
+            string lockFile = mphFile.FullName + ".lock";
+            canNotEdit = File.Exists(lockFile) && File.ReadAllText(lockFile).Trim() != System.Environment.UserName;
+            bool encrypted = false;
+            try
+            {
+                using (FileStream stream = mphFile.OpenRead())
+                {
+                    byte[] header = new byte[8];
+                    foreach (ZipFile.CompressedFileEntry entry in ZipFile.ReadZipCompressedFile(mphFile))
+                    {
+                        // Local file header: signature (4), version (2), flags (2); flag bit 0 = encrypted.
+                        stream.Seek(entry.RelativeOffset64 != 0L ? entry.RelativeOffset64 : entry.RelativeOffset, SeekOrigin.Begin);
+                        if (stream.Read(header, 0, 8) == 8 && System.BitConverter.ToUInt32(header, 0) == 0x04034b50 && (header[6] & 1) != 0)
+                        {
+                            encrypted = true;
+                            break;
+                        }
+                    }
+                }
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+            MphModelInfo mphModelInfo = ReadMphModelInfo(mphFile);
+            if (mphModelInfo == null && encrypted)
+            {
+                mphModelInfo = new MphModelInfo();
+            }
+            if (mphModelInfo != null)
+            {
+                mphModelInfo.isPasswordProtected = encrypted;
+            }
+            return mphModelInfo;
+        }
+
         public static bool HasModelLiveLinkForSolidWorksFeature(FileInfo mphFile)
         {
             // The extension check ignores case, so ".MPH" is accepted.
@@ -474,6 +517,7 @@ namespace Rennetor.ComAddIn.AddIn
     {
         public string RennetorVersion { get; set; }
         public int ModelNodesCount { get; set; }
+        public bool isPasswordProtected { get; set; }
         public List<GeomsNode> GeomsNodes { get; set; }
 
         public MphModelInfo()

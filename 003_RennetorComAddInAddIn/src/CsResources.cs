@@ -364,6 +364,49 @@ namespace Rennetor.ComAddIn.AddIn
         }
 
 
+        /// <summary>
+        /// Like <see cref="CsResources(string)"/>, but with useCache the extract folder is kept while
+        /// the resource packages are unchanged since it was written (see CacheNeedsToBeRecreated).
+        /// Icons are extracted by resourceUnpacker when one is given.
+        /// </summary>
+        public CsResources(string productName, bool useCache, ResourceUnpacker resourceUnpacker)
+        {
+            _extractFolder = Path.Combine(CsPaths.CsSettingsFolder, productName);
+            _productName = productName;
+            string stampFile = Path.Combine(_extractFolder, "resources.stamp");
+            string stamp = Addin.VersionName;
+            string resourcePackage = CsPaths.GetCsPath(CsPaths.CsPath.RennetorResourcePackageFile);
+            if (File.Exists(resourcePackage))
+            {
+                stamp += ";" + File.GetLastWriteTimeUtc(resourcePackage).Ticks;
+            }
+            CacheNeedsToBeRecreated = !useCache || !File.Exists(stampFile) || File.ReadAllText(stampFile) != stamp;
+            if (CacheNeedsToBeRecreated && Directory.Exists(_extractFolder))
+            {
+                Directory.Delete(_extractFolder, true);
+            }
+            if (!_allIconsAreExtracted)
+            {
+                if (resourceUnpacker != null)
+                {
+                    resourceUnpacker.ExtractIconResources(new DirectoryInfo(Path.Combine(ExtractFolder, "Icons")));
+                }
+                else
+                {
+                    ExtractAllIconResources();
+                }
+            }
+            _allIconsAreExtracted = true;
+            Directory.CreateDirectory(_extractFolder);
+            File.WriteAllText(stampFile, stamp);
+        }
+
+        /// <summary>
+        /// True when the extracted resources were (re)written by this instance, so caches built
+        /// from them are stale.
+        /// </summary>
+        public bool CacheNeedsToBeRecreated { get; private set; } = true;
+
         #region ====== [ Language resources] ======
         /// <summary>
         /// The file is looked up first in the external resources jar, then in the general resources
@@ -495,7 +538,7 @@ namespace Rennetor.ComAddIn.AddIn
         /// prefix. Extraction stops once as many icons as names have been written, so duplicate
         /// names in the list can end it early.
         /// </summary>
-        private static string ExtractIconResources(DirectoryInfo extractDirectory, List<string> iconNames,
+        internal static string ExtractIconResources(DirectoryInfo extractDirectory, List<string> iconNames,
             bool extractAll)
         {
             if (_rennetorResourcePackageEntries == null)
@@ -677,6 +720,45 @@ namespace Rennetor.ComAddIn.AddIn
                 MessageBox.Show(ex.Message + (ex.InnerException != null ? ex.InnerException.Message : ""));
             }
             return outputFile;
+        }
+
+        /// <summary>
+        /// Writes only the named images (file names such as "save.png") as a bitmap strip, in list
+        /// order, and returns each name with its cell index. Names without an image are left out.
+        /// </summary>
+        public Dictionary<string, int> WriteImageListToBitmap(Size imageSize, FileInfo outputFile, bool preserveOriginalImageSize, List<string> imageNames)
+        {
+            ImageList imageList = GetImageList();
+            var indices = new Dictionary<string, int>();
+            foreach (string name in imageNames)
+            {
+                if (!indices.ContainsKey(name) && imageList.Images.ContainsKey(name))
+                {
+                    indices.Add(name, indices.Count);
+                }
+            }
+            using (Bitmap destinationImage = new Bitmap(Math.Max(1, imageSize.Width * indices.Count), imageSize.Height,
+                                                        System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            {
+                using (Graphics graphicImage = Graphics.FromImage(destinationImage))
+                {
+                    foreach (var entry in indices)
+                    {
+                        Image image = imageList.Images[entry.Key];
+                        if (preserveOriginalImageSize)
+                        {
+                            graphicImage.DrawImage(image, new Rectangle(imageSize.Width * entry.Value + (imageSize.Width - image.Width) / 2,
+                                                                        (imageSize.Height - image.Height) / 2, image.Width, image.Height));
+                        }
+                        else
+                        {
+                            graphicImage.DrawImage(image, new Rectangle(imageSize.Width * entry.Value, 0, imageSize.Width, imageSize.Height));
+                        }
+                    }
+                }
+                destinationImage.Save(outputFile.FullName, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
+            return indices;
         }
 
         #endregion // end : #region ====== [ Images resources] ======

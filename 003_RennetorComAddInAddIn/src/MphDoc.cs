@@ -41,6 +41,14 @@ namespace Rennetor.ComAddIn.AddIn
             return r;
         }
 
+        /// <summary>
+        /// Same as the two-argument form for the add-in's desktop, "desktop1".
+        /// </summary>
+        public static void SetExternalSaveDataFolder(string externalSaveDataFolderName)
+        {
+            SetExternalSaveDataFolder("desktop1", externalSaveDataFolderName);
+        }
+
         public static void SetExternalSaveDataFolder(
             string desktopTag, 
             string externalSaveDataFolderName)

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Rennetor.ComAddIn.AddIn
 {
-    class Win32
+    public class Win32
     {
         /* GetWindow specific constants */
         /// <summary>Handle to the window of the same type highest in the z-order</summary>
@@ -88,5 +88,34 @@ namespace Rennetor.ComAddIn.AddIn
         /// <returns>Succession if the function's action was successful</returns>
         [DllImport("user32.dll")]
         public static extern bool UpdateWindow(IntPtr wnd);
+
+        /// <summary>GetMenuString flag: uItem is a zero-based position</summary>
+        public const uint MF_BYPOSITION = 0x0400;
+
+        /// <summary>Window rectangle in screen coordinates</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RECT
+        {
+            public int left;
+            public int top;
+            public int right;
+            public int bottom;
+        }
+
+        /// <summary>Number of items in a menu, -1 on failure</summary>
+        [DllImport("user32.dll")]
+        public static extern int GetMenuItemCount(IntPtr hMenu);
+
+        /// <summary>Copies the text of a menu item; returns the number of characters copied</summary>
+        [DllImport("user32.dll", CharSet=CharSet.Unicode)]
+        public static extern int GetMenuString(IntPtr hMenu, uint uIDItem, System.Text.StringBuilder lpString, int nMaxCount, uint uFlag);
+
+        /// <summary>Parent or owner window</summary>
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetParent(IntPtr hWnd);
+
+        /// <summary>Bounding rectangle of a window</summary>
+        [DllImport("user32.dll")]
+        public static extern bool GetWindowRect(IntPtr hWnd, ref RECT lpRect);
     }
 }

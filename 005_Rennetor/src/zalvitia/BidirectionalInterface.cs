@@ -1,7 +1,7 @@
 using Rennetor.LiveLink.SOLIDWORKS.Shared;
 using Rennetor.LiveLink.Core;
 using Communication;
-using csbidirectionalbase;
+using Rennetor.Bidirectional.Base;
 using Rennetor.ComAddIn.ZalviTia;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;

@@ -3,7 +3,7 @@ namespace zalvitia
     /// <summary>
     /// Chooses whether a model is built from the open CAD document or loaded from an mph file.
     /// </summary>
-    internal enum ModelLoadOption
+    public enum ModelLoadOption
     {
         NewModelFromSolidWorksDoc,
         MphFromSolidWorksDoc,

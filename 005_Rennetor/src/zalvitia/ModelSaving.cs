@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using SolidWorks.Interop.sldworks;
 
 using Rennetor.ComAddIn.AddIn;
-using Rennetor.ComAddIn.AddIn.CsCommands;
+using static Rennetor.ComAddIn.AddIn.CsCommands;
 using Rennetor.ComAddIn.ZalviTia;
 using Rennetor.ComAddIn.ZalviTia.Common;
 using zalvitia.Forms;
@@ -211,16 +211,16 @@ namespace zalvitia
                         AddIn.LogLevel.DEBUG);
                     // With the dialog off, the stored settings decide all three options, and
                     // ShowSaveOptionsDialogWhenSaving stays as it is.
-                    ModelSession.Instance.SaveReferenceIntoSolidWorksFile = Settings53.SettingsRW.EmbedPathInSWFile;
+                    ModelSession.Instance.SaveReferenceIntoSolidWorksFile = Settings55.SettingsRW.EmbedPathInSWFile;
                     
                     if (ModelSession.Instance.SaveReferenceIntoSolidWorksFile && !ModelSession.CheckIfReferenceAlreadyExist())
                     {
                         ModelSession.Instance.AddMphReferenceToSolidWorksFileXml();
                     }
 
-                    ModelSession.Instance.SaveSolidWorksFileIntoMph = Settings53.SettingsRW.EmbedSWFileInMph;
+                    ModelSession.Instance.SaveSolidWorksFileIntoMph = Settings55.SettingsRW.EmbedSWFileInMph;
 
-                    if (Settings53.SettingsRW.SaveSWFile)
+                    if (Settings55.SettingsRW.SaveSWFile)
                     {
                         ModelSession.Instance.SaveSolidWorksFile = true;
                         ModelSession.Instance.SolidWorksDoc.Save();

@@ -103,19 +103,19 @@ namespace zalvitia
             switch ((SolidWorks.Interop.swconst.swLengthUnit_e)unit)
             {
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swMM:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Millimetre);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.millimeter);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swCM:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Centimetre);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.centimeter);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swMETER:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Metre);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.meter);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swINCHES:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Inch);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.inch);
                 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swFEET:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Foot);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.foot);
 
                 // Feet-inches has no single simulation symbol; the empty result means no string
                 // passed to the reverse lookup can pick this unit, unless it too is empty.
@@ -123,19 +123,19 @@ namespace zalvitia
                     return "";
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swANGSTROM:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Angstrom);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.angstrom);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swNANOMETER:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Nanometre);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.nanometer);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swMICRON:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Micrometre);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.micrometer);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swMIL:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Mil);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.milliinch);
 
                 case SolidWorks.Interop.swconst.swLengthUnit_e.swUIN:
-                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.Microinch);
+                    return Rennetor.ComAddIn.AddIn.CsUnits.GetCsLengthSymbol(Rennetor.ComAddIn.AddIn.CsLengthUnit.microinch);
 
                 // Unlisted SOLIDWORKS units also map to an empty string.
                 default:

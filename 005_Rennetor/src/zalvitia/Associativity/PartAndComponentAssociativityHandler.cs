@@ -473,7 +473,7 @@ namespace zalvitia.Associativity
             // that no longer resolves returns false.
             if (assocEnities != null && assocEnities.Count == numOfEntitiesOnBody) // if the assoc stored entities no longer match, we need an update.
             {
-                foreach (var asEnt in assocEnities)
+                foreach (AssocEntity asEnt in assocEnities)
                 {
                     byte[] persistID = asEnt.GetPersistentId();
                     if (persistID != null)

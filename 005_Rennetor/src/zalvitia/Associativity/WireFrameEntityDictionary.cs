@@ -1,4 +1,4 @@
-using Rennetor.LiveLink.Core;
+using Rennetor.ComAddIn.ZalviTia;
 using System.Collections.Generic;
 namespace zalvitia.Associativity
 {

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using csbidirectionalbase;
-using cscomaddin;
+using Rennetor.Bidirectional.Base;
+using Rennetor.ComAddIn.AddIn;
 using zalvitia;
 using System.Windows.Forms;
 using Rennetor.ComAddIn.ZalviTia;
-using cscomactivex;
+using Rennetor.ComAddIn.ActiveX;
 using System.Xml.Serialization;
 using SolidWorksTools;
 using Rennetor.LiveLink.Core;
-using CommonSW;
-using Rennetor.LiveLink.SolidWorks.Shared;
+using Rennetor.ComAddIn.ZalviTia.Common;
+using Rennetor.LiveLink.SOLIDWORKS.Shared;
 
 namespace zalvitia.Associativity
 {

@@ -4,7 +4,7 @@ namespace zalvitia.SelectionTransfer
     using System.Collections.Generic;
     using System.Windows.Forms;
     using Rennetor.ComAddIn.ZalviTia.SelectionTransfer;
-    using Rennetor.LiveLink.SOLIDWORKS.Core;
+    using Rennetor.ComAddIn.ZalviTia;
     using SolidWorks.Interop.sldworks;
 
     public class FeatureSelection

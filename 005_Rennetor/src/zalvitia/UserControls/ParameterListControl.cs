@@ -93,19 +93,19 @@ namespace zalvitia.UserControls
                     {
                         if ((string)rowTransfer.Cells[0].Value == paramName)
                         {
-                            dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.AddIn.LocalizationHelper.Localize("Parameter_selected_for_synchronization");
+                            dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.ZalviTia.Common.LocalizationHelper.Localize("Parameter_selected_for_synchronization");
                             isInTransferList = true;
                             break;
                         }
                     }
                     if (!isInTransferList)
                     {
-                        dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.AddIn.LocalizationHelper.Localize("Equation_driven_parameter");
+                        dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.ZalviTia.Common.LocalizationHelper.Localize("Equation_driven_parameter");
                         // Constrained text replaces the equation-driven text. A name missing from
                         // the dictionary, or mapped to false, keeps the equation-driven text.
                         if (_SketchFeatureDictionary.ContainsKey((string)dataGridViewRow.Cells[0].Value) && _SketchFeatureDictionary[(string)dataGridViewRow.Cells[0].Value] == true)
                         {
-                            dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.AddIn.LocalizationHelper.Localize("Constrained_parameter");
+                            dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.ZalviTia.Common.LocalizationHelper.Localize("Constrained_parameter");
                         }
                     }
                 }
@@ -130,10 +130,10 @@ namespace zalvitia.UserControls
                 // that AddDataRow(DataGridViewRow) copies over.
                 if (dataGridViewRow.Cells[1].Style.ForeColor == Color.DarkGray || dataGridViewRow.DefaultCellStyle.ForeColor == Color.DarkGray)
                 {
-                    dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.AddIn.LocalizationHelper.Localize("Equation_driven_parameter");
+                    dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.ZalviTia.Common.LocalizationHelper.Localize("Equation_driven_parameter");
                     if (_SketchFeatureDictionary.ContainsKey((string)dataGridViewRow.Cells[0].Value) && _SketchFeatureDictionary[(string)dataGridViewRow.Cells[0].Value] == true)
                     {
-                        dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.AddIn.LocalizationHelper.Localize("Constrained_parameter");
+                        dataGridViewRow.Cells[0].ToolTipText = (string)dataGridViewRow.Cells[0].Value + "\n" + Rennetor.ComAddIn.ZalviTia.Common.LocalizationHelper.Localize("Constrained_parameter");
                     }
                 }
                 else

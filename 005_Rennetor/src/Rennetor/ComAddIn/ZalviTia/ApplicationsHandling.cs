@@ -1,4 +1,5 @@
 using Rennetor.LiveLink;
+using Rennetor.ComAddIn.AddIn;
 using Rennetor.LiveLink.ApplicationsLaunching;
 using Rennetor.LiveLink.SOLIDWORKS.Shared;
 using SolidWorks.Interop.sldworks;
@@ -14,6 +15,31 @@ namespace Rennetor.ComAddIn.ZalviTia
         ApplicationsUtil applicationsUtil = new ApplicationsUtil(null);
         ApplicationViewPanelHosted _ApplicationViewPanelHosted;
         TaskpaneView _SwApplicationsViewTaskPaneWpf;
+
+        /// <summary>
+        /// Shows the application library in a SolidWorks task pane with the toolbar Back, Forward,
+        /// Close and Host name (button order = ApplicationsUtil.SwPanelToolbarCommands). The pane is
+        /// made once and kept until Close.
+        /// </summary>
+        public void ShowApplicationLibraryView()
+        {
+            if (_SwApplicationsViewTaskPaneWpf != null)
+            {
+                return;
+            }
+            _SwApplicationsViewTaskPaneWpf = SwAddin.SwApp.CreateTaskpaneView2("", Common.LocalizationHelper.Localize("Application_libraries"));
+            _SwApplicationsViewTaskPaneWpf.AddCustomButton("", Common.LocalizationHelper.Localize("Back"));
+            _SwApplicationsViewTaskPaneWpf.AddCustomButton("", Common.LocalizationHelper.Localize("Forward"));
+            _SwApplicationsViewTaskPaneWpf.AddCustomButton("", Common.LocalizationHelper.Localize("Close"));
+            _SwApplicationsViewTaskPaneWpf.AddCustomButton("", Common.LocalizationHelper.Localize("Host_name"));
+            _SwApplicationsViewTaskPaneWpf.TaskPaneToolbarButtonClicked += SwTaskPane_TaskPaneToolbarButtonClickedWpf;
+
+            _ApplicationViewPanelHosted = new ApplicationViewPanelHosted { Dock = DockStyle.Fill };
+            var panel = new Panel();
+            panel.Controls.Add(_ApplicationViewPanelHosted);
+            panel.Paint += Panel_Paint;
+            _SwApplicationsViewTaskPaneWpf.DisplayWindowFromHandlex64(panel.Handle.ToInt64());
+        }
 
         /// <summary>
         /// Resizes the panel to fill its parent window minus 5 pixels of width, so the hosted

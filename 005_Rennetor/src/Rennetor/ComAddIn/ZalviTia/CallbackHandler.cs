@@ -138,6 +138,11 @@ namespace Rennetor.ComAddIn.ZalviTia
         }
 
         /// <summary>
+        /// The parameters-only UI, when that one is used instead of ParameterAndSelectionsUI.
+        /// </summary>
+        internal Parameters.ParameterUI ParameterUI { get; set; }
+
+        /// <summary>
         /// Returned as the text "true" or "false" rather than as a bool.
         /// </summary>
         public string GetSelectServerAtStartup()

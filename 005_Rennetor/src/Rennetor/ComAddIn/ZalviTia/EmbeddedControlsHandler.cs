@@ -23,6 +23,7 @@ using SolidWorksTools.File;
 using modeler_ids = Rennetor.ComAddIn.AddIn.modeler;
 
 using zalvitia.UserControls;
+using Rennetor.ComAddIn.ZalviTia.Common;
 
 namespace Rennetor.ComAddIn.ZalviTia {
     public class EmbeddedControlsHandler : Base {
@@ -101,7 +102,7 @@ namespace Rennetor.ComAddIn.ZalviTia {
             PreRennetorDesktopModelLibrary.Width = 340;
             PreRennetorDesktopModelLibrary.Height = 740;
             PreRennetorDesktopModelLibrary.Text = LocalizationHelper.LocalizeAndCapitalize("Application_libraries");
-            PreRennetorDesktopModelLibrary.Icon = ResourceHandler.GetIconFromImage(resourceHandler.GetImagePath("window_model_library.png").FullName);
+            PreRennetorDesktopModelLibrary.Icon = resourceHandler.GetIconFromImage(resourceHandler.GetImagePath("window_model_library.png").FullName);
             PreRennetorDesktopModelLibrary.Controls.Add(modelLibraryControl);
             modelLibraryControl.Dock = DockStyle.Fill;
             PreRennetorDesktopModelLibrary.Show();

@@ -17,7 +17,7 @@ using Rennetor.ComAddIn.ZalviTia.Common;
 using Rennetor.LiveLink.SOLIDWORKS.Shared;
 using zalvitia;
 
-using swpublished;
+using SolidWorks.Interop.swpublished;
 
 #endregion
 
@@ -26,7 +26,7 @@ namespace Rennetor.ComAddIn.ZalviTia
     /// <summary>
     /// Handles rennetor menus and toolbars.
     /// </summary>
-    public class MenuHandler : Rennetor.LiveLink.SOLIDWORKS.Shared.Base
+    public class MenuHandler : Base
     {
         /// <summary>
         /// SOLIDWORKS member object holding all toolbars and commands for this add-in.
@@ -1437,7 +1437,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     string opContext = string.Empty;
                     if (operationContext != CallbackHandler.ModelOperationContext.NonSpecific)
                     {
-                        if (selectionContext != CallbackHandler.SelectionOperationContext.None)
+                        if (selectionContext != CallbackHandler.SelectionOperationContext.NoneSpecific)
                         {
                             // Example: Meshing with Boundaries gives "MeshingBoundaries". Toggle
                             // items then get "Toggle_" in front.

@@ -9,7 +9,7 @@ using SolidWorks.Interop.swpublished;
 using SolidWorksTools;
 using SolidWorksTools.File;
 using Rennetor.LiveLink;
-using Rennetor.BiDirBase;
+using Rennetor.Bidirectional.Base;
 using Rennetor.SWTabControl;
 using Settings55.Settings;
 using Communication.RennetorInterop;

@@ -3,9 +3,9 @@ using System;
 using Rennetor.ComAddIn.AddIn;
 using Rennetor.ComAddIn.ZalviTia.Common;
 
-using cslivelinkbidirectional;
-using cslivelinksw;
-using Settings53;
+using Rennetor.Bidirectional.Base;
+using Rennetor.ComAddIn.ZalviTia;
+using Settings55;
 
 namespace Rennetor.ComAddIn.ZalviTia
 {

@@ -733,6 +733,6 @@ namespace Rennetor.ComAddIn.ZalviTia
         /// <value>
         /// The resource folder.
         /// </value>
-        public string ResourceFolder { get { return folderForWriting; } }
+        public static string ResourceFolder { get { return folderForWriting; } }
     }
 }

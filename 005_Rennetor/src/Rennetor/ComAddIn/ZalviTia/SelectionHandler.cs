@@ -5,10 +5,8 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Windows.Forms;
 using Rennetor.ComAddIn.AddIn;
-using SolidWorks.Interop.cosworks;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using SolidWorks.Interop.swcommands;
 using SolidWorksTools;
 using Address = System.Collections.Generic.Dictionary<int, int>;
 

@@ -11,6 +11,9 @@ using zalvitia.Properties;
 using Rennetor.ComAddIn.AddIn;
 using Rennetor.ComAddIn.AddIn.Forms;
 using SolidWorks.Interop.sldworks;
+using cswaddin;
+using _STGM = Rennetor.ComAddIn.ZalviTia.STGMConstants;
+using Rennetor.ComAddIn.ZalviTia.Common;
 
 namespace Rennetor.ComAddIn.ZalviTia
 {

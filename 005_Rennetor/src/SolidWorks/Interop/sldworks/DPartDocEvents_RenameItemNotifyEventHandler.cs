@@ -6,6 +6,5 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Part rename handler with the entity kind, the old name and the new name.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DPartDocEvents_RenameItemNotifyEventHandler")]
   public delegate int DPartDocEvents_RenameItemNotifyEventHandler(int EntityType, [MarshalAs(UnmanagedType.BStr)] string oldName, [MarshalAs(UnmanagedType.BStr)] string NewName);
 }

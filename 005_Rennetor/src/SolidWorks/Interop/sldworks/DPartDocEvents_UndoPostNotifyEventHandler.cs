@@ -6,6 +6,5 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Raised after an undo in a part, with no arguments.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DPartDocEvents_UndoPostNotifyEventHandler")]
   public delegate int DPartDocEvents_UndoPostNotifyEventHandler();
 }

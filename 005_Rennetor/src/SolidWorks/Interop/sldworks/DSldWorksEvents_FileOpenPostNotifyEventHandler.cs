@@ -6,6 +6,5 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// The opened file's name is passed as a BSTR.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_FileOpenPostNotifyEventHandler")]
   public delegate int DSldWorksEvents_FileOpenPostNotifyEventHandler([MarshalAs(UnmanagedType.BStr)] string FileName);
 }

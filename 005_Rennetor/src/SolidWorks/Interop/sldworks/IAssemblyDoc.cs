@@ -6,10 +6,9 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Holds only the members this add-in uses; DispIds must match the library.
   /// </summary>
-  [TypeIdentifier]
   [ComImport]
   [Guid("83A33D35-27C5-11CE-BFD4-00400513BB57")]
-  public interface IAssemblyDoc
+  public partial interface IAssemblyDoc
   {
     [DispId(27)]
     [MethodImpl(MethodImplOptions.InternalCall)]
@@ -32,6 +31,6 @@ namespace SolidWorks.Interop.sldworks
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(118)]
     [return: MarshalAs(UnmanagedType.Struct)]
-    object GetComponents([In] bool ToplevelOnly);
+    object[] GetComponents([In] bool ToplevelOnly);
   }
 }

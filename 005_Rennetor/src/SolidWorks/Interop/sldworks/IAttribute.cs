@@ -6,10 +6,9 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Embedded subset of the attribute interface; its GUID ties it to the COM type.
   /// </summary>
-  [TypeIdentifier]
   [ComImport]
   [Guid("83A33D71-27C5-11CE-BFD4-00400513BB57")]
-  public interface IAttribute
+  public partial interface IAttribute
   {
     /// <summary>
     /// Looks up a parameter by name and returns it as IDispatch.
@@ -17,11 +16,11 @@ namespace SolidWorks.Interop.sldworks
     [DispId(1)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.IDispatch)]
-    object GetParameter([In] [MarshalAs(UnmanagedType.BStr)] string NameIn);
+    Parameter GetParameter([In] [MarshalAs(UnmanagedType.BStr)] string NameIn);
 
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(5)]
     [return: MarshalAs(UnmanagedType.IDispatch)]
-    object GetDefinition();
+    AttributeDef GetDefinition();
   }
 }

@@ -6,10 +6,9 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Embedded subset of the body interface; every DispId must match the library.
   /// </summary>
-  [TypeIdentifier]
   [Guid("3A075BFD-9962-4431-8321-7AF4903C55AD")]
   [ComImport]
-  public interface IBody2
+  public partial interface IBody2
   {
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(2)]
@@ -35,7 +34,7 @@ namespace SolidWorks.Interop.sldworks
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(125)]
     [return: MarshalAs(UnmanagedType.Struct)]
-    object GetEdges();
+    object[] GetEdges();
 
     [DispId(128)]
     [MethodImpl(MethodImplOptions.InternalCall)]
@@ -70,12 +69,12 @@ namespace SolidWorks.Interop.sldworks
     [DispId(177)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.Struct)]
-    object GetVertices();
+    object[] GetVertices();
 
     [DispId(185)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.Struct)]
-    object GetFaces();
+    object[] GetFaces();
 
     /// <summary>
     /// The stamp can be compared between calls to tell whether the body changed.

@@ -6,10 +6,9 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Embedded folder interface; its large DispIds must be kept exactly as they are.
   /// </summary>
-  [TypeIdentifier]
   [ComImport]
   [Guid("BCB39259-F2AA-47FD-8099-065B095095AD")]
-  public interface IBodyFolder
+  public partial interface IBodyFolder
   {
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(131075)]
@@ -21,6 +20,6 @@ namespace SolidWorks.Interop.sldworks
     [DispId(131076)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.Struct)]
-    object GetBodies();
+    object[] GetBodies();
   }
 }

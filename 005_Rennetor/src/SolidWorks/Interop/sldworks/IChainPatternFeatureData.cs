@@ -7,15 +7,14 @@ namespace SolidWorks.Interop.sldworks
   /// Both group properties are read-write IDispatch values; each getter and setter pair uses the
   /// same DispId.
   /// </summary>
-  [TypeIdentifier]
   [Guid("732F374E-46D4-4E7E-9DFA-89572C0BDFBE")]
   [ComImport]
-  public interface IChainPatternFeatureData
+  public partial interface IChainPatternFeatureData
   {
     [DispId(9)]
-    object Group1PatternComponent { [DispId(9)] [return: MarshalAs(UnmanagedType.IDispatch)] [MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(9), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.IDispatch)] set; }
+    Component2 Group1PatternComponent { [DispId(9)] [return: MarshalAs(UnmanagedType.IDispatch)] [MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(9), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.IDispatch)] set; }
 
     [DispId(16)]
-    object Group2PatternComponent { [DispId(16)] [return: MarshalAs(UnmanagedType.IDispatch)] [MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(16), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.IDispatch)] set; }
+    Component2 Group2PatternComponent { [DispId(16)] [return: MarshalAs(UnmanagedType.IDispatch)] [MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(16), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.IDispatch)] set; }
   }
 }

@@ -6,10 +6,9 @@ namespace SolidWorks.Interop.sldworks
   /// <summary>
   /// Embedded command group interface; it declares only the members this add-in uses.
   /// </summary>
-  [TypeIdentifier]
   [ComImport]
   [Guid("FF545450-B559-400D-964C-A3811F209148")]
-  public interface ICommandGroup
+  public partial interface ICommandGroup
   {
     /// <summary>
     /// Call after adding items so the group takes effect.
@@ -57,10 +56,10 @@ namespace SolidWorks.Interop.sldworks
     int AddCommandItem2([In] [MarshalAs(UnmanagedType.BStr)] string Name, [In] int Position, [In] [MarshalAs(UnmanagedType.BStr)] string HintString, [In] [MarshalAs(UnmanagedType.BStr)] string ToolTip, [In] int ImageListIndex, [In] [MarshalAs(UnmanagedType.BStr)] string CallbackFunction, [In] [MarshalAs(UnmanagedType.BStr)] string EnableMethod, [In] int UserID, [In] int MenuTBOption);
 
     /// <summary>
-    /// Indexed by CommandIndex; IndexerName exposes it as CommandID to COM.
+    /// The COM indexed property CommandID, read per CommandIndex.
     /// </summary>
-    [IndexerName("CommandID")]
     [DispId(20)]
-    int this[[In] int CommandIndex] { [MethodImpl(MethodImplOptions.InternalCall), DispId(20)] get; }
+    [MethodImpl(MethodImplOptions.InternalCall)]
+    int get_CommandID([In] int CommandIndex);
   }
 }

@@ -9,8 +9,8 @@ namespace SolidWorks.Interop.sldworks
 	/// as the host's own part document interface. The GUID and every DispId below must match the
 	/// host type library exactly, or calls reach the wrong member or fail.
 	/// </summary>
-	[ComImport, Guid("83A33D32-27C5-11CE-BFD4-00400513BB57"), TypeIdentifier]
-	public interface IPartDoc
+	[ComImport, Guid("83A33D32-27C5-11CE-BFD4-00400513BB57")]
+	public partial interface IPartDoc
 	{
 		/// <summary>
 		/// The getter and setter both carry DispId 2 because COM exposes one property through a
@@ -29,7 +29,7 @@ namespace SolidWorks.Interop.sldworks
 
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(4)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
-		object FirstFeature();
+		Feature FirstFeature();
 
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(72)]
 		bool SetEntityName([In, MarshalAs(UnmanagedType.IDispatch)] object Entity, [In, MarshalAs(UnmanagedType.BStr)] string StringValue);
@@ -42,11 +42,11 @@ namespace SolidWorks.Interop.sldworks
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(132)]
 		[return: MarshalAs(UnmanagedType.Struct)]
-		object GetBodies2([In] int BodyType, [In] bool BVisibleOnly);
+		object[] GetBodies2([In] int BodyType, [In] bool BVisibleOnly);
 	}
 
-	[ComImport, Guid("B92E624A-0DC3-11D5-AF1E-00C04F603FAF"), TypeIdentifier]
-	public interface IPropertyManagerPage2
+	[ComImport, Guid("B92E624A-0DC3-11D5-AF1E-00C04F603FAF")]
+	public partial interface IPropertyManagerPage2
 	{
 		/// <summary>
 		/// DispIds in the 131074 range differ from the part document range, so do not copy IDs
@@ -54,7 +54,7 @@ namespace SolidWorks.Interop.sldworks
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(131074)]
 		[return: MarshalAs(UnmanagedType.IDispatch)]
-		object AddGroupBox([In] int ID, [In, MarshalAs(UnmanagedType.BStr)] string Caption, [In] int Options);
+		PropertyManagerPageGroup AddGroupBox([In] int ID, [In, MarshalAs(UnmanagedType.BStr)] string Caption, [In] int Options);
 
 		/// <summary>
 		/// Show2 returns an int status code, not a bool, so callers must compare it against the
@@ -67,8 +67,8 @@ namespace SolidWorks.Interop.sldworks
 		bool SetFocus([In] int ID);
 	}
 
-	[ComImport, TypeIdentifier, Guid("FF956369-AE71-4643-AFA8-83D7548F758A")]
-	public interface IPropertyManagerPageActiveX
+	[ComImport, Guid("FF956369-AE71-4643-AFA8-83D7548F758A")]
+	public partial interface IPropertyManagerPageActiveX
 	{
 		/// <summary>
 		/// Height is a 16-bit short, matching the host's signature. Widening it to int would change
@@ -95,8 +95,8 @@ namespace SolidWorks.Interop.sldworks
 		object GetControl();
 	}
 
-	[ComImport, TypeIdentifier, Guid("E508CE7D-0439-4C3D-A61F-A7C9ECDC78BD")]
-	public interface IPropertyManagerPageBitmapButton
+	[ComImport, Guid("E508CE7D-0439-4C3D-A61F-A7C9ECDC78BD")]
+	public partial interface IPropertyManagerPageBitmapButton
 	{
 		[DispId(196609)]
 		bool Checked
@@ -112,8 +112,8 @@ namespace SolidWorks.Interop.sldworks
 		bool SetBitmapsByName2([In, MarshalAs(UnmanagedType.BStr)] string BitmapOrig, [In, MarshalAs(UnmanagedType.BStr)] string BitmapMaskOrig);
 	}
 
-	[ComImport, TypeIdentifier, Guid("EBBD7B5A-170D-11D5-AF24-00C04F603FAF")]
-	public interface IPropertyManagerPageCheckbox
+	[ComImport, Guid("EBBD7B5A-170D-11D5-AF24-00C04F603FAF")]
+	public partial interface IPropertyManagerPageCheckbox
 	{
 		[DispId(196609)]
 		bool Checked
@@ -130,8 +130,8 @@ namespace SolidWorks.Interop.sldworks
 	/// This is the base control interface. Left, Width and Top use short coordinates, so any layout
 	/// value must fit in a 16-bit range.
 	/// </summary>
-	[ComImport, Guid("CED9CAF4-16FA-11D5-AF24-00C04F603FAF"), TypeIdentifier]
-	public interface IPropertyManagerPageControl
+	[ComImport, Guid("CED9CAF4-16FA-11D5-AF24-00C04F603FAF")]
+	public partial interface IPropertyManagerPageControl
 	{
 		[DispId(131078)]
 		short Left
@@ -174,8 +174,8 @@ namespace SolidWorks.Interop.sldworks
 		}
 	}
 
-	[ComImport, TypeIdentifier, Guid("EBBD7B58-170D-11D5-AF24-00C04F603FAF")]
-	public interface IPropertyManagerPageLabel
+	[ComImport, Guid("EBBD7B58-170D-11D5-AF24-00C04F603FAF")]
+	public partial interface IPropertyManagerPageLabel
 	{
 		[DispId(196611)]
 		short Height
@@ -188,8 +188,8 @@ namespace SolidWorks.Interop.sldworks
 		}
 	}
 
-	[ComImport, TypeIdentifier, Guid("CDB49982-1A18-11D5-AF24-00C04F603FAF")]
-	public interface IPropertyManagerPageListbox
+	[ComImport, Guid("CDB49982-1A18-11D5-AF24-00C04F603FAF")]
+	public partial interface IPropertyManagerPageListbox
 	{
 		/// <summary>
 		/// Texts is sent as a VARIANT, so callers should pass an array of strings rather than a
@@ -240,7 +240,7 @@ namespace SolidWorks.Interop.sldworks
 		int GetSelectedItemsCount();
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(196620)]
 		[return: MarshalAs(UnmanagedType.Struct)]
-		object GetSelectedItems();
+		short[] GetSelectedItems();
 		/// <summary>
 		/// The returned short and the Count argument follow the host's early-bound signature. The
 		/// selected items themselves come back through GetSelectedItems, not through this call.
@@ -251,8 +251,8 @@ namespace SolidWorks.Interop.sldworks
 		bool SetSelectedItem([In] short Item, [In] bool Selected);
 	}
 
-	[ComImport, Guid("96567556-1EDA-11D5-AF25-00C04F603FAF"), TypeIdentifier]
-	public interface IPropertyManagerPageSelectionbox
+	[ComImport, Guid("96567556-1EDA-11D5-AF25-00C04F603FAF")]
+	public partial interface IPropertyManagerPageSelectionbox
 	{
 		[DispId(196609)]
 		short Height
@@ -328,8 +328,8 @@ namespace SolidWorks.Interop.sldworks
 		bool SetSelectedItem([In] short Item, [In] bool Selected);
 	}
 
-	[TypeIdentifier, ComImport, Guid("EB18A468-1800-11D5-AF24-00C04F603FAF")]
-	public interface IPropertyManagerPageTextbox
+	[ComImport, Guid("EB18A468-1800-11D5-AF24-00C04F603FAF")]
+	public partial interface IPropertyManagerPageTextbox
 	{
 		[DispId(196609)]
 		string Text
@@ -353,18 +353,18 @@ namespace SolidWorks.Interop.sldworks
 		}
 	}
 
-	[ComImport, TypeIdentifier, Guid("83A33DA3-27C5-11CE-BFD4-00400513BB57")]
-	public interface IReferenceCurve
+	[ComImport, Guid("83A33DA3-27C5-11CE-BFD4-00400513BB57")]
+	public partial interface IReferenceCurve
 	{
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(1)]
 		int GetSegmentCount();
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(8)]
 		[return: MarshalAs(UnmanagedType.Struct)]
-		object GetSegments();
+		object[] GetSegments();
 	}
 
-	[TypeIdentifier, Guid("83A33D59-27C5-11CE-BFD4-00400513BB57"), ComImport]
-	public interface ISelectionMgr
+	[Guid("83A33D59-27C5-11CE-BFD4-00400513BB57"), ComImport]
+	public partial interface ISelectionMgr
 	{
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(1)]
 		int GetSelectedObjectCount();
@@ -404,8 +404,8 @@ namespace SolidWorks.Interop.sldworks
 		Component2 GetSelectedObjectsComponent3([In] int Index, [In] int Mark);
 	}
 
-	[Guid("83A33D51-27C5-11CE-BFD4-00400513BB57"), TypeIdentifier, ComImport]
-	public interface ISketch
+	[Guid("83A33D51-27C5-11CE-BFD4-00400513BB57"), ComImport]
+	public partial interface ISketch
 	{
 		/// <summary>
 		/// PointCount is passed by ref because the host writes the total spline point count back
@@ -419,7 +419,7 @@ namespace SolidWorks.Interop.sldworks
 		/// </summary>
 		[DispId(37), MethodImpl(MethodImplOptions.InternalCall)]
 		[return: MarshalAs(UnmanagedType.Struct)]
-		object GetSketchSegments();
+		object[] GetSketchSegments();
 		[DispId(39), MethodImpl(MethodImplOptions.InternalCall)]
 		bool Is3D();
 		[MethodImpl(MethodImplOptions.InternalCall), DispId(48)]
@@ -430,8 +430,8 @@ namespace SolidWorks.Interop.sldworks
 		object GetSketchPoints2();
 	}
 
-	[ComImport, Guid("83A33DBF-27C5-11CE-BFD4-00400513BB57"), TypeIdentifier]
-	public interface ISketchSegment
+	[ComImport, Guid("83A33DBF-27C5-11CE-BFD4-00400513BB57")]
+	public partial interface ISketchSegment
 	{
 		/// <summary>
 		/// This GetType hides object.GetType on this interface. A call through an ISketchSegment
@@ -448,14 +448,14 @@ namespace SolidWorks.Interop.sldworks
 		string GetName();
 	}
 
-	[ComImport, TypeIdentifier, Guid("83A33DCB-27C5-11CE-BFD4-00400513BB57")]
-	public interface ISketchSpline
+	[ComImport, Guid("83A33DCB-27C5-11CE-BFD4-00400513BB57")]
+	public partial interface ISketchSpline
 	{
 		/// <summary>
 		/// The handles are returned as a VARIANT array and must be unboxed by the caller.
 		/// </summary>
 		[DispId(13), MethodImpl(MethodImplOptions.InternalCall)]
 		[return: MarshalAs(UnmanagedType.Struct)]
-		object GetSplineHandles();
+		object[] GetSplineHandles();
 	}
 }

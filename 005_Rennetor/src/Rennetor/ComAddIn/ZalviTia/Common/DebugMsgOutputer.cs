@@ -33,6 +33,18 @@ namespace Rennetor.ComAddIn.ZalviTia.Common {
             DebugMsgOut.writeExceptionToFile2(ex, logLevel);
         }
 
+        public static void writeToFile(string msg) {
+            DebugMsgOut.writeToFile(msg);
+        }
+
+        public static void writeExceptionToFile(System.Exception ex) {
+            DebugMsgOut.writeExceptionToFile(ex);
+        }
+
+        public static void writeExceptionToFile2(System.Exception ex) {
+            DebugMsgOut.writeExceptionToFile2(ex);
+        }
+
 
     }
 

@@ -288,6 +288,19 @@ namespace Rennetor.ComAddIn.ZalviTia.Common
             }
         }
 
+        /// <summary>
+        /// Like LocalizeAndCapitalize, but in English every word is capitalized, short words too.
+        /// </summary>
+        public static string LocalizeAndCapitalizeAll(string input)
+        {
+            string localized = Localize(input);
+            if (!RennetorLanguage.Equals("en_US"))
+            {
+                return localized;
+            }
+            return Regex.Replace(localized, @"(^|[ -/])(\p{Ll})", m => m.Groups[1].Value + m.Groups[2].Value.ToUpper());
+        }
+
         public static string LocalizeError(string input)
         {
 

@@ -14,13 +14,15 @@ using Rennetor.ComAddIn.ZalviTia.SelectionTransfer;
 using Rennetor.ComAddIn.AddIn;
 using Rennetor.ComAddIn.ZalviTia.Common;
 using cswaddin;
+using STGM = Rennetor.ComAddIn.ZalviTia.STGMConstants;
+using STGC = Rennetor.ComAddIn.ZalviTia.tagSTGC;
 
 
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 namespace Rennetor.ComAddIn.ZalviTia.Parameters
 {
-    public class SwParameterHandler : CADParameterHandler, IParameterVersionHandler
+    public partial class SwParameterHandler : CADParameterHandler, IParameterVersionHandler
     {
         private BidirectionalHandler _BidirectionalHandler = null;
         private IModelDoc2 _solidWorksDoc = null;

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Rennetor.LiveLink;    // Core library
 using Rennetor.LiveLink.SOLIDWORKS;
-using Rennetor.ComAddIn.Communication;
+using Communication;
 using System.Globalization;
 
 namespace Rennetor.ComAddIn.ZalviTia.Parameters
@@ -20,6 +20,9 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
         public string Unit { get; private set; }
         public int DrivenState { get; private set; }
         public bool ConstrainedState { get; private set; }
+
+        /// <summary>Whether a parameter drives the model or is driven by it (DrivenState).</summary>
+        public enum ParameterTypeDriver { DRIVER, DRIVEN }
 
         public static readonly int LENGTHUNIT = 0;
         public static readonly int ANGULARUNIT = 1;

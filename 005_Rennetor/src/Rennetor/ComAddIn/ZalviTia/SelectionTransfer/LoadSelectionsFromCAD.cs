@@ -5,6 +5,7 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
+using STGM = Rennetor.ComAddIn.ZalviTia.STGMConstants;
 
 namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 {

@@ -1,12 +1,13 @@
 using System;
 using System.Text;
 
-using SolidWorks = SolidWorks.Interop.sldworks;
 
 using cswaddin;
 
 namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 {
+    using SolidWorks = SolidWorks.Interop.sldworks;
+    using CreateStgMode = STGMConstants;
     #region Comments
     // This is a third party storage. The software obtains/opens it from the database using this:
     //

@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Text;
 using Rennetor.LiveLink.Core;
 
-using SolidWorks = SolidWorks.Interop.sldworks;
 
 using cswaddin;
 
 namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 {
+    using SolidWorks = SolidWorks.Interop.sldworks;
+    using CreateStgMode = STGMConstants;
     #region Comments
     // This is a third party storage. The software obtains/opens it from the database using this:
     //
@@ -183,7 +184,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 foreach (var selectionName in selectionEntitiesToSaveList.Keys)
                 {
                     // Place all the selection entity objects into a dictionary, where selection entity objects with the same (parent)body id are sorted together
-                    Dictionary<byte[], List<byte[]>> bodyIdDictionary = new Dictionary<byte[], List<byte[]>>(new Rennetor.LiveLink.Core.ByteArrayComparer());
+                    Dictionary<byte[], List<byte[]>> bodyIdDictionary = new Dictionary<byte[], List<byte[]>>(new ByteArrayComparer());
                     // ByteArrayComparer lets byte arrays with equal content share a key; with the
                     // default comparer every array instance would be its own body.
                     foreach (var selectionEntity in selectionEntitiesToSaveList[selectionName])

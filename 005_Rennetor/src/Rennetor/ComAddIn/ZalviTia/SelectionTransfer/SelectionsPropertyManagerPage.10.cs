@@ -4,7 +4,6 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
     using SolidWorks.Interop.swconst;
 
     using SolidWorksTools;
-    using SolidWorksTools.Dialog;
 
     using System;
     using System.Collections.Generic;
@@ -12,7 +11,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
     using System.Windows.Forms;
 
 
-    using CADSelectionHandler;
+    using static CADSelectionHandler;
 
 
     public partial class SelectionsPropertyManagerPage : System.Windows.Forms.Form

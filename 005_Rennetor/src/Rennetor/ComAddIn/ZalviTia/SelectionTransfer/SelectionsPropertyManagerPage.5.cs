@@ -964,9 +964,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
                                 // The face's body reference is stored, not the face's own, so
                                 // picking two faces on one body adds that body twice.
-                                var b2    = selectedObject as Face2;
+                                var selFace = selectedObject as Face2;
 
-                                b3 = b2.GetBody();
+                                b3 = selFace.GetBody();
 
                                 brepCompPersistData =
                                     (byte[]) swModelDocExt.GetPersistReference3(b3);

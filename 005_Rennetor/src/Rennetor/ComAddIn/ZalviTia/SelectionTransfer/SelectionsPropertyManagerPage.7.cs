@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Rennetor.LiveLink.Api;
-using csbidirectionalbase;
+using Rennetor.Bidirectional.Base;
 using zalvitia;
 using zalvitia.csBidirectionalBase;
 using zalvitia.SelectionTransfer;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using SolidWorksTools;
-using SolidWorksTools.Controls;
 
 namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 {

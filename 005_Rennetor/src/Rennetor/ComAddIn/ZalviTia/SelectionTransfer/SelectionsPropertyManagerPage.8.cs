@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CADSelectionHandler;
+using static Rennetor.ComAddIn.ZalviTia.SelectionTransfer.CADSelectionHandler;
 using Rennetor.ComAddIn.ComCommonController;
 using Rennetor.ComAddIn.ComCommonController.ModelBuilder.GeometryContent;
 using SolidWorks.Interop.sldworks;

@@ -9,7 +9,8 @@ using SolidWorksTools.File;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Rennetor.ComAddIn.AddIn;
-using CADSelectionHandler;
+using Rennetor.ComAddIn.ZalviTia.Common;
+using static Rennetor.ComAddIn.ZalviTia.SelectionTransfer.CADSelectionHandler;
 
 namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Rennetor.SelectionTransfer;
-using CADSelectionHandler;
+using static Rennetor.ComAddIn.ZalviTia.SelectionTransfer.CADSelectionHandler;
 using Rennetor.ComAddIn.ZalviTia.Logging;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;

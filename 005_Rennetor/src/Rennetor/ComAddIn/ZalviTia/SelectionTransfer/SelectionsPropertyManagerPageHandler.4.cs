@@ -101,7 +101,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     IModelDoc2 modelDoc = SwApp.ActiveDoc;
                     // This generates the material groups only to learn their names.
                     // ClearSelectionList below discards them again.
-                    _SwSelectionsHandler.GenerateMaterialSelections(null, modelDoc, null);
+                    _SwSelectionsHandler.GenerateMaterialSelections(null, modelDoc, null, 0);
                     foreach (string selection in _SwSelectionsHandler.MaterialSelections.Keys)
                     {
                         // The name is the text after the first '|' up to the next '|' or the end.

@@ -11,7 +11,7 @@ using SolidWorksTools;
 using SolidWorksTools.File;
 using SWSelectionTransferUI;
 
-using CADSelectionHandler;
+using static Rennetor.ComAddIn.ZalviTia.SelectionTransfer.CADSelectionHandler;
 
 using Rennetor.AddIn.ZalviTiaForm;
 using Rennetor.AddIn.ZalviTiaForm.Appearances;
@@ -20,8 +20,8 @@ using Rennetor.AddIn.ZalviTiaForm.Selections;
 using Rennetor.AddIn.ZalviTiaForm.Selections.Forms;
 using Rennetor.AddIn.ZalviTia.Properties;
 
-using cscomaddin;
-using cslivelinksw;
+using Rennetor.ComAddIn.AddIn;
+using Rennetor.ComAddIn.ZalviTia;
 using zalvitia.SelectionTransfer;
 
 using Settings55;

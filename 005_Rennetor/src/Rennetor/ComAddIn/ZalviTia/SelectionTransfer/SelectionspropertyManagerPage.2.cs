@@ -3,11 +3,12 @@ using System.Drawing;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 using Rennetor.ComAddIn.ZalviTia;
-using BiDirectionalBase;
+using Rennetor.Bidirectional.Base;
 using Rennetor.ComAddIn.AddIn;
 using Microsoft.CSharp;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
+using Rennetor.ComAddIn.ZalviTia.Common;
 
 namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 {

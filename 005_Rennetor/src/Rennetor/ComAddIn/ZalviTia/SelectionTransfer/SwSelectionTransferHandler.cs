@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Rennetor.LiveLink.Core;
-using csbidirectionalbase;
+using Rennetor.Bidirectional.Base;
 using System.Reflection;
 using System.Reflection.Emit;
 using Rennetor.ComAddIn.AddIn;
