@@ -39,6 +39,8 @@ namespace SolidWorksHost
 		public event DSldWorksEvents_FileNewNotify2EventHandler FileNewNotify2;
 		public event DSldWorksEvents_CommandOpenPreNotifyEventHandler CommandOpenPreNotify;
 		public event DSldWorksEvents_CommandCloseNotifyEventHandler CommandCloseNotify;
+		public Delegate CommandOpenPreNotifyHandlers => CommandOpenPreNotify;
+		public Delegate CommandCloseNotifyHandlers => CommandCloseNotify;
 
 		/// <summary>Calls each handler of an event; a handler's exception is reported and the others still run,
 		/// as SolidWorks goes on when an add-in's event handler fails.</summary>
@@ -147,6 +149,16 @@ namespace SolidWorksHost
 			object result = Call(cookie, callback, args);
 			if (item != null) Fire(CommandCloseNotify, item.Id, 0);
 			return result?.ToString() ?? "null";
+		}
+
+		/// <summary>Asks an entry's enable method (by its callback name), as SolidWorks does before it shows the entry.</summary>
+		public object EnableState(string callback)
+		{
+			int docType = _active?.DocType ?? (int)swDocumentTypes_e.swDocNONE;
+			MenuEntry m = Menus.Where(x => x.Callback == callback).OrderBy(x => x.DocType == docType ? 0 : 1).FirstOrDefault();
+			CommandManagerObject.Item item = CommandManagers.Values.SelectMany(c => c.Groups).SelectMany(g => g.Items).FirstOrDefault(i => i.Callback == callback);
+			string enable = m?.Enable ?? item?.Enable ?? throw new ArgumentException("No menu or toolbar item with an enable method has the callback " + callback);
+			return Call(m?.Cookie ?? item.Group.Manager.Cookie, enable);
 		}
 
 		// ---- documents ----

@@ -24,6 +24,9 @@ namespace SolidWorksHost
   select <id>... [append]   select entities of the active document by id (Body1.F2, Body1.E1, D1@Sketch1, Comp-1/Body1.F1 ...)
   clear-selection           clear the selection
   click <callback> [<arg>]  click the menu, popup or toolbar item with that callback name
+  enable <callback>         the state the item's enable method gives (as SolidWorks asks before showing it)
+  command open|close <id>   a SolidWorks command starts or ends (CommandOpenPreNotify / CommandCloseNotify)
+  filter <type> on|off      switch the selection filter for a swSelectType_e value (e.g. 2 faces, 76 solid bodies)
   menus                     list the add-in's menus, toolbar items and File-dialog entries
   page                      show the open property manager page
   page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index> | page focus <id>
@@ -36,6 +39,7 @@ namespace SolidWorksHost
   service <operation> <args...>   a simulation program's service call: setEquations n1=v1 ..., exportModel2 <file>,
                             exportModel3 <file> <all>, getGeomUnit <type>, getLastError, openModel <file>, saveModel <file>, close, quit
   desktop <command-id> <args...>  a command of the simulation program's desktop (JavaBridge.CallDotNet)
+  onewindow <member> [<args...>]  a call of the One-Window add-in (simulation program) on the add-in's interface
   quit                      disconnect the add-in and end";
 
 		static Application _app;
@@ -63,6 +67,11 @@ namespace SolidWorksHost
 			}
 			_app.UnloadAddIn(_addinPath);
 			Console.WriteLine("disconnected");
+			// SolidWorks disconnects the other add-ins (the One-Window add-in) as it ends.
+			foreach (Application.AddIn other in _app.AddIns.Where(x => x.Path != null).ToList()) _app.UnloadAddIn(other.Path);
+			// What the add-in left in SolidWorks' menus, File dialogs and command tabs.
+			foreach (Application.MenuEntry m in _app.Menus) Console.WriteLine("  left " + m.Kind + " doc" + m.DocType + " \"" + m.Name + "\" callback=" + m.Callback);
+			foreach (CommandTabObject t in _app.CommandManagers.Values.SelectMany(c => c.Tabs)) Console.WriteLine("  left tab doc" + t.DocType + " \"" + t.Name + "\"");
 			return 0;
 		}
 
@@ -111,6 +120,19 @@ namespace SolidWorksHost
 				case "select": Select(a.Skip(1).Where(x => x != "append").ToList(), a.Contains("append")); break;
 				case "clear-selection": Active.ClearSelection2(true); break;
 				case "click": Console.WriteLine("result: " + _app.Click(a[1], a.Skip(2).ToArray<object>())); break;
+				case "enable": Console.WriteLine("result: " + (_app.EnableState(a[1]) ?? "null")); break;
+				case "command":
+					if (a[1] == "open") _app.Fire(_app.CommandOpenPreNotifyHandlers, int.Parse(a[2]), 0);
+					else _app.Fire(_app.CommandCloseNotifyHandlers, int.Parse(a[2]), 0);
+					Console.WriteLine("command " + a[2] + " " + a[1]);
+					break;
+				case "filter": _app.SetSelectionFilter(int.Parse(a[1]), a[2] == "on"); Console.WriteLine("filter " + a[1] + " " + a[2]); break;
+				case "onewindow":
+					{
+						object ow = _app.AddIns.Select(x => x.Instance).FirstOrDefault(x => x?.GetType().GetMethod("Send") != null) ?? throw new InvalidOperationException("The One-Window add-in is not loaded.");
+						Console.WriteLine("result: " + (ow.GetType().GetMethod("Send").Invoke(ow, new object[] { a[1], a.Skip(2).ToArray() }) ?? "null"));
+						break;
+					}
 				case "menus":
 					foreach (Application.MenuEntry m in _app.Menus)
 						Console.WriteLine("  " + m.Kind + " doc" + m.DocType + " \"" + m.Name + "\" callback=" + m.Callback + " enable=" + m.Enable + (m.Extension != null ? " ext=" + m.Extension : ""));

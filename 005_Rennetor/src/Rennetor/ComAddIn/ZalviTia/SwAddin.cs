@@ -47,6 +47,7 @@ namespace Rennetor.ComAddIn.ZalviTia
         private CallbackHandler _callbackHandler;
         private SwSelectionTransferHandler _swSelectionTransferHandler;
         private RennetorDesktopHandler _rennetorDesktopHandler;
+        private VersionHandler _versionHandler;
         private bool _startupEventsAttached;
         private bool _commandEventsAttached;
         internal ParameterAndSelectionsInitializer _ParameterAndSelectionsUI;
@@ -316,12 +317,19 @@ namespace Rennetor.ComAddIn.ZalviTia
                 VersionHasChanged = fileVersion == null || !RegistryHandler.GetPreviouslyRunnedVersions().Any(v =>
                     v.Major == fileVersion.Major && v.Minor == fileVersion.Minor && v.Build == fileVersion.Build);
                 VersionHandler.CheckIfFirstTimeStarted(Title);
-                new VersionHandler(cookie, Title, _methodList);
+                _versionHandler = new VersionHandler(cookie, Title, _methodList);
 
                 _callbackHandler = new CallbackHandler(cookie, _methodList, () => ResourceHandler, false, this);
                 // VersionHandler finds the add-ins of all versions through GetAddInObject and
                 // expects a CallbackHandler there.
                 SwApp.SetAddinCallbackInfo(0, _callbackHandler, cookie);
+                // The chosen One-Window version takes the .mph entries of the File dialogs while no
+                // one-window add-in runs (as VersionHandler.UpdateAddinsOpenSaveMphMenuItem does for
+                // the add-ins it finds registered).
+                if (VersionHandler.GetOneWindowAddinStarted() == VersionHandler.OneWindowAddinStarted.No && VersionHandler.GetSelectedVersion() == Title)
+                {
+                    AddOpenAndSaveMphFileMenu(cookie);
+                }
 
                 BidirectionalInterface = new BidirectionalInterface(_callbackHandler, this);
                 _callbackHandler.BidirectionalInterface = BidirectionalInterface;
@@ -371,6 +379,10 @@ namespace Rennetor.ComAddIn.ZalviTia
                     _rennetorDesktopHandler.EmbeddedControlsHandler.Dispose();
                 }
                 VersionHandler.ResetOneWindowAddinStarted();
+                RemoveOpenAndSaveMphFileMenu(_cookie);
+                _versionHandler?.RemoveVersionFromMenu();
+                _ParameterAndSelectionsUI?.RemoveParametersAndSelectionsPopupItems();
+                _ParameterAndSelectionsUI?.RemoveParametersAndSelectionsMenuItemFromRennetorTopMenu();
                 MenuHandler.RemoveRennetorTopLevelMenu(SwApp);
                 if (BidirectionalService != null)
                 {
