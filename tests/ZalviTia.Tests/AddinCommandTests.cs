@@ -20,7 +20,7 @@ namespace ZalviTia.Tests
         {
             using (SwHost sw = new SwHost())
             {
-                string output = sw.Run("open " + Part(sw), "menus");
+                string output = sw.Run("open " + Part(sw), "menus", "service getGeomUnit 1", "close", "enable open_log_view", "enable SetOneWindowToUse_4_3");
                 string menus = SwHost.Answer(output, "menus");
                 Assert.Contains("file-open doc0 \"RENNETOR_Multiphysics_model_file (*.mph)\" callback=OpenOneWindowFileCallback", menus);
                 foreach (int doc in new[] { 0, 1, 2 })
@@ -30,8 +30,14 @@ namespace ZalviTia.Tests
                 Assert.Contains("callback=mesh_freetet enable=SW_ENABLE_MeshingDomains_mesh_freetet", menus);
                 Assert.Contains("callback=evaluate3d enable=SW_ENABLE_Toggle_PostProcessing_evaluate3d", menus);
                 Assert.Contains("callback=study_compute enable=SW_ENABLE_Study_study_compute", menus);
-                Assert.Contains("tab doc1 \"comsolmultiphysics\" boxes=1000,1001,1002,1003,1004 | 1005,1006 | 1007,1008 | 1009 | 1010,1011,1012 | 1013,1014", menus);
+                Assert.Contains("\" boxes=1000,1001,1002,1003,1004 | 1005,1006 | 1007,1008 | 1009 | 1010,1011,1012 | 1013,1014\n", menus);
+                Assert.Contains("tab doc1 ", menus);
                 Assert.Contains("tab doc2 ", menus);
+                // With no document open only the items added for no document are there.
+                Assert.Contains("result: not in the menus of this document type", SwHost.Answer(output, "enable open_log_view"));
+                Assert.Contains("result: 3", SwHost.Answer(output, "enable SetOneWindowToUse_4_3"));
+                // The simulation program's service was started and answers.
+                Assert.Contains("result: mm", SwHost.Answer(output, "service getGeomUnit 1"));
                 string afterDisconnect = output.Substring(output.IndexOf("disconnected"));
                 Assert.DoesNotContain("left ", afterDisconnect);
             }
@@ -48,7 +54,11 @@ namespace ZalviTia.Tests
                     "click show_all_in_sw",
                     "click open_log_view",
                     "save-as " + sw.Dir + "m.mph",
-                    "open " + sw.Dir + "m.mph");
+                    "open " + sw.Dir + "m.mph",
+                    "onewindow DisconnectOneWindow true",
+                    "save-as " + sw.Dir + "after.mph",
+                    "click \"Open RENNETOR Model\"",
+                    "enable show_all_in_sw");
                 // Saving a model file is skipped until the One-Window add-in has been started.
                 Assert.DoesNotContain("onewindow", SwHost.Answer(output, "save-as " + sw.Dir + "before.mph"));
                 string start = SwHost.Answer(output, "click \"New RENNETOR Model\"");
@@ -58,7 +68,14 @@ namespace ZalviTia.Tests
                 Assert.Contains("onewindow <- ShowLogTab", SwHost.Answer(output, "click open_log_view"));
                 Assert.Contains("onewindow <- SaveModel " + sw.Dir + "m.mph", SwHost.Answer(output, "save-as " + sw.Dir + "m.mph"));
                 Assert.Contains("onewindow <- OpenOneWindowFile " + sw.Dir + "m.mph", SwHost.Answer(output, "open " + sw.Dir + "m.mph"));
-                Assert.Contains("onewindow: disconnected", output);
+                // The simulation side ends the link: the add-in unloads the One-Window add-in, saving is skipped
+                // again, and the next model command loads it anew; the link's own commands stay off until the
+                // simulation side switches them on.
+                Assert.Contains("addin cookie 2: DisconnectFromSW\nonewindow: disconnected", SwHost.Answer(output, "onewindow DisconnectOneWindow true"));
+                Assert.DoesNotContain("onewindow", SwHost.Answer(output, "save-as " + sw.Dir + "after.mph"));
+                Assert.Contains("cookie 3: ConnectToSW", SwHost.Answer(output, "click \"Open RENNETOR Model\""));
+                Assert.Contains("onewindow <- OpenRennetorModel", SwHost.Answer(output, "click \"Open RENNETOR Model\""));
+                Assert.Contains("result: 0", SwHost.Answer(output, "enable show_all_in_sw"));
             }
         }
 

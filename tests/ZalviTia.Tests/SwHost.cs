@@ -59,7 +59,7 @@ namespace ZalviTia.Tests
             _process.StandardInput.Close();
             Assert.True(_process.WaitForExit(120000), "the host did not end:\n" + Output);
             _process.WaitForExit();
-            Assert.Equal(0, _process.ExitCode);
+            Assert.True(_process.ExitCode == 0, "exit " + _process.ExitCode + ":\n" + Output);
             return Output;
         }
 

@@ -133,9 +133,8 @@ namespace SolidWorksHost
 		/// first (0 = disabled, 4 = hidden: not run), then the callback. Returns what the callback returned.</summary>
 		public string Click(string callback, params object[] args)
 		{
-			int docType = _active?.DocType ?? (int)swDocumentTypes_e.swDocNONE;
-			MenuEntry m = Menus.Where(x => x.Callback == callback).OrderBy(x => x.DocType == docType ? 0 : 1).FirstOrDefault();
-			CommandManagerObject.Item item = CommandManagers.Values.SelectMany(c => c.Groups).SelectMany(g => g.Items).FirstOrDefault(i => i.Callback == callback);
+			Find(callback, out MenuEntry m, out CommandManagerObject.Item item);
+			if ((m != null || item != null) && !Shown(m, item)) return "not in the menus of this document type";
 			int cookie = m?.Cookie ?? item?.Group.Manager.Cookie ?? AddIns.FirstOrDefault()?.Cookie ?? 0;
 			string enable = m?.Enable ?? item?.Enable;
 			if (m == null && item == null) Log.WriteLine("note: no menu or toolbar item has the callback " + callback);
@@ -154,11 +153,30 @@ namespace SolidWorksHost
 		/// <summary>Asks an entry's enable method (by its callback name), as SolidWorks does before it shows the entry.</summary>
 		public object EnableState(string callback)
 		{
-			int docType = _active?.DocType ?? (int)swDocumentTypes_e.swDocNONE;
-			MenuEntry m = Menus.Where(x => x.Callback == callback).OrderBy(x => x.DocType == docType ? 0 : 1).FirstOrDefault();
-			CommandManagerObject.Item item = CommandManagers.Values.SelectMany(c => c.Groups).SelectMany(g => g.Items).FirstOrDefault(i => i.Callback == callback);
+			Find(callback, out MenuEntry m, out CommandManagerObject.Item item);
 			string enable = m?.Enable ?? item?.Enable ?? throw new ArgumentException("No menu or toolbar item with an enable method has the callback " + callback);
+			if (!Shown(m, item)) return "not in the menus of this document type";
 			return Call(m?.Cookie ?? item.Group.Manager.Cookie, enable);
+		}
+
+		int ActiveDocType => _active?.DocType ?? (int)swDocumentTypes_e.swDocNONE;
+
+		/// <summary>The menu entry and toolbar item with a callback name, those of the active document type first.</summary>
+		void Find(string callback, out MenuEntry m, out CommandManagerObject.Item item)
+		{
+			m = Menus.Where(x => x.Callback == callback).OrderBy(x => x.DocType == ActiveDocType ? 0 : 1).FirstOrDefault();
+			item = CommandManagers.Values.SelectMany(c => c.Groups).SelectMany(g => g.Items).Where(i => i.Callback == callback)
+				.OrderBy(i => Shown(null, i) ? 0 : 1).FirstOrDefault();
+		}
+
+		/// <summary>As in SolidWorks, a menu entry shows only in the menus of the document type it was added for
+		/// (none when no document is open), and a command tab's button only on the tab of the active type.</summary>
+		bool Shown(MenuEntry m, CommandManagerObject.Item item)
+		{
+			if (m != null && (m.DocType == ActiveDocType || m.Kind.StartsWith("file-"))) return true;
+			if (item == null) return false;
+			List<CommandTabObject> tabs = item.Group.Manager.Tabs.Where(t => t.Boxes.Any(b => b.Ids.Contains(item.Id))).ToList();
+			return tabs.Count == 0 || tabs.Any(t => t.DocType == ActiveDocType);
 		}
 
 		// ---- documents ----
