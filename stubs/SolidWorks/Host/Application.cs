@@ -321,7 +321,8 @@ namespace SolidWorksHost
 		public int FrameState { get; set; }
 
 		public bool GetUserProgressBar(out UserProgressBar ProgressBar) { ProgressBar = new ProgressBarObject { Log = Log }; return true; }
-		public object GetMaterialDatabases() => new string[0];
+		/// <summary>The material databases: the .sldmat files in the folders of the open documents.</summary>
+		public object GetMaterialDatabases() => Documents.Where(d => d.Path != "").Select(d => Path.GetDirectoryName(d.Path)).Distinct().Where(Directory.Exists).SelectMany(f => Directory.GetFiles(f, "*.sldmat")).ToArray();
 		public int GetProcessID() => System.Diagnostics.Process.GetCurrentProcess().Id;
 		public bool GetSelectionFilter(int SelType) => SelectionFilters.TryGetValue(SelType, out bool on) && on;
 		public void SetSelectionFilter(int SelType, bool State) => SelectionFilters[SelType] = State;

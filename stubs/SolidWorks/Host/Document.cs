@@ -229,6 +229,7 @@ namespace SolidWorksHost
 						{
 							Body b = new Body { Doc = doc, Id = t[1], Name = t[1], BodyType = t[2] == "sheet" ? (int)swBodyType_e.swSheetBody : (int)swBodyType_e.swSolidBody, Material = opt.ContainsKey("material") ? opt["material"] : doc.MaterialIdName };
 							b.TypeCode = b.BodyType == (int)swBodyType_e.swSheetBody ? (int)swSelectType_e.swSelSURFACEBODIES : (int)swSelectType_e.swSelSOLIDBODIES;
+							b.Visible = !t.Contains("hidden");
 							Feature owner = opt.ContainsKey("feature") ? doc.AllFeatures().First(x => x.Name == opt["feature"]) : null;
 							for (int i = 1; i <= int.Parse(opt.ContainsKey("vertices") ? opt["vertices"] : "0"); i++)
 								b.Vertices.Add(new Vertex { Doc = doc, Body = b, Id = b.Id + ".V" + i, TypeCode = (int)swSelectType_e.swSelVERTICES });
@@ -302,7 +303,7 @@ namespace SolidWorksHost
 			{
 				Feature owner = b.Features.FirstOrDefault();
 				o.Add("body " + Q(b.Name) + " " + (b.BodyType == (int)swBodyType_e.swSheetBody ? "sheet" : "solid") + " faces=" + b.Faces.Count + " edges=" + b.Edges.Count + " vertices=" + b.Vertices.Count
-					+ (owner != null ? " feature=" + Q(owner.Name) : "") + (b.Material != "" ? " " + Q("material=" + b.Material) : ""));
+					+ (owner != null ? " feature=" + Q(owner.Name) : "") + (b.Material != "" ? " " + Q("material=" + b.Material) : "") + (b.Visible ? "" : " hidden"));
 			}
 			foreach (Component c in Components)
 				o.Add("component " + Q(c.Name2) + " " + Q(c.Model == null ? "" : System.IO.Path.GetFileName(c.Model.Path)) + " transform=" + string.Join(",", c.Transform2.ArrayData.Select(F)) + (c.IsHidden(false) ? " hidden" : ""));
@@ -319,8 +320,13 @@ namespace SolidWorksHost
 		{
 			List<string> o = new List<string> { "solidworks-standin export " + System.IO.Path.GetExtension(path).TrimStart('.') + " of " + Title };
 			IEnumerable<Tuple<string, Body>> bodies = Bodies.Select(b => Tuple.Create("", b)).Concat(Components.Where(c => c.Model != null).SelectMany(c => c.Model.Bodies.Select(b => Tuple.Create(c.Name2 + "/", b))));
-			foreach (Tuple<string, Body> b in bodies)
+			// As a geometry export, it holds the shown bodies only, and their entities' names.
+			foreach (Tuple<string, Body> b in bodies.Where(x => x.Item2.Visible))
+			{
 				o.Add("body " + b.Item1 + b.Item2.Name + " faces=" + b.Item2.Faces.Count + " edges=" + b.Item2.Edges.Count + " vertices=" + b.Item2.Vertices.Count);
+				foreach (Entity e in b.Item2.Faces.Cast<Entity>().Concat(b.Item2.Edges).Concat(b.Item2.Vertices).Where(x => x.ModelName != ""))
+					o.Add("  name " + b.Item1 + e.Id + " " + Q(e.ModelName));
+			}
 			File.WriteAllLines(path, o);
 		}
 

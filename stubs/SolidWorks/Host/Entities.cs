@@ -63,7 +63,6 @@ namespace SolidWorksHost
 		public string Material = "";
 		public bool Visible { get; set; } = true;
 		public void HideBody(bool Hide) => Visible = !Hide;
-		public int Stamp = 1;
 		public List<Face> Faces = new List<Face>();
 		public List<Edge> Edges = new List<Edge>();
 		public List<Vertex> Vertices = new List<Vertex>();
@@ -79,7 +78,8 @@ namespace SolidWorksHost
 		public object GetFeatures() => Features.ToArray<object>();
 		public Face2 GetFirstFace() => Faces.FirstOrDefault();
 		public string GetMaterialIdName2() => Material;
-		public int GetUpdateStamp() => Stamp;
+		// The body changes when its definition does: the stamp follows its type and entity counts.
+		public int GetUpdateStamp() => 1 + BodyType + 10 * Vertices.Count + 10000 * Edges.Count + 10000000 * Faces.Count;
 	}
 
 	public class BodyFolderObject : BodyFolder

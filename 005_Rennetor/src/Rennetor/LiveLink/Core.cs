@@ -54,6 +54,50 @@ namespace Rennetor.LiveLink.Core
         {
             MaterialProps.Add(new MaterialProp { Name = name, Ids = ids, Values = values, Units = units, Keys = keys });
         }
+
+        /// <summary>
+        /// Writes the selections and material properties as the text of the geometry export: per
+        /// selection "SelectionId:", "SelectionName:", "InstanceIDSel:" (in an assembly), then
+        /// "BodySel: &lt;body&gt;" for a whole body, or "BodyId: &lt;body&gt;" with "FaceSel:",
+        /// "EdgeSel:" or "VertexSel:" and the labels, then "SelectionLevel:"; per material
+        /// "MaterialName:" and one "MaterialProperty: id value unit" line per property.
+        /// Selections that were not found (no body) are left out unless withNotFound is set.
+        /// </summary>
+        public void WriteText(System.Text.StringBuilder text, string instanceName, bool withNotFound)
+        {
+            foreach (Selection selection in Selections)
+            {
+                if (selection.Condition == null && !withNotFound)
+                {
+                    continue;
+                }
+                text.AppendLine("SelectionId: " + selection.Id);
+                text.AppendLine("SelectionName: " + selection.Name);
+                if (instanceName != null)
+                {
+                    text.AppendLine("InstanceIDSel: " + instanceName);
+                }
+                if (selection.Condition != null && selection.Labels.Count == 0)
+                {
+                    text.AppendLine("BodySel: " + selection.Condition);
+                }
+                else if (selection.Condition != null)
+                {
+                    text.AppendLine("BodyId: " + selection.Condition);
+                    string kind = selection.Level == 0 ? "VertexSel: " : selection.Level == 1 ? "EdgeSel: " : "FaceSel: ";
+                    text.AppendLine(kind + string.Join(" ", selection.Labels));
+                }
+                text.AppendLine("SelectionLevel: " + selection.Level);
+            }
+            foreach (MaterialProp material in MaterialProps)
+            {
+                text.AppendLine("MaterialName: " + material.Name);
+                for (int i = 0; material.Ids != null && i < material.Ids.Count; i++)
+                {
+                    text.AppendLine("MaterialProperty: " + material.Ids[i] + " " + material.Values[i] + " " + material.Units[i]);
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -17,7 +17,7 @@ namespace Rennetor.ComAddIn.ZalviTia
     /// simulation program sets parameters in, asks units of and exports geometry from the active
     /// SolidWorks document through it. Started by SwAddin.ConnectToSW.
     /// </summary>
-    public class BidirectionalHandler : BidirectionalBase
+    public partial class BidirectionalHandler : BidirectionalBase
     {
         public delegate void SynchronizationProgressUpdateHandler(double progress);
 
@@ -116,21 +116,6 @@ namespace Rennetor.ComAddIn.ZalviTia
                 _lastError = "Getting_geometry_unit_failed";
             }
             return unit;
-        }
-
-        // The geometry export (exportModel2/3) and the document operations (open, save, close,
-        // quit) are not part of this add-in version; each reports that through getLastError.
-
-        public override List<string> exportModel2(string assocFileName)
-        {
-            _lastError = "Geometry_export_is_not_available";
-            return new List<string>();
-        }
-
-        public override List<string> exportModel3(string cadIdsFile, int needAllBodies)
-        {
-            _lastError = "Geometry_export_is_not_available";
-            return new List<string>();
         }
 
         public override int openModel(string model)

@@ -335,6 +335,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                 _ParameterAndSelectionsUI.AddParametersAndSelectionsDelegatesToCallbackHandler(_callbackHandler);
                 _ParameterAndSelectionsUI.CallbackHandler = _callbackHandler;
                 BidirectionalService.ParameterHandler = _ParameterAndSelectionsUI.SwParameterHandler;
+                BidirectionalService.SelectionTransferHandler = _swSelectionTransferHandler;
                 BidirectionalService.StartBidirectionalService(ServiceAddress, "llsw", false);
 
                 _rennetorDesktopHandler = new RennetorDesktopHandler
