@@ -1,0 +1,120 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ZalviTia.Tests
+{
+    /// <summary>
+    /// The geometry export the simulation program asks for (service exportModel2/3), run from the host.
+    /// </summary>
+    public class ExportTests
+    {
+        static string[] Files(string answer)
+        {
+            string result = answer.Substring(answer.IndexOf("result: ") + 8).Split('\n')[0].Trim();
+            return result == "" ? new string[0] : result.Split(new[] { "; " }, System.StringSplitOptions.None);
+        }
+
+        [Fact]
+        public void ExportModel2OnAPartLabelsTheEntitiesAndKeepsTheLabelsOfUnchangedOnesNextTime()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string part = sw.File("p.sldprt", "solidworks-standin part", "units mm", "feature Boss-Extrude1 Extrusion",
+                    "body Body1 solid faces=6 edges=12 vertices=8 feature=Boss-Extrude1");
+                string output = sw.Run("open " + part, "service exportModel2 " + sw.Dir + "assoc.bin");
+                string[] files = Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "assoc.bin"));
+                Assert.Equal(new[] { sw.Dir + "rennetor_cad_livelink_0.x_t", sw.Dir + "rennetor_cad_livelink_0.txt" }, files);
+                string geometry = File.ReadAllText(files[0]);
+                Assert.Contains("body Body1 faces=6 edges=12 vertices=8", geometry);
+                Assert.Contains("name Body1.F1 \"RENNETOR 1 -1\"", geometry);
+                Assert.Contains("name Body1.E1 \"RENNETOR 7 -1\"", geometry);
+                Assert.Contains("name Body1.V8 \"RENNETOR 26 -1\"", geometry);
+                Assert.Equal(new[] { "Version: 1", "LengthUnit: mm", "Transform: 1,0,0,0,1,0,0,0,1,0,0,0,1,0,0,0", "InstanceID: p.sldprt", "BodyId: BodyMinVertex$19" },
+                    File.ReadAllLines(files[1]));
+
+                // The part gets a seventh face and a second body: the labels stored in the assoc file stay
+                // (a matched entity carries its label twice), the new entities get new ones.
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "feature Boss-Extrude1 Extrusion",
+                    "body Body1 solid faces=7 edges=12 vertices=8 feature=Boss-Extrude1", "body Body2 solid faces=1 edges=0 vertices=0");
+                int before = output.Length;
+                output = sw.Run("open " + part, "service exportModel2 " + sw.Dir + "assoc.bin").Substring(before);
+                files = Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "assoc.bin"));
+                geometry = File.ReadAllText(files[0]);
+                Assert.Contains("name Body1.F1 \"RENNETOR 1 1\"", geometry);
+                Assert.Contains("name Body1.E1 \"RENNETOR 7 7\"", geometry);
+                Assert.Contains("name Body1.V8 \"RENNETOR 26 26\"", geometry);
+                Assert.Contains("name Body1.F7 \"RENNETOR 27 -1\"", geometry);
+                Assert.Contains("name Body2.F1 \"RENNETOR 28 -1\"", geometry);
+            }
+        }
+
+        [Fact]
+        public void NamedAndMaterialSelectionsAreWrittenWithTheirLabelsAndASelectionOnNoShownBodyAsNotFound()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.File("matdb.sldmat", "<?xml version=\"1.0\"?>",
+                    "<mstns:materials xmlns:mstns=\"http://www.solidworks.com/sldmaterials\"><classification name=\"Steel\">",
+                    "<material name=\"AISI 1020\" matid=\"1\"><physicalproperties>",
+                    "<EX displayname=\"Elastic modulus\" value=\"2e+011\"/><NUXY displayname=\"Poisson's ratio\" value=\"0.29\"/><DENS displayname=\"Mass density\" value=\"7900\"/>",
+                    "</physicalproperties></material></classification></mstns:materials>");
+                string part = sw.File("q.sldprt", "solidworks-standin part", "units mm", "material \"matdb|AISI 1020\"", "feature Boss-Extrude1 Extrusion",
+                    "body Body1 solid faces=6 edges=12 vertices=8 feature=Boss-Extrude1", "body Body2 solid faces=2 edges=1 vertices=2 hidden");
+                // Two selections made on the Selections page, one on faces of a shown body, one on a hidden body;
+                // material selections on. (The names are the page's business; the test reads the records.)
+                string output = sw.Run("open " + part, "click ShowSelectionsPMPageCallback", "page check 12 on", "page focus 6",
+                    "select Body1.F1 Body1.F2", "page button 16", "page focus 6", "select Body2.F1", "page ok",
+                    "service exportModel2 " + sw.Dir + "assoc.bin");
+                string[] files = Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "assoc.bin"));
+                string text = File.ReadAllText(files[1]);
+                const string record = @"SelectionId: q\.sldprt\.[^\n]+\nSelectionName: [^\n]+\n";
+                Assert.Matches(record + @"BodyId: BodyMinVertex\$19\nFaceSel: 1 2\nSelectionLevel: 2\n", text);
+                Assert.Matches(record + @"SelectionLevel: 2\n", text);
+                Assert.Contains("SelectionId: matdb|AISI 1020\nSelectionName: AISI 1020\nBodySel: BodyMinVertex$19\nSelectionLevel: -1\n"
+                    + "MaterialName: AISI 1020\nMaterialProperty: E 2e11 Pa\nMaterialProperty: nu 0.29 1\nMaterialProperty: rho 7900 kg/m^3\n", text);
+                Assert.DoesNotContain("Body2", File.ReadAllText(files[0]));
+            }
+        }
+
+        [Fact]
+        public void ExportOfAnAssemblyWritesEachComponentWithItsTransformAndInstanceIdAndNeedAllBodies0OnlyTheChanged()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "body Body1 solid faces=6 edges=12 vertices=8");
+                sw.File("q.sldprt", "solidworks-standin part", "units mm", "body Body1 solid faces=1 edges=0 vertices=0");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm",
+                    "component P-1 p.sldprt transform=1,0,0,0,1,0,0,0,1,0.1,0,0,1,0,0,0",
+                    "component Q-1 q.sldprt transform=0,1,0,-1,0,0,0,0,1,0,0.2,0,1,0,0,0");
+                string ids = sw.Dir + "ids.bin";
+                string output = sw.Run("open " + assembly, "service exportModel3 " + ids + " 1", "service exportModel3 " + ids + " 0");
+                string[] all = Files(SwHost.Answer(output, "service exportModel3 " + ids + " 1"));
+                Assert.Equal(4, all.Length);
+                Assert.Equal(new[] { "Version: 1", "LengthUnit: mm", "Transform: 1,0,0,0,1,0,0,0,1,0.1,0,0,1,0,0,0", "InstanceID: P-1", "BodyId: BodyMinVertex$19" },
+                    File.ReadAllLines(all[1]));
+                Assert.Equal(new[] { "Version: 1", "LengthUnit: mm", "Transform: 0,1,0,-1,0,0,0,0,1,0,0.2,0,1,0,0,0", "InstanceID: Q-1", "BodyId: BodyMinFace$27" },
+                    File.ReadAllLines(all[3]));
+                Assert.Contains("name Body1.F1 \"RENNETOR 27 -1\"", File.ReadAllText(all[2]));
+
+                // Nothing changed: no geometry, each component's body listed as unchanged.
+                string[] changed = Files(SwHost.Answer(output, "service exportModel3 " + ids + " 0"));
+                Assert.Equal(2, changed.Length);
+                Assert.True(changed.All(f => f.EndsWith(".txt")));
+                Assert.Contains("UnchangedBodyId: BodyMinVertex$19", File.ReadAllLines(changed[0]));
+                Assert.Contains("UnchangedBodyId: BodyMinFace$27", File.ReadAllLines(changed[1]));
+            }
+        }
+
+        [Fact]
+        public void WithNoDocumentOpenTheExportIsEmptyAndGetLastErrorSaysWhy()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("service exportModel2 " + sw.Dir + "assoc.bin", "service getLastError");
+                Assert.Empty(Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "assoc.bin")));
+                Assert.StartsWith("result: No_valid_current_file_is_open_in_SOLIDWORKS\n", SwHost.Answer(output, "service getLastError"));
+            }
+        }
+    }
+}
