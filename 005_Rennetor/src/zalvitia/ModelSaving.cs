@@ -281,7 +281,7 @@ namespace zalvitia
                     }
                     else
                     {
-                        return SaveModelResult.Cancel;
+                        return result = SaveModelResult.Cancel;
                     }
                 }
                 bool modelIsRennetorOnly = false;
@@ -302,7 +302,7 @@ namespace zalvitia
                     var resultFromPromptDlg = (String)CsCallbackCommands.PromptForStorage.Invoke(mphFileNameToSave);
                     if (resultFromPromptDlg.ToLower().CompareTo("cancel") == 0)
                     {
-                        return SaveModelResult.Cancel;
+                        return result = SaveModelResult.Cancel;
                     }
                 }
 

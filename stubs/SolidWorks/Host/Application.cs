@@ -207,6 +207,18 @@ namespace SolidWorksHost
 			SetActive(Documents.LastOrDefault());
 		}
 
+		/// <summary>Closes every document (with its destroy event), saved or not.</summary>
+		public bool CloseAllDocuments(bool IncludeUnsaved)
+		{
+			foreach (Document d in Documents.ToList())
+				if (IncludeUnsaved || !d.Dirty) CloseDoc(d.Title);
+			return Documents.Count == 0 || !IncludeUnsaved;
+		}
+
+		/// <summary>Set by ExitApp: the program ends after the command that is running.</summary>
+		public bool Exiting;
+		public void ExitApp() { Exiting = true; Log.WriteLine("SolidWorks exits"); }
+
 		public ModelDoc2 ActivateDoc(string Name)
 		{
 			Document doc = Documents.FirstOrDefault(d => d.Title == Name || string.Equals(d.Path, Name, StringComparison.OrdinalIgnoreCase));

@@ -36,6 +36,7 @@ namespace SolidWorksHost
   service <operation> <args...>   a simulation program's service call: setEquations n1=v1 ..., exportModel2 <file>,
                             exportModel3 <file> <all>, getGeomUnit <type>, getLastError, openModel <file>, saveModel <file>, close, quit
   desktop <command-id> <args...>  a command of the simulation program's desktop (JavaBridge.CallDotNet)
+  answer <button> [text=<t>] [row=<n>]  the answer to the next modal dialog (unanswered dialogs are cancelled)
   quit                      disconnect the add-in and end";
 
 		static Application _app;
@@ -48,6 +49,9 @@ namespace SolidWorksHost
 			_addinPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(exeDir, "..", "Rennetor.ComAddIn.ZalviTia", "Rennetor.ComAddIn.ZalviTia.dll"));
 			_app = new Application();
 			ActiveXFactory.SearchFolders.Add(Path.GetDirectoryName(_addinPath));
+			Timer dialogs = new Timer { Interval = 50 };
+			dialogs.Tick += (s, e) => { try { AnswerDialog(); } catch (Exception x) { Console.WriteLine("error answering the dialog: " + x.Message); } };
+			dialogs.Start();
 			int rc = _app.LoadAddIn(_addinPath);
 			Console.WriteLine(rc == 0 ? "connected" : "ConnectToSW returned false");
 			string line;
@@ -60,6 +64,7 @@ namespace SolidWorksHost
 				try { Run(line); }
 				catch (Exception e) { Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e)); }
 				System.Windows.Forms.Application.DoEvents();
+				if (_app.Exiting) break;
 			}
 			_app.UnloadAddIn(_addinPath);
 			Console.WriteLine("disconnected");
@@ -90,6 +95,7 @@ namespace SolidWorksHost
 			switch (a[0])
 			{
 				case "help": Console.WriteLine(Help); break;
+				case "answer": _answers.Enqueue(a.Skip(1).ToList()); break;
 				case "open":
 					{
 						Application.MenuEntry e = _app.FileEntry("file-open", a[1]);
@@ -151,6 +157,40 @@ namespace SolidWorksHost
 				default: Console.WriteLine("unknown command; type help"); break;
 			}
 		}
+
+		static readonly Queue<List<string>> _answers = new Queue<List<string>>();
+
+		/// <summary>The user answering a modal dialog (a message box or a form) that the add-in shows: the dialog
+		/// and its texts are printed, then the next queued "answer" is given (its button clicked, after text= goes
+		/// into its first text or combo box and row= selects a row of its list); with none queued the dialog is cancelled.</summary>
+		static void AnswerDialog()
+		{
+			Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+			if (form == null) return;
+			List<Control> controls = All(form).ToList();
+			string message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string;
+			Console.WriteLine("dialog " + form.GetType().Name + " \"" + form.Text + "\"" + (message != null ? ": " + message : "")
+				+ string.Concat(controls.OfType<Label>().Select(l => " [" + l.Text + "]"))
+				+ string.Concat(controls.OfType<CheckBox>().Select(c => " [" + (c.Checked ? "x" : " ") + "] " + c.Text))
+				+ string.Concat(controls.OfType<ListView>().SelectMany(v => v.Items.Cast<ListViewItem>()).Select(i => " row \"" + string.Join(";", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text)) + "\"")));
+			List<string> answer = _answers.Count > 0 ? _answers.Dequeue() : new List<string> { "Cancel" };
+			foreach (string part in answer.Skip(1))
+			{
+				Control box = controls.FirstOrDefault(c => c is TextBox || c is ComboBox);
+				if (part.StartsWith("text=") && box != null) box.Text = part.Substring(5);
+				if (part.StartsWith("row="))
+				{
+					ListView list = controls.OfType<ListView>().First();
+					foreach (ListViewItem i in list.Items) i.Selected = i.Index == int.Parse(part.Substring(4));
+				}
+			}
+			Button button = controls.OfType<Button>().FirstOrDefault(b => string.Equals(b.Text.Trim(), answer[0], StringComparison.OrdinalIgnoreCase));
+			Console.WriteLine("answered " + answer[0]);
+			if (button != null) button.PerformClick();
+			else form.DialogResult = (DialogResult)Enum.Parse(typeof(DialogResult), answer[0], true);
+		}
+
+		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
 
 		/// <summary>Selects in the document; with a page open whose selection box has the focus, the page's
 		/// handler is asked first (OnSubmitSelection) and the box gets the item.</summary>

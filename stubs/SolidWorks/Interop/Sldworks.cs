@@ -34,6 +34,10 @@ namespace SolidWorks.Interop.sldworks
 		ModelDoc2 ActivateDoc(string Name);
 		ModelDoc2 ActivateDoc3(string Name, bool UseUserPreferences, int Option, ref int Errors);
 		void CloseDoc(string Name);
+		bool CloseAllDocuments(bool IncludeUnsaved);
+		ModelDoc2 OpenDoc6(string FileName, int Type, int Options, string Configuration, ref int Errors, ref int Warnings);
+		ModelDoc2 NewDocument(string TemplateName, int PaperSize, double Width, double Height);
+		void ExitApp();
 		object[] GetDocuments();
 		int AddMenu(int DocType, string Menu, int Position);
 		int AddMenuItem4(int DocType, int Cookie, string MenuItem, int Position, string MenuCallback, string MenuEnableMethod, string HintString, string BitmapFileName);

@@ -30,6 +30,7 @@ namespace SolidWorks.Interop.swconst
 	public enum swPropertyManagerPageStatus_e { swPropertyManagerPage_Okay = 0, swPropertyManagerPage_CreationFailure = 1 }
 	public enum swRebuildOnActivation_e { swUserDecision = 0, swDontRebuildActiveDoc = 1, swRebuildActiveDoc = 2 }
 	public enum swSaveAsOptions_e { swSaveAsOptions_Silent = 1 }
+	public enum swOpenDocOptions_e { swOpenDocOptions_Silent = 1 }
 	public enum swSelectType_e
 	{
 		swSelEVERYTHING = -3, swSelNOTHING = 0, swSelEDGES = 1, swSelFACES = 2, swSelVERTICES = 3, swSelSKETCHSEGS = 9,

@@ -117,28 +117,5 @@ namespace Rennetor.ComAddIn.ZalviTia
             }
             return unit;
         }
-
-        public override int openModel(string model)
-        {
-            _lastError = "Open_model_failed";
-            return 0;
-        }
-
-        public override int saveModel(string filename)
-        {
-            _lastError = "Save_model_failed";
-            return 0;
-        }
-
-        public override int close()
-        {
-            _lastError = "Close_failed";
-            return 0;
-        }
-
-        public override void quit()
-        {
-            _lastError = "Quit_failed";
-        }
     }
 }

@@ -17,7 +17,7 @@ using Rennetor.ComAddIn.ZalviTia.Common;
 
 namespace Rennetor.ComAddIn.ZalviTia
 {
-    internal class StorageHandler: Base
+    internal partial class StorageHandler: Base
     {
         /// <summary>
         /// Storage and stream names used to read and write the links stored in the part file;
