@@ -237,6 +237,18 @@ namespace SolidWorksHost
 			SetActive(Documents.LastOrDefault());
 		}
 
+		/// <summary>Closes every document (with its destroy event), saved or not.</summary>
+		public bool CloseAllDocuments(bool IncludeUnsaved)
+		{
+			foreach (Document d in Documents.ToList())
+				if (IncludeUnsaved || !d.Dirty) CloseDoc(d.Title);
+			return Documents.Count == 0 || !IncludeUnsaved;
+		}
+
+		/// <summary>Set by ExitApp: the program ends after the command that is running.</summary>
+		public bool Exiting;
+		public void ExitApp() { Exiting = true; Log.WriteLine("SolidWorks exits"); }
+
 		public ModelDoc2 ActivateDoc(string Name)
 		{
 			Document doc = Documents.FirstOrDefault(d => d.Title == Name || string.Equals(d.Path, Name, StringComparison.OrdinalIgnoreCase));
@@ -351,7 +363,8 @@ namespace SolidWorksHost
 		public int FrameState { get; set; }
 
 		public bool GetUserProgressBar(out UserProgressBar ProgressBar) { ProgressBar = new ProgressBarObject { Log = Log }; return true; }
-		public object GetMaterialDatabases() => new string[0];
+		/// <summary>The material databases: the .sldmat files in the folders of the open documents.</summary>
+		public object GetMaterialDatabases() => Documents.Where(d => d.Path != "").Select(d => Path.GetDirectoryName(d.Path)).Distinct().Where(Directory.Exists).SelectMany(f => Directory.GetFiles(f, "*.sldmat")).ToArray();
 		public int GetProcessID() => System.Diagnostics.Process.GetCurrentProcess().Id;
 		public bool GetSelectionFilter(int SelType) => SelectionFilters.TryGetValue(SelType, out bool on) && on;
 		public void SetSelectionFilter(int SelType, bool State) => SelectionFilters[SelType] = State;

@@ -27,7 +27,7 @@ namespace Rennetor.ComAddIn.ZalviTia
     /// </summary>
     [Guid("b98317ac-5b46-4e3b-a370-5ea1f0c014d3")]
     [ComVisible(true)]
-    public class SwAddin : ISwAddin
+    public partial class SwAddin : ISwAddin
     {
         /// <summary>
         /// Add-in title; VersionHandler derives the one-window version name from it.
@@ -343,6 +343,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                 _ParameterAndSelectionsUI.AddParametersAndSelectionsDelegatesToCallbackHandler(_callbackHandler);
                 _ParameterAndSelectionsUI.CallbackHandler = _callbackHandler;
                 BidirectionalService.ParameterHandler = _ParameterAndSelectionsUI.SwParameterHandler;
+                BidirectionalService.SelectionTransferHandler = _swSelectionTransferHandler;
                 BidirectionalService.StartBidirectionalService(ServiceAddress, "llsw", false);
 
                 _rennetorDesktopHandler = new RennetorDesktopHandler
@@ -352,6 +353,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     GeometryHandler = new GeomHandler()
                 };
 
+                AttachModelFileHandling();
                 AttachStartupEvents();
                 SetupMenusForActiveDoc();
                 return true;
