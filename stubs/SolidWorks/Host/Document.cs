@@ -31,6 +31,8 @@ namespace SolidWorksHost
 		public ModelViewManagerObject Views;
 		public ModelViewObject View = new ModelViewObject();
 		public Component RootComponent;
+		/// <summary>The Equations folder of the FeatureManager tree (selectable as "Equations").</summary>
+		public Entity EquationFolder;
 		readonly Dictionary<string, Delegate> _events = new Dictionary<string, Delegate>();
 
 		public Document()
@@ -38,6 +40,7 @@ namespace SolidWorksHost
 			SelectionMgr = new SelectionManager { Doc = this };
 			Ext = new DocExtension { Doc = this };
 			Views = new ModelViewManagerObject { Doc = this };
+			EquationFolder = new Entity { Doc = this, Id = "Equations", TypeCode = (int)swSelectType_e.swSelEQNFOLDER };
 			RootComponent = new Component { Doc = this, Root = true, Model = this, Id = "", TypeCode = (int)swSelectType_e.swSelCOMPONENTS };
 		}
 
@@ -81,7 +84,9 @@ namespace SolidWorksHost
 		public object Parameter(string stringIn) => AllDimensions().FirstOrDefault(d => d.FullName == stringIn);
 		public EquationMgr GetEquationMgr() => new EquationManager { Doc = this };
 		public string GetEntityName(object Entity) => (Entity as Entity)?.ModelName ?? "";
-		public int GetUserPreferenceIntegerValue(int UserPreferenceValue) => UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitsLinear ? LengthUnit : UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitSystem ? (int)swUnitSystem_e.swUnitSystem_MMGS : 0;
+		public int GetUserPreferenceIntegerValue(int UserPreferenceValue) => UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitsLinear ? LengthUnit : UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitSystem ? (int)UnitSystem : 0;
+		/// <summary>The unit system that goes with the document's length unit (feet: a custom one).</summary>
+		public swUnitSystem_e UnitSystem => Units == "m" ? swUnitSystem_e.swUnitSystem_MKS : Units == "cm" ? swUnitSystem_e.swUnitSystem_CGS : Units == "in" ? swUnitSystem_e.swUnitSystem_IPS : Units == "ft" ? swUnitSystem_e.swUnitSystem_Custom : swUnitSystem_e.swUnitSystem_MMGS;
 		public bool SetUserPreferenceIntegerValue(int UserPreferenceValue, int Value) { if (UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitsLinear) LengthUnit = Value; return true; }
 		public void ClearSelection2(bool All) => SelectionMgr.Clear();
 		public void SetSaveFlag() => Dirty = true;
@@ -117,7 +122,8 @@ namespace SolidWorksHost
 				?? (object)AllFeatures().FirstOrDefault(f => f.Id == id)
 				?? (object)AllDimensions().FirstOrDefault(d => d.FullName == id)?.Display
 				?? (object)AllFeatures().Where(f => f.Sketch != null).SelectMany(f => f.Sketch.Segments).FirstOrDefault(s => s.Id == id)
-				?? Components.FirstOrDefault(c => c.Name2 == id);
+				?? Components.FirstOrDefault(c => c.Name2 == id)
+				?? (id == "Equations" ? EquationFolder : null);
 		}
 
 		/// <summary>Sets the dimensions that equations of the form "name@feature" = value unit drive.</summary>
@@ -165,7 +171,7 @@ namespace SolidWorksHost
 		{
 			Feature f = new Feature { Doc = this, Id = name, Name = name, TypeName = type, Parent = parent, TypeCode = type == "BodyFolder" ? (int)swSelectType_e.swSelBODYFOLDER : (int)swSelectType_e.swSelBODYFEATURES };
 			(parent == null ? Features : parent.SubFeatures).Add(f);
-			if (type == "ProfileFeature" || type == "3DProfileFeature") f.Sketch = new SketchObject { Feature = f };
+			if (type == "ProfileFeature" || type == "3DProfileFeature") f.Sketch = new SketchObject { Feature = f, Doc = this, Id = name, TypeName = type, TypeCode = f.TypeCode, Parent = parent };
 			return f;
 		}
 
@@ -331,6 +337,8 @@ namespace SolidWorksHost
 			foreach (Dimension d in AllDimensions())
 				yield return "  dimension " + d.FullName + " = " + F(Math.Round(d.GetUserValueIn(this), 10)) + (d.Kind == 0 ? " " + Units : d.Kind == 1 ? " deg" : "");
 			foreach (string e in Equations) yield return "  equation " + e;
+			foreach (SketchSegmentObject s in AllFeatures().Where(f => f.Sketch != null).SelectMany(f => f.Sketch.Segments).Where(x => x.Handles.Count > 0))
+				yield return "  spline " + s.Id + " points=" + string.Join(";", s.Handles.Select(h => F(h.X) + "," + F(h.Y) + "," + F(h.Z)));
 			foreach (Component c in Components) yield return "  component " + c.Name2 + " " + (c.Model == null ? "" : c.Model.Title) + (c.IsHidden(false) ? " hidden" : "");
 			foreach (Entity e in Bodies.SelectMany(b => b.Faces.Cast<Entity>().Concat(b.Edges).Concat(b.Vertices)).Where(x => x.ModelName != ""))
 				yield return "  name " + e.Id + " " + e.ModelName;

@@ -167,9 +167,11 @@ namespace SolidWorksHost
 		public SolidWorks.Interop.sldworks.Dimension GetDimension2(int Index) => Dim;
 	}
 
-	public class SketchObject : Sketch
+	/// <summary>A sketch: the specific feature of a sketch feature, which (as in SolidWorks) is a feature too.</summary>
+	public class SketchObject : Feature, Sketch, SolidWorks.Interop.sldworks.Feature
 	{
 		public Feature Feature;
+		public new string Name { get => Feature.Name; set => Feature.Name = value; }
 		public List<SketchSegmentObject> Segments = new List<SketchSegmentObject>();
 		public List<SketchPointObject> Points = new List<SketchPointObject>();
 		public int GetSplineCount(ref int PointCount)
@@ -179,7 +181,7 @@ namespace SolidWorksHost
 		}
 		public object[] GetSketchSegments() => Segments.ToArray<object>();
 		public bool Is3D() => false;
-		public int GetConstrainedStatus() => (int)swConstrainedStatus_e.swFullyConstrained;
+		public int GetConstrainedStatus() => Segments.Any(x => x.Kind == (int)swSketchSegments_e.swSketchSPLINE) ? (int)swConstrainedStatus_e.swUnderConstrained : (int)swConstrainedStatus_e.swFullyConstrained;
 		public object GetSketchPoints2() => Points.ToArray<object>();
 	}
 

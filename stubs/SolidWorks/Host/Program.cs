@@ -27,6 +27,7 @@ namespace SolidWorksHost
   menus                     list the add-in's menus, toolbar items and File-dialog entries
   page                      show the open property manager page
   page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index> | page focus <id>
+  page control <id> [select <row>... | double-click <row> | menu <item> | key <key>]   the list in a page's ActiveX control
   page ok | page cancel     close the page
   state                     the active document's dimensions, equations, entity names, attributes, storage
   tabs                      model-view tabs, FeatureManager tabs, task panes
@@ -85,6 +86,7 @@ namespace SolidWorksHost
 
 		static void Run(string line)
 		{
+			if (line.Contains(" #")) line = line.Substring(0, line.IndexOf(" #")).Trim();	// " #" starts a comment
 			List<string> a = Split(line);
 			int errors = 0, warnings = 0;
 			switch (a[0])
@@ -199,9 +201,56 @@ namespace SolidWorksHost
 						break;
 					}
 				case "focus": page.Focus = id; page.Handler.OnSelectionboxFocusChanged(id); break;
+				case "control": Grid(page.Control(id), a.Skip(3).ToList()); break;
 				case "ok": page.Close(true); Console.WriteLine("page closed (OK)"); break;
 				case "cancel": page.Close(false); Console.WriteLine("page closed (Cancel)"); break;
 				default: Console.WriteLine("unknown page command"); break;
+			}
+		}
+
+		/// <summary>Works the list (DataGridView) that the add-in placed in a page's ActiveX control, as a user
+		/// would: no verb lists its rows; "select i..." selects rows, "double-click i" double-clicks a row,
+		/// "menu <text>" opens the control's context menu and clicks that item, "key <Keys name>" presses a key.</summary>
+		static void Grid(PmControl c, List<string> a)
+		{
+			Control host = c.ActiveX as Control ?? throw new InvalidOperationException("The control " + c.Id + " holds no ActiveX control.");
+			List<Control> all = new List<Control>();
+			Action<Control> walk = null;
+			walk = x => { all.Add(x); foreach (Control y in x.Controls) walk(y); };
+			walk(host);
+			DataGridView grid = all.OfType<DataGridView>().FirstOrDefault() ?? throw new InvalidOperationException("The control " + c.Id + " holds no list.");
+			BindingFlags f = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+			string verb = a.Count > 0 ? a[0] : "";
+			switch (verb)
+			{
+				case "":
+					foreach (DataGridViewRow r in grid.Rows)
+					{
+						bool grey = r.DefaultCellStyle.ForeColor == System.Drawing.Color.DarkGray || r.Cells[0].Style.ForeColor == System.Drawing.Color.DarkGray;
+						Console.WriteLine("  " + r.Index + " " + string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(x => x.Value)) + (grey ? " (added)" : "") + (r.Selected ? " selected" : ""));
+					}
+					Console.WriteLine("  " + grid.Rows.Count + " row(s)");
+					break;
+				case "select":
+					grid.ClearSelection();
+					foreach (string i in a.Skip(1)) grid.Rows[int.Parse(i)].Selected = true;
+					break;
+				case "double-click":
+					typeof(DataGridView).GetMethod("OnCellContentDoubleClick", f).Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, int.Parse(a[1])) });
+					break;
+				case "menu":
+					{
+						Control owner = all.FirstOrDefault(x => x.ContextMenu != null) ?? throw new InvalidOperationException("The list has no context menu.");
+						typeof(ContextMenu).GetMethod("OnPopup", f).Invoke(owner.ContextMenu, new object[] { EventArgs.Empty });
+						MenuItem item = owner.ContextMenu.MenuItems.Cast<MenuItem>().FirstOrDefault(m => m.Text == string.Join(" ", a.Skip(1)))
+							?? throw new ArgumentException("The context menu has " + string.Join(", ", owner.ContextMenu.MenuItems.Cast<MenuItem>().Select(m => m.Text)));
+						item.PerformClick();
+						break;
+					}
+				case "key":
+					typeof(DataGridView).GetMethod("OnKeyDown", f).Invoke(grid, new object[] { new KeyEventArgs((Keys)Enum.Parse(typeof(Keys), a[1], true)) });
+					break;
+				default: Console.WriteLine("unknown control command"); break;
 			}
 		}
 

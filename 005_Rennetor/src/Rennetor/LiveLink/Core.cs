@@ -233,16 +233,18 @@ namespace Rennetor.LiveLink.Core
     /// </summary>
     public static class ErrorAndWarningMessages
     {
-        public const string DrivenParameters = "The following parameters are driven and cannot be set:";
-        public const string DuplicateParameters = "The following parameter names occur more than once:";
+        // Callers format the first name into {0} and append the others as ", name".
+        public const string DrivenParameters = "The following parameters are driven and cannot be set: {0}";
+        public const string DuplicateParameters = "The following parameter names occur more than once: {0}";
         public const string InternalError = "Internal error while setting the parameters.";
 
         /// <summary>
-        /// Format text with {0} for the parameter name; count is the number of names reported.
+        /// Format text with {0} for the first parameter name; the caller appends further names as
+        /// ", name", so the name list ends the text.
         /// </summary>
         public static string ParametersNotFound(int count)
         {
-            return count == 1 ? "The parameter {0} was not found." : "The parameters {0} were not found.";
+            return count == 1 ? "The following parameter was not found: {0}" : "The following parameters were not found: {0}";
         }
     }
 }

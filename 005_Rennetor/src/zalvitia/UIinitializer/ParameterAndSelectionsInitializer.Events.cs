@@ -37,15 +37,24 @@ namespace zalvitia.UIinitializer
       _StartupEventsAttached = false;
     }
 
+    /// <summary>
+    /// An opened document's stored transfer list, material status and selections are read back
+    /// (a new document has none; its material status is recorded as off).
+    /// </summary>
     private int OnStartupFileOpenPostNotify(string fileName)
     {
-      InitializeForActiveDoc();
+      if (InitializeForActiveDoc() && IsHighestLiveLinkVersion)
+      {
+        _swParameterHandler.LoadParameterListFromStorageStore();
+        _SwSelectionsPMPHandler.SelectionsLoadedFromStorage = true;
+      }
       return 0;
     }
 
     private int OnStartupFileNewNotify2(object newDoc, int docType, string templateName)
     {
-      InitializeForActiveDoc();
+      if (InitializeForActiveDoc() && IsHighestLiveLinkVersion)
+        _swParameterHandler.LoadParameterListFromStorageStore();
       return 0;
     }
 

@@ -80,6 +80,8 @@ namespace Rennetor.ComAddIn.ZalviTia
                 _lastError = lastError + Environment.NewLine + lastErrorDetails;
                 return 0;
             }
+            // The new values take effect in the model with a rebuild.
+            solidWorksDoc.ForceRebuild3(false);
             _lastError = lastWarning;
             return 1;
         }

@@ -1090,7 +1090,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
         {
             // The document's unit system setting is mapped to a factor by UnitResolver.
             UnitResolver u = new UnitResolver();
-            int units = solidWorksDoc.GetUserPreferenceIntegerValue((int)swUserPreferenceIntegerValue_e.swUnitSystem);
+            int units = solidWorksDoc.GetUserPreferenceIntegerValue((int)swUserPreferenceIntegerValue_e.swUnitsLinear);
             return u.GetScaleFactor(units);
         }
         #endregion

@@ -65,10 +65,10 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                 return;
             var partDoc = modelDoc as PartDoc;
             if (partDoc != null)
-                partDoc.SaveToStorageStoreNotify += SaveParametersToStorage;
+                partDoc.SaveToStorageStoreNotify += SaveToStorageStoreNotify;
             var assemblyDoc = modelDoc as AssemblyDoc;
             if (assemblyDoc != null)
-                assemblyDoc.SaveToStorageStoreNotify += SaveParametersToStorage;
+                assemblyDoc.SaveToStorageStoreNotify += SaveToStorageStoreNotify;
         }
 
         public void DetachSaveToStorageEvents(IModelDoc2 modelDoc)
@@ -77,10 +77,10 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                 return;
             var partDoc = modelDoc as PartDoc;
             if (partDoc != null)
-                partDoc.SaveToStorageStoreNotify -= SaveParametersToStorage;
+                partDoc.SaveToStorageStoreNotify -= SaveToStorageStoreNotify;
             var assemblyDoc = modelDoc as AssemblyDoc;
             if (assemblyDoc != null)
-                assemblyDoc.SaveToStorageStoreNotify -= SaveParametersToStorage;
+                assemblyDoc.SaveToStorageStoreNotify -= SaveToStorageStoreNotify;
         }
 
         /// <summary>

@@ -42,6 +42,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 var storage = (IStorage)modelDocExtension.IGet3rdPartyStorageStore(_solidWorksDocStorageName, false);
                 if (storage == null)
                 {
+                    // Nothing stored: no material selections for this document.
+                    _swSelectionTransferHandler.AddMaterialStatusToLoadedMaterialStatus(currentDoc, false);
+                    _swSelectionTransferHandler.AddMaterialStatusToCurrentMaterialStatus(currentDoc, false);
                     return false;
                 }
                 IStream stream;
