@@ -502,16 +502,32 @@ namespace SolidWorksHost
 		[System.Runtime.CompilerServices.IndexerName("SelectionColor")]
 		public int this[int PropId] { get => _colors.TryGetValue(PropId, out int c) ? c : 0; set => _colors[PropId] = value; }
 
+		/// <summary>The selection box of the open page: in SolidWorks it lists what is selected.</summary>
+		PmControl Box => Doc.App?.OpenPage?.Controls.FirstOrDefault(c => c.ControlType == (int)swPropertyManagerPageControlType_e.swControlType_Selectionbox);
+
 		public bool Select(object o, bool append, int mark, Component comp = null)
 		{
-			if (!append) Items.Clear();
+			if (!append) Clear();
+			PmControl box = Box;
+			if (box != null && !box.Selections.Contains(o)) { box.Selections.Add(o); box.Items.Add(o.ToString()); }
 			if (!Items.Any(i => i.Object == o)) Items.Add(new Selected { Object = o, Mark = mark, Comp = comp ?? (o as Entity)?.Owner });
 			Doc.Raise("NewSelectionNotify");
 			Doc.Raise("UserSelectionPostNotify");
 			return true;
 		}
-		public bool Remove(object o) => Items.RemoveAll(i => i.Object == o) > 0;
-		public void Clear() { Items.Clear(); Doc.Raise("ClearSelectionsNotify"); }
+		public bool Remove(object o)
+		{
+			PmControl box = Box;
+			if (box != null && box.Selections.Contains(o)) { box.Items.RemoveAt(box.Selections.IndexOf(o)); box.Selections.Remove(o); box.Selected.Clear(); }
+			return Items.RemoveAll(i => i.Object == o) > 0;
+		}
+		public void Clear()
+		{
+			Items.Clear();
+			PmControl box = Box;
+			if (box != null) { box.Items.Clear(); box.Selections.Clear(); box.Selected.Clear(); }
+			Doc.Raise("ClearSelectionsNotify");
+		}
 		List<Selected> Marked(int mark) => Items.Where(i => mark == -1 || i.Mark == mark).ToList();
 
 		public int GetSelectedObjectCount() => Items.Count;

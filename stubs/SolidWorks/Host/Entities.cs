@@ -18,11 +18,13 @@ namespace SolidWorksHost
 
 		public new int GetType() => TypeCode;
 		public bool DeleteModelName() { ModelName = ""; return true; }
-		public bool Select4(bool Append, SelectData Data) => Doc.SelectionMgr.Select(this, Append, Data == null ? 0 : Data.Mark);
-		public bool Select2(bool Append, int Mark) => Doc.SelectionMgr.Select(this, Append, Mark);
+		/// <summary>An entity of a part that the active assembly holds is selected in the assembly, through its component.</summary>
+		Document Target => Doc.App?.ActiveDoc is Document a && a != Doc && a.Components.Any(c => c.Model == Doc) ? a : Doc;
+		public bool Select4(bool Append, SelectData Data) => Select2(Append, Data == null ? 0 : Data.Mark);
+		public bool Select2(bool Append, int Mark) { Document t = Target; return t.SelectionMgr.Select(this, Append, Mark, t == Doc ? null : t.Components.First(c => c.Model == Doc)); }
 		public bool Select2(bool Append, SelectData Data) => Select4(Append, Data);
 		public bool Select(bool Append, int Mark) => Select2(Append, Mark);
-		public bool DeSelect() => Doc.SelectionMgr.Remove(this);
+		public bool DeSelect() => Target.SelectionMgr.Remove(this);
 		public Component2 GetComponent() => Owner;
 		public Component2 IGetComponent2() => Owner;
 		public IAttribute IFindAttribute(AttributeDef def, int WhichOne)

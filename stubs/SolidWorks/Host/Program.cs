@@ -26,7 +26,7 @@ namespace SolidWorksHost
   click <callback> [<arg>]  click the menu, popup or toolbar item with that callback name
   menus                     list the add-in's menus, toolbar items and File-dialog entries
   page                      show the open property manager page
-  page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index> | page focus <id>
+  page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index>... | page focus <id>
   page control <id> [select <row>... | double-click <row> | menu <item> | key <key>]   the list in a page's ActiveX control
   page ok | page cancel     close the page
   state                     the active document's dimensions, equations, entity names, attributes, storage
@@ -49,6 +49,22 @@ namespace SolidWorksHost
 			_addinPath = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(exeDir, "..", "Rennetor.ComAddIn.ZalviTia", "Rennetor.ComAddIn.ZalviTia.dll"));
 			_app = new Application();
 			ActiveXFactory.SearchFolders.Add(Path.GetDirectoryName(_addinPath));
+			// A modal dialog of the add-in is answered as a user would: its text is printed and its OK
+			// (accept) button pressed. The timer ticks in the dialog's own message loop.
+			Timer dialogs = new Timer { Interval = 200 };
+			dialogs.Tick += (s, e) =>
+			{
+				foreach (Form f in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(x => x.Modal && x.Visible).ToList())
+				{
+					List<string> texts = new List<string>();
+					Action<Control> walk = null;
+					walk = c => { if (c is Label) texts.Add(c.Text); foreach (Control x in c.Controls) walk(x); };
+					walk(f);
+					Console.WriteLine("dialog \"" + f.Text + "\": " + string.Join(" ", texts) + " [OK]");
+					if (f.AcceptButton != null) f.AcceptButton.PerformClick(); else f.DialogResult = DialogResult.OK;
+				}
+			};
+			dialogs.Start();
 			int rc = _app.LoadAddIn(_addinPath);
 			Console.WriteLine(rc == 0 ? "connected" : "ConnectToSW returned false");
 			string line;
@@ -166,14 +182,11 @@ namespace SolidWorksHost
 			{
 				object o = doc.Find(id) ?? throw new ArgumentException("No entity " + id + " in " + doc.Title);
 				int type = o is Entity e ? e.GetType() : 0;
-				if (box != null)
-				{
-					string text = id;
-					if (!page.Handler.OnSubmitSelection(box.Id, o, type, ref text)) { Console.WriteLine("page refused " + id); continue; }
-					box.Selections.Add(o);
-					box.Items.Add(text);
-				}
+				string text = id;
+				if (box != null && !page.Handler.OnSubmitSelection(box.Id, o, type, ref text)) { Console.WriteLine("page refused " + id); continue; }
+				// The selection manager puts the object into the page's selection box too.
 				doc.SelectionMgr.Select(o, append, 0, id.Contains("/") ? doc.Components.FirstOrDefault(c => c.Name2 == id.Substring(0, id.IndexOf('/'))) : null);
+				if (box != null && box.Selections.Contains(o)) box.Items[box.Selections.IndexOf(o)] = text;
 				append = true;
 				if (box != null) page.Handler.OnSelectionboxListChanged(box.Id, box.Selections.Count);
 				Console.WriteLine("selected " + id);
@@ -190,14 +203,17 @@ namespace SolidWorksHost
 				case "": foreach (string s in page.State()) Console.WriteLine(s); break;
 				case "button": page.Control(id); page.Handler.OnButtonPress(id); break;
 				case "check": page.Control(id).Checked = a[3] == "on"; page.Handler.OnCheckboxCheck(id, a[3] == "on"); break;
-				case "text": page.Control(id).Text = a.Count > 3 ? a[3] : ""; page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
+				case "text": page.Control(id).Text = string.Join(" ", a.Skip(3)); page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
 				case "list":
 					{
+						// Several items: the first is clicked, the others are added with Ctrl-click.
 						PmControl c = page.Control(id);
-						short item = short.Parse(a[3]);
 						c.Selected.Clear();
-						c.Selected.Add(item);
-						page.Handler.OnListboxSelectionChanged(id, item);
+						foreach (short item in a.Skip(3).Select(short.Parse))
+						{
+							c.Selected.Add(item);
+							page.Handler.OnListboxSelectionChanged(id, item);
+						}
 						break;
 					}
 				case "focus": page.Focus = id; page.Handler.OnSelectionboxFocusChanged(id); break;

@@ -188,7 +188,7 @@ namespace SolidWorksHost
 		string IPropertyManagerPageListbox.this[short Item] => Item >= 0 && Item < Items.Count ? Items[Item] : "";
 		public short DeleteItem(short Item) { if (Item >= 0 && Item < Items.Count) Items.RemoveAt(Item); Selected.Remove(Item); return (short)Items.Count; }
 		public int GetSelectedItemsCount() => Selected.Count;
-		public short[] GetSelectedItems() => Selected.ToArray();
+		public short[] GetSelectedItems() => Selected.Count == 0 ? new short[] { -1 } : Selected.ToArray();	// [-1]: nothing selected
 		object IPropertyManagerPageSelectionbox.GetSelectedItems() => Selected.ToArray();
 		public short IGetSelectedItems(int Count) => Selected.FirstOrDefault();
 		public bool SetSelectedItem(short Item, bool Selected)

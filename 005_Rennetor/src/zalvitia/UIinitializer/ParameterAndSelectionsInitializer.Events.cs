@@ -46,7 +46,9 @@ namespace zalvitia.UIinitializer
       if (InitializeForActiveDoc() && IsHighestLiveLinkVersion)
       {
         _swParameterHandler.LoadParameterListFromStorageStore();
-        _SwSelectionsPMPHandler.SelectionsLoadedFromStorage = true;
+        // The page lists what was read from this document; otherwise (an assembly without
+        // selections of its own) it gathers its components' selections when it opens.
+        _SwSelectionsPMPHandler.SelectionsLoadedFromStorage = _SwSelectionsHandler.RetrieveSelectionList(((IModelDoc2)SwApp.ActiveDoc).GetTitle()) != null;
       }
       return 0;
     }

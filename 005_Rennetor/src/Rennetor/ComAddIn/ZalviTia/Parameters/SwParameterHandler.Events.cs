@@ -121,8 +121,12 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             object[] components = new object[] { };
             if (modelDoc.GetType() == (int)swDocumentTypes_e.swDocASSEMBLY)
                 components = (object[])((IAssemblyDoc)modelDoc).GetComponents(false) ?? components;
-            LoadParameterListFromStorageStore(new LoadSelectionsFromCAD(modelDoc, _SwSelectionsHandler),
+            var loadSelections = new LoadSelectionsFromCAD(modelDoc, _SwSelectionsHandler);
+            LoadParameterListFromStorageStore(loadSelections,
                 new LoadMaterialStatusFromStorageStore(_SwSelectionsHandler), new ComponentBodyHandler(components));
+            // What was read is the document's loaded state (Revert to Saved) and its active transfer list.
+            _SwSelectionsHandler.AddIModelDocSelectionsToLoadedSelectionsList(modelDoc.GetTitle(), loadSelections.GetLoadedIModelDocSelections);
+            _SwSelectionsHandler.AddIModelDocSelectionsToTransferList(modelDoc.GetTitle(), loadSelections.GetLoadedIModelDocSelections);
         }
     }
 }
