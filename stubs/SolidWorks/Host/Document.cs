@@ -505,11 +505,23 @@ namespace SolidWorksHost
 		/// <summary>The selection box of the open page: in SolidWorks it lists what is selected.</summary>
 		PmControl Box => Doc.App?.OpenPage?.Controls.FirstOrDefault(c => c.ControlType == (int)swPropertyManagerPageControlType_e.swControlType_Selectionbox);
 
-		public bool Select(object o, bool append, int mark, Component comp = null)
+		/// <summary>Selects an object. With a page open, the object goes into its selection box; unless the
+		/// user picked it (the host then calls the page itself), the page is told as SolidWorks tells it:
+		/// OnSubmitSelection, then OnSelectionboxListChanged.</summary>
+		public bool Select(object o, bool append, int mark, Component comp = null, bool byUser = false)
 		{
-			if (!append) Clear();
+			if (!append) Clear(byUser);
 			PmControl box = Box;
-			if (box != null && !box.Selections.Contains(o)) { box.Selections.Add(o); box.Items.Add(o.ToString()); }
+			if (box != null && !box.Selections.Contains(o))
+			{
+				string text = o.ToString();
+				if (byUser || box.Page.Handler.OnSubmitSelection(box.Id, o, (o as Entity)?.GetType() ?? 0, ref text))
+				{
+					box.Selections.Add(o);
+					box.Items.Add(text);
+					if (!byUser) box.Page.Handler.OnSelectionboxListChanged(box.Id, box.Selections.Count);
+				}
+			}
 			if (!Items.Any(i => i.Object == o)) Items.Add(new Selected { Object = o, Mark = mark, Comp = comp ?? (o as Entity)?.Owner });
 			Doc.Raise("NewSelectionNotify");
 			Doc.Raise("UserSelectionPostNotify");
@@ -518,14 +530,22 @@ namespace SolidWorksHost
 		public bool Remove(object o)
 		{
 			PmControl box = Box;
-			if (box != null && box.Selections.Contains(o)) { box.Items.RemoveAt(box.Selections.IndexOf(o)); box.Selections.Remove(o); box.Selected.Clear(); }
-			return Items.RemoveAll(i => i.Object == o) > 0;
+			bool removed = Items.RemoveAll(i => i.Object == o) > 0;
+			if (box != null && box.Selections.Contains(o))
+			{
+				box.Items.RemoveAt(box.Selections.IndexOf(o)); box.Selections.Remove(o); box.Selected.Clear();
+				box.Page.Handler.OnSelectionboxListChanged(box.Id, box.Selections.Count);
+			}
+			return removed;
 		}
-		public void Clear()
+		public void Clear(bool byUser = false)	// clearing empties the box without a call of the page
 		{
 			Items.Clear();
 			PmControl box = Box;
-			if (box != null) { box.Items.Clear(); box.Selections.Clear(); box.Selected.Clear(); }
+			if (box != null && box.Selections.Count > 0)
+			{
+				box.Items.Clear(); box.Selections.Clear(); box.Selected.Clear();
+			}
 			Doc.Raise("ClearSelectionsNotify");
 		}
 		List<Selected> Marked(int mark) => Items.Where(i => mark == -1 || i.Mark == mark).ToList();

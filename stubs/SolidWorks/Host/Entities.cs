@@ -21,7 +21,13 @@ namespace SolidWorksHost
 		/// <summary>An entity of a part that the active assembly holds is selected in the assembly, through its component.</summary>
 		Document Target => Doc.App?.ActiveDoc is Document a && a != Doc && a.Components.Any(c => c.Model == Doc) ? a : Doc;
 		public bool Select4(bool Append, SelectData Data) => Select2(Append, Data == null ? 0 : Data.Mark);
-		public bool Select2(bool Append, int Mark) { Document t = Target; return t.SelectionMgr.Select(this, Append, Mark, t == Doc ? null : t.Components.First(c => c.Model == Doc)); }
+		/// <summary>Selecting an entity that is already selected deselects it (it toggles, as a click on it does).</summary>
+		public bool Select2(bool Append, int Mark)
+		{
+			Document t = Target;
+			if (t.SelectionMgr.Items.Any(i => i.Object == this)) return t.SelectionMgr.Remove(this);
+			return t.SelectionMgr.Select(this, Append, Mark, t == Doc ? null : t.Components.First(c => c.Model == Doc));
+		}
 		public bool Select2(bool Append, SelectData Data) => Select4(Append, Data);
 		public bool Select(bool Append, int Mark) => Select2(Append, Mark);
 		public bool DeSelect() => Target.SelectionMgr.Remove(this);

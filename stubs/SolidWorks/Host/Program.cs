@@ -78,6 +78,7 @@ namespace SolidWorksHost
 				catch (Exception e) { Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e)); }
 				System.Windows.Forms.Application.DoEvents();
 			}
+			dialogs.Dispose();
 			_app.UnloadAddIn(_addinPath);
 			Console.WriteLine("disconnected");
 			return 0;
@@ -185,7 +186,7 @@ namespace SolidWorksHost
 				string text = id;
 				if (box != null && !page.Handler.OnSubmitSelection(box.Id, o, type, ref text)) { Console.WriteLine("page refused " + id); continue; }
 				// The selection manager puts the object into the page's selection box too.
-				doc.SelectionMgr.Select(o, append, 0, id.Contains("/") ? doc.Components.FirstOrDefault(c => c.Name2 == id.Substring(0, id.IndexOf('/'))) : null);
+				doc.SelectionMgr.Select(o, append, 0, id.Contains("/") ? doc.Components.FirstOrDefault(c => c.Name2 == id.Substring(0, id.IndexOf('/'))) : null, true);
 				if (box != null && box.Selections.Contains(o)) box.Items[box.Selections.IndexOf(o)] = text;
 				append = true;
 				if (box != null) page.Handler.OnSelectionboxListChanged(box.Id, box.Selections.Count);
@@ -201,7 +202,14 @@ namespace SolidWorksHost
 			switch (verb)
 			{
 				case "": foreach (string s in page.State()) Console.WriteLine(s); break;
-				case "button": page.Control(id); page.Handler.OnButtonPress(id); break;
+				case "button":
+					{
+						// A checkable (toggle) button changes its state when clicked.
+						PmControl b = page.Control(id);
+						if (b.ControlType == (int)SolidWorks.Interop.swconst.swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton) b.Checked = !b.Checked;
+						page.Handler.OnButtonPress(id);
+						break;
+					}
 				case "check": page.Control(id).Checked = a[3] == "on"; page.Handler.OnCheckboxCheck(id, a[3] == "on"); break;
 				case "text": page.Control(id).Text = string.Join(" ", a.Skip(3)); page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
 				case "list":

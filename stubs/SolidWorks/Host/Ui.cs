@@ -141,7 +141,7 @@ namespace SolidWorksHost
 			yield return "page " + Title;
 			foreach (PmControl c in Controls)
 				yield return "  " + c.Id + " " + ((swPropertyManagerPageControlType_e)c.ControlType).ToString().Replace("swControlType_", "") + " \"" + c.Caption + "\""
-					+ (c.ControlType == (int)swPropertyManagerPageControlType_e.swControlType_Checkbox ? " checked=" + c.Checked : "")
+					+ (c.ControlType == (int)swPropertyManagerPageControlType_e.swControlType_Checkbox || c.ControlType == (int)swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton ? " checked=" + c.Checked : "")
 					+ (c.Text != null ? " text=\"" + c.Text + "\"" : "")
 					+ (c.Items.Count > 0 ? " items=[" + string.Join(", ", c.Items) + "] selected=[" + string.Join(",", c.Selected) + "]" : "")
 					+ (c.ActiveX != null ? " control=" + c.ActiveX.GetType().FullName : "");
@@ -200,7 +200,8 @@ namespace SolidWorksHost
 
 		public void SetSelectionFilters(object Filters) { }
 		public void SetSelectionFocus() => Page.Focus = Id;
-		int IPropertyManagerPageSelectionbox.this[int Item] => Item;
+		/// <summary>The selection-manager index (1-based) of the box's item.</summary>
+		int IPropertyManagerPageSelectionbox.this[int Item] => Item >= 0 && Item < Selections.Count ? ((Document)Page.App.ActiveDoc).SelectionMgr.Items.FindIndex(i => i.Object == Selections[Item]) + 1 : 0;
 		public string get_ItemText(short Item) => Item >= 0 && Item < Items.Count ? Items[Item] : Item == -1 && Items.Count > 0 ? Items.Last() : "";
 		public string[] ItemText => Items.ToArray();
 

@@ -23,7 +23,7 @@ namespace SolidWorks.Interop.swconst
 	public enum swPropMgrPageListBoxStyle_e { swPropMgrPageListBoxStyle_Sorted = 1, swPropMgrPageListBoxStyle_MultipleItemSelect = 2 }
 	public enum swPropertyManagerPageCloseReasons_e { swPropertyManagerPageClose_Okay = 1, swPropertyManagerPageClose_Cancel = 2 }
 	public enum swPropertyManagerPageControlLeftAlign_e { swControlAlign_LeftEdge = 1, swControlAlign_Indent = 2 }
-	public enum swPropertyManagerPageControlType_e { swControlType_Label = 1, swControlType_Checkbox = 2, swControlType_Button = 3, swControlType_Textbox = 5, swControlType_Listbox = 6, swControlType_Selectionbox = 8, swControlType_ActiveX = 10, swControlType_BitmapButton = 11 }
+	public enum swPropertyManagerPageControlType_e { swControlType_Label = 1, swControlType_Checkbox = 2, swControlType_Button = 3, swControlType_Textbox = 5, swControlType_Listbox = 6, swControlType_Selectionbox = 8, swControlType_ActiveX = 10, swControlType_BitmapButton = 11, swControlType_CheckableBitmapButton = 12 }
 	public enum swPropertyManagerPageListBoxStyle_e { swPropertyManagerPageListBoxStyle_Sorted = 1, swPropertyManagerPageListBoxStyle_MultipleItemSelect = 2 }
 	public enum swPropertyManagerPageOptions_e { swPropertyManagerOptions_OkayButton = 1, swPropertyManagerOptions_CancelButton = 2, swPropertyManagerOptions_LockedPage = 4, swPropertyManagerOptions_CanEscapeCancel = 8, swPropertyManagerOptions_HandleKeystrokes = 16 }
 	public enum swPropertyManagerPageSelectionBoxStyle_e { swSelectionBoxStyle_HScroll = 1, swSelectionBoxStyle_MultipleItemSelect = 2 }

@@ -1,0 +1,108 @@
+using System.IO;
+using Xunit;
+
+namespace ZalviTia.Tests
+{
+    /// <summary>
+    /// Named-selection transfer (issue 6): the Selections page, material selections and the
+    /// selections kept in a part and read back in the part and in an assembly, run from the host.
+    /// </summary>
+    public class SelectionTests
+    {
+        static string Part(SwHost sw)
+        {
+            return sw.File("f.sldprt", "solidworks-standin part", "units mm", "feature Boss-Extrude1 Extrusion",
+                "body Body1 solid faces=6 edges=12 vertices=8 feature=Boss-Extrude1 \"material=SOLIDWORKS Materials|Copper\"",
+                "body Body2 solid faces=6 edges=12 vertices=8 feature=Boss-Extrude1 \"material=SOLIDWORKS Materials|Brass\"");
+        }
+
+        [Fact]
+        public void SelectionsPageCreatesShowsRenamesAndDeletesSelections()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback", "page #new",
+                    "select Body1.F1 Body1.F2", "page button 16", "select Body1.E1", "page button 16", "page #created",
+                    "page list 4 0", "state", "page text 10 Inlet", "page #renamed",
+                    "page list 4 2", "page list 6 0", "page button 19", "page #entity deleted",
+                    "page button 17", "page #deleted", "page button 18", "page #cleared", "page ok");
+                string fresh = SwHost.Answer(output, "page #new");
+                Assert.Contains("Listbox \"\" items=[Selection 1]", fresh);
+                Assert.Contains("text=\"Selection 1\"", fresh);
+                Assert.Contains("items=[Selection 1, Selection 2, Selection 3]", SwHost.Answer(output, "page #created"));
+                string state = SwHost.Answer(output, "state");
+                Assert.Contains("selected Body1.F1", state);
+                Assert.Contains("selected Body1.F2", state);
+                Assert.Contains("items=[Selection 2, Selection 3, Inlet]", SwHost.Answer(output, "page #renamed"));
+                Assert.Contains("Selectionbox \"\" items=[Body1.F2]", SwHost.Answer(output, "page #entity deleted"));
+                Assert.Contains("items=[Selection 2, Selection 3]", SwHost.Answer(output, "page #deleted"));
+                Assert.Contains("4 Listbox \"\"\n", SwHost.Answer(output, "page #cleared"));
+            }
+        }
+
+        [Fact]
+        public void OnlySelectionsOfOneEntityTypeMergeAndFiltersShowOneKind()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback",
+                    "select Body1.F1", "page button 16", "select Body1.F2", "page button 16", "select Body1.E1", "page button 16", "select Body1.V1", "page button 16",
+                    "page list 4 0 2", "page button 21", "page #mixed", "page list 4 0 1", "page button 21", "page #faces",
+                    "page button 24", "page #edges", "page button 24", "page button 25", "page #vertices", "page ok");
+                Assert.DoesNotContain(".Merged", SwHost.Answer(output, "page #mixed"));
+                string merged = SwHost.Answer(output, "page #faces");
+                Assert.Contains("items=[Selection 1, Selection 2, Selection 3, Selection 4, Selection 5, Selection 2.Merged]", merged);
+                Assert.Contains("Selectionbox \"\" items=[Body1.F1, Body1.F2]", merged);
+                Assert.Contains("Listbox \"\" items=[Selection 3]", SwHost.Answer(output, "page #edges"));
+                Assert.Contains("Listbox \"\" items=[Selection 4]", SwHost.Answer(output, "page #vertices"));
+            }
+        }
+
+        [Fact]
+        public void NamesThatAreTakenOrAreMaterialNamesShowTheNameError()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback",
+                    "select Body1.F1", "page button 16", "select Body1.F2", "page button 16", "page list 4 0",
+                    "page text 10 Selection 2", "page text 10 Copper", "page check 12 off", "page text 10 Brass",
+                    "page check 12 on", "page #after check", "page ok");
+                Assert.Contains("dialog \"RENNETOR\": The_name_already_exists_or_is_invalid: Selection 2 [OK]", SwHost.Answer(output, "page text 10 Selection 2"));
+                // With material selections on, each material of the bodies is a selection name.
+                Assert.Contains("The_name_already_exists_or_is_invalid: Copper [OK]", SwHost.Answer(output, "page text 10 Copper"));
+                Assert.DoesNotContain("dialog", SwHost.Answer(output, "page text 10 Brass"));
+                // Switching material selections on while a selection has a material's name is refused.
+                Assert.Contains("The_name_already_exists_or_is_invalid: Brass [OK]", SwHost.Answer(output, "page check 12 on"));
+                Assert.Contains("Checkbox \"Auto-generate_selections_from_materials\" checked=False", SwHost.Answer(output, "page #after check"));
+            }
+        }
+
+        [Fact]
+        public void SelectionsAndMaterialStatusAreStoredAndReadBackInThePartAndAnAssembly()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string part = Part(sw);
+                sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component f-1 f.sldprt");
+                string output = sw.Run("open " + part, "click ShowSelectionsPMPageCallback",
+                    "select Body1.F1 Body1.F2", "page button 16", "page list 4 0", "page text 10 Inlet", "page ok", "save",
+                    "click ShowSelectionsPMPageCallback", "select Body1.E1", "page button 16", "page cancel",
+                    "click ShowSelectionsPMPageCallback", "page #after cancel", "page cancel", "close",
+                    "open " + part, "click ShowSelectionsPMPageCallback", "page #reopened", "page button 18", "page button 15", "page #reverted", "page cancel", "close",
+                    "open " + sw.Dir + "a.sldasm", "click ShowSelectionsPMPageCallback", "page #assembly", "page list 4 0", "state", "page ok");
+                string file = File.ReadAllText(part);
+                Assert.Contains("storage RENNETORDocSelectionList SelectionFileStream ", file);
+                Assert.Contains("storage RENNETORDocMaterial MaterialFileStream " + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("true")), file);
+                Assert.Contains("Listbox \"\" items=[Inlet] selected=[0]", SwHost.Answer(output, "page #after cancel"));
+                Assert.Contains("Listbox \"\" items=[Inlet]", SwHost.Answer(output, "page #reopened"));
+                string reverted = SwHost.Answer(output, "page #reverted");
+                Assert.Contains("Listbox \"\" items=[Inlet]", reverted);
+                Assert.Contains("Selectionbox \"\" items=[Body1.F1, Body1.F2]", reverted);
+                Assert.Contains("Listbox \"\" items=[Inlet]", SwHost.Answer(output, "page #assembly"));
+                string state = SwHost.Answer(output, "state");
+                Assert.Contains("selected f-1/Body1.F1", state);
+                Assert.Contains("selected f-1/Body1.F2", state);
+            }
+        }
+    }
+}
