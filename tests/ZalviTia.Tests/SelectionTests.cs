@@ -59,6 +59,21 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void RightClickMenuOfTheListAddsMergesAndDeletesSelections()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback",
+                    "select Body1.F1", "page rmb 4 Add", "select Body1.F2", "page rmb 4 Add", "page #added",
+                    "page list 4 0 1", "page rmb 4 Merge", "page #merged", "page list 4 0", "page rmb 4 Delete", "page #deleted", "page ok");
+                Assert.Contains("menu: Add, Delete, Clear, Merge", SwHost.Answer(output, "page rmb 4 Add"));
+                Assert.Contains("items=[Selection 1, Selection 2, Selection 3]", SwHost.Answer(output, "page #added"));
+                Assert.Contains("items=[Selection 1, Selection 2, Selection 3, Selection 2.Merged]", SwHost.Answer(output, "page #merged"));
+                Assert.Contains("items=[Selection 2, Selection 3, Selection 2.Merged]", SwHost.Answer(output, "page #deleted"));
+            }
+        }
+
+        [Fact]
         public void NamesThatAreTakenOrAreMaterialNamesShowTheNameError()
         {
             using (SwHost sw = new SwHost())

@@ -28,6 +28,7 @@ namespace SolidWorksHost
   page                      show the open property manager page
   page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index>... | page focus <id>
   page control <id> [select <row>... | double-click <row> | menu <item> | key <key>]   the list in a page's ActiveX control
+  page rmb <id> [<item>]    right-click a page's list box and click an item of the menu the add-in shows
   page ok | page cancel     close the page
   state                     the active document's dimensions, equations, entity names, attributes, storage
   tabs                      model-view tabs, FeatureManager tabs, task panes
@@ -226,6 +227,18 @@ namespace SolidWorksHost
 					}
 				case "focus": page.Focus = id; page.Handler.OnSelectionboxFocusChanged(id); break;
 				case "control": Grid(page.Control(id), a.Skip(3).ToList()); break;
+				case "rmb":
+					{
+						// A right click in a list box: the page shows its menu; the named item is clicked.
+						page.Handler.OnListboxRMBUp(id, 0, 0);
+						ToolStripDropDown menu = OpenMenu() ?? throw new InvalidOperationException("No menu is open.");
+						Console.WriteLine("menu: " + string.Join(", ", menu.Items.Cast<ToolStripItem>().Select(x => x.Text + (x.Enabled ? "" : " (disabled)"))));
+						ToolStripItem item = a.Count > 3 ? menu.Items.Cast<ToolStripItem>().FirstOrDefault(x => x.Text == string.Join(" ", a.Skip(3))) : null;
+						if (item != null && item.Enabled)
+							typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(item) });
+						menu.Close();
+						break;
+					}
 				case "ok": page.Close(true); Console.WriteLine("page closed (OK)"); break;
 				case "cancel": page.Close(false); Console.WriteLine("page closed (Cancel)"); break;
 				default: Console.WriteLine("unknown page command"); break;
@@ -276,6 +289,15 @@ namespace SolidWorksHost
 					break;
 				default: Console.WriteLine("unknown control command"); break;
 			}
+		}
+
+		/// <summary>The context menu that is open, from WinForms' own list of tool strips (Mono keeps it in
+		/// ToolStripManager.toolstrips).</summary>
+		static ToolStripDropDown OpenMenu()
+		{
+			FieldInfo f = typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic);
+			System.Collections.IEnumerable strips = f?.GetValue(null) as System.Collections.IEnumerable;
+			return strips?.Cast<WeakReference>().Select(w => w.Target).OfType<ToolStripDropDown>().LastOrDefault(d => d.Visible);
 		}
 
 		/// <summary>The service object the add-in created for the simulation program: the add-in class's
