@@ -18,11 +18,19 @@ namespace SolidWorksHost
 
 		public new int GetType() => TypeCode;
 		public bool DeleteModelName() { ModelName = ""; return true; }
-		public bool Select4(bool Append, SelectData Data) => Doc.SelectionMgr.Select(this, Append, Data == null ? 0 : Data.Mark);
-		public bool Select2(bool Append, int Mark) => Doc.SelectionMgr.Select(this, Append, Mark);
+		/// <summary>An entity of a part that the active assembly holds is selected in the assembly, through its component.</summary>
+		Document Target => Doc.App?.ActiveDoc is Document a && a != Doc && a.Components.Any(c => c.Model == Doc) ? a : Doc;
+		public bool Select4(bool Append, SelectData Data) => Select2(Append, Data == null ? 0 : Data.Mark);
+		/// <summary>Selecting an entity that is already selected deselects it (it toggles, as a click on it does).</summary>
+		public bool Select2(bool Append, int Mark)
+		{
+			Document t = Target;
+			if (t.SelectionMgr.Items.Any(i => i.Object == this)) return t.SelectionMgr.Remove(this);
+			return t.SelectionMgr.Select(this, Append, Mark, t == Doc ? null : t.Components.First(c => c.Model == Doc));
+		}
 		public bool Select2(bool Append, SelectData Data) => Select4(Append, Data);
 		public bool Select(bool Append, int Mark) => Select2(Append, Mark);
-		public bool DeSelect() => Doc.SelectionMgr.Remove(this);
+		public bool DeSelect() => Target.SelectionMgr.Remove(this);
 		public Component2 GetComponent() => Owner;
 		public Component2 IGetComponent2() => Owner;
 		public IAttribute IFindAttribute(AttributeDef def, int WhichOne)
@@ -167,9 +175,11 @@ namespace SolidWorksHost
 		public SolidWorks.Interop.sldworks.Dimension GetDimension2(int Index) => Dim;
 	}
 
-	public class SketchObject : Sketch
+	/// <summary>A sketch: the specific feature of a sketch feature, which (as in SolidWorks) is a feature too.</summary>
+	public class SketchObject : Feature, Sketch, SolidWorks.Interop.sldworks.Feature
 	{
 		public Feature Feature;
+		public new string Name { get => Feature.Name; set => Feature.Name = value; }
 		public List<SketchSegmentObject> Segments = new List<SketchSegmentObject>();
 		public List<SketchPointObject> Points = new List<SketchPointObject>();
 		public int GetSplineCount(ref int PointCount)
@@ -179,7 +189,7 @@ namespace SolidWorksHost
 		}
 		public object[] GetSketchSegments() => Segments.ToArray<object>();
 		public bool Is3D() => false;
-		public int GetConstrainedStatus() => (int)swConstrainedStatus_e.swFullyConstrained;
+		public int GetConstrainedStatus() => Segments.Any(x => x.Kind == (int)swSketchSegments_e.swSketchSPLINE) ? (int)swConstrainedStatus_e.swUnderConstrained : (int)swConstrainedStatus_e.swFullyConstrained;
 		public object GetSketchPoints2() => Points.ToArray<object>();
 	}
 

@@ -29,7 +29,9 @@ namespace SolidWorksHost
   filter <type> on|off      switch the selection filter for a swSelectType_e value (e.g. 2 faces, 76 solid bodies)
   menus                     list the add-in's menus, toolbar items and File-dialog entries
   page                      show the open property manager page
-  page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index> | page focus <id>
+  page button <id> | page check <id> on|off | page text <id> <text> | page list <id> <index>... | page focus <id>
+  page control <id> [select <row>... | double-click <row> | menu <item> | key <key>]   the list in a page's ActiveX control
+  page rmb <id> [<item>]    right-click a page's list box and click an item of the menu the add-in shows
   page ok | page cancel     close the page
   state                     the active document's dimensions, equations, entity names, attributes, storage
   tabs                      model-view tabs, FeatureManager tabs, task panes
@@ -70,6 +72,7 @@ namespace SolidWorksHost
 				System.Windows.Forms.Application.DoEvents();
 				if (_app.Exiting) break;
 			}
+			dialogs.Dispose();
 			_app.UnloadAddIn(_addinPath);
 			Console.WriteLine("disconnected");
 			// SolidWorks disconnects the other add-ins (the One-Window add-in) as it ends.
@@ -99,6 +102,7 @@ namespace SolidWorksHost
 
 		static void Run(string line)
 		{
+			if (line.Contains(" #")) line = line.Substring(0, line.IndexOf(" #")).Trim();	// " #" starts a comment
 			List<string> a = Split(line);
 			int errors = 0, warnings = 0;
 			switch (a[0])
@@ -226,14 +230,11 @@ namespace SolidWorksHost
 			{
 				object o = doc.Find(id) ?? throw new ArgumentException("No entity " + id + " in " + doc.Title);
 				int type = o is Entity e ? e.GetType() : 0;
-				if (box != null)
-				{
-					string text = id;
-					if (!page.Handler.OnSubmitSelection(box.Id, o, type, ref text)) { Console.WriteLine("page refused " + id); continue; }
-					box.Selections.Add(o);
-					box.Items.Add(text);
-				}
-				doc.SelectionMgr.Select(o, append, 0, id.Contains("/") ? doc.Components.FirstOrDefault(c => c.Name2 == id.Substring(0, id.IndexOf('/'))) : null);
+				string text = id;
+				if (box != null && !page.Handler.OnSubmitSelection(box.Id, o, type, ref text)) { Console.WriteLine("page refused " + id); continue; }
+				// The selection manager puts the object into the page's selection box too.
+				doc.SelectionMgr.Select(o, append, 0, id.Contains("/") ? doc.Components.FirstOrDefault(c => c.Name2 == id.Substring(0, id.IndexOf('/'))) : null, true);
+				if (box != null && box.Selections.Contains(o)) box.Items[box.Selections.IndexOf(o)] = text;
 				append = true;
 				if (box != null) page.Handler.OnSelectionboxListChanged(box.Id, box.Selections.Count);
 				Console.WriteLine("selected " + id);
@@ -248,23 +249,101 @@ namespace SolidWorksHost
 			switch (verb)
 			{
 				case "": foreach (string s in page.State()) Console.WriteLine(s); break;
-				case "button": page.Control(id); page.Handler.OnButtonPress(id); break;
+				case "button":
+					{
+						// A checkable (toggle) button changes its state when clicked.
+						PmControl b = page.Control(id);
+						if (b.ControlType == (int)SolidWorks.Interop.swconst.swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton) b.Checked = !b.Checked;
+						page.Handler.OnButtonPress(id);
+						break;
+					}
 				case "check": page.Control(id).Checked = a[3] == "on"; page.Handler.OnCheckboxCheck(id, a[3] == "on"); break;
-				case "text": page.Control(id).Text = a.Count > 3 ? a[3] : ""; page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
+				case "text": page.Control(id).Text = string.Join(" ", a.Skip(3)); page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
 				case "list":
 					{
+						// Several items: the first is clicked, the others are added with Ctrl-click.
 						PmControl c = page.Control(id);
-						short item = short.Parse(a[3]);
 						c.Selected.Clear();
-						c.Selected.Add(item);
-						page.Handler.OnListboxSelectionChanged(id, item);
+						foreach (short item in a.Skip(3).Select(short.Parse))
+						{
+							c.Selected.Add(item);
+							page.Handler.OnListboxSelectionChanged(id, item);
+						}
 						break;
 					}
 				case "focus": page.Focus = id; page.Handler.OnSelectionboxFocusChanged(id); break;
+				case "control": Grid(page.Control(id), a.Skip(3).ToList()); break;
+				case "rmb":
+					{
+						// A right click in a list box: the page shows its menu; the named item is clicked.
+						page.Handler.OnListboxRMBUp(id, 0, 0);
+						ToolStripDropDown menu = OpenMenu() ?? throw new InvalidOperationException("No menu is open.");
+						Console.WriteLine("menu: " + string.Join(", ", menu.Items.Cast<ToolStripItem>().Select(x => x.Text + (x.Enabled ? "" : " (disabled)"))));
+						ToolStripItem item = a.Count > 3 ? menu.Items.Cast<ToolStripItem>().FirstOrDefault(x => x.Text == string.Join(" ", a.Skip(3))) : null;
+						if (item != null && item.Enabled)
+							typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(item) });
+						menu.Close();
+						break;
+					}
 				case "ok": page.Close(true); Console.WriteLine("page closed (OK)"); break;
 				case "cancel": page.Close(false); Console.WriteLine("page closed (Cancel)"); break;
 				default: Console.WriteLine("unknown page command"); break;
 			}
+		}
+
+		/// <summary>Works the list (DataGridView) that the add-in placed in a page's ActiveX control, as a user
+		/// would: no verb lists its rows; "select i..." selects rows, "double-click i" double-clicks a row,
+		/// "menu <text>" opens the control's context menu and clicks that item, "key <Keys name>" presses a key.</summary>
+		static void Grid(PmControl c, List<string> a)
+		{
+			Control host = c.ActiveX as Control ?? throw new InvalidOperationException("The control " + c.Id + " holds no ActiveX control.");
+			List<Control> all = new List<Control>();
+			Action<Control> walk = null;
+			walk = x => { all.Add(x); foreach (Control y in x.Controls) walk(y); };
+			walk(host);
+			DataGridView grid = all.OfType<DataGridView>().FirstOrDefault() ?? throw new InvalidOperationException("The control " + c.Id + " holds no list.");
+			BindingFlags f = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+			string verb = a.Count > 0 ? a[0] : "";
+			switch (verb)
+			{
+				case "":
+					foreach (DataGridViewRow r in grid.Rows)
+					{
+						bool grey = r.DefaultCellStyle.ForeColor == System.Drawing.Color.DarkGray || r.Cells[0].Style.ForeColor == System.Drawing.Color.DarkGray;
+						Console.WriteLine("  " + r.Index + " " + string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(x => x.Value)) + (grey ? " (added)" : "") + (r.Selected ? " selected" : ""));
+					}
+					Console.WriteLine("  " + grid.Rows.Count + " row(s)");
+					break;
+				case "select":
+					grid.ClearSelection();
+					foreach (string i in a.Skip(1)) grid.Rows[int.Parse(i)].Selected = true;
+					break;
+				case "double-click":
+					typeof(DataGridView).GetMethod("OnCellContentDoubleClick", f).Invoke(grid, new object[] { new DataGridViewCellEventArgs(0, int.Parse(a[1])) });
+					break;
+				case "menu":
+					{
+						Control owner = all.FirstOrDefault(x => x.ContextMenu != null) ?? throw new InvalidOperationException("The list has no context menu.");
+						typeof(ContextMenu).GetMethod("OnPopup", f).Invoke(owner.ContextMenu, new object[] { EventArgs.Empty });
+						MenuItem item = owner.ContextMenu.MenuItems.Cast<MenuItem>().FirstOrDefault(m => m.Text == string.Join(" ", a.Skip(1)))
+							?? throw new ArgumentException("The context menu has " + string.Join(", ", owner.ContextMenu.MenuItems.Cast<MenuItem>().Select(m => m.Text)));
+						item.PerformClick();
+						break;
+					}
+				case "key":
+					typeof(DataGridView).GetMethod("OnKeyDown", f).Invoke(grid, new object[] { new KeyEventArgs((Keys)Enum.Parse(typeof(Keys), a[1], true)) });
+					break;
+				default: Console.WriteLine("unknown control command"); break;
+			}
+		}
+
+		/// <summary>The context menu that is open, from WinForms' own list of tool strips (Mono keeps it in
+		/// ToolStripManager.toolstrips).</summary>
+		static ToolStripDropDown OpenMenu()
+		{
+			FieldInfo f = typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic);
+			System.Collections.IEnumerable strips = f?.GetValue(null) as System.Collections.IEnumerable;
+			return strips?.Cast<WeakReference>().Select(w => w.Target).OfType<ToolStripDropDown>().LastOrDefault(d => d.Visible);
 		}
 
 		/// <summary>The service object the add-in created for the simulation program: the add-in class's

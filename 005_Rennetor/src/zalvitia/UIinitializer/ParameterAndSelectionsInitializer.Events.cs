@@ -37,15 +37,26 @@ namespace zalvitia.UIinitializer
       _StartupEventsAttached = false;
     }
 
+    /// <summary>
+    /// An opened document's stored transfer list, material status and selections are read back
+    /// (a new document has none; its material status is recorded as off).
+    /// </summary>
     private int OnStartupFileOpenPostNotify(string fileName)
     {
-      InitializeForActiveDoc();
+      if (InitializeForActiveDoc() && IsHighestLiveLinkVersion)
+      {
+        _swParameterHandler.LoadParameterListFromStorageStore();
+        // The page lists what was read from this document; otherwise (an assembly without
+        // selections of its own) it gathers its components' selections when it opens.
+        _SwSelectionsPMPHandler.SelectionsLoadedFromStorage = _SwSelectionsHandler.RetrieveSelectionList(((IModelDoc2)SwApp.ActiveDoc).GetTitle()) != null;
+      }
       return 0;
     }
 
     private int OnStartupFileNewNotify2(object newDoc, int docType, string templateName)
     {
-      InitializeForActiveDoc();
+      if (InitializeForActiveDoc() && IsHighestLiveLinkVersion)
+        _swParameterHandler.LoadParameterListFromStorageStore();
       return 0;
     }
 
