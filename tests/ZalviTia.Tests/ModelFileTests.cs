@@ -141,15 +141,16 @@ namespace ZalviTia.Tests
             using (SwHost sw = new SwHost())
             {
                 string part = sw.File("p.sldprt", Part);
-                string output = sw.Run("menus", "open " + part, "save-as " + sw.Dir + "x.mph", "open " + sw.Dir + "m.mph");
+                // The entries belong to the chosen One-Window version, from the next start on.
+                string first = sw.Run("click SetOneWindowToUse_4_3");
+                string output = sw.Run("menus", "open " + part, "save-as " + sw.Dir + "x.mph", "open " + sw.Dir + "m.mph").Substring(first.Length);
                 string menus = SwHost.Answer(output, "menus");
                 Assert.Contains("file-open doc0 \"RENNETOR_Multiphysics_model_file (*.mph)\" callback=OpenOneWindowFileCallback", menus);
                 Assert.Contains("file-save-as doc1 \"RENNETOR_Multiphysics_model_file (*.mph)\" callback=SaveOneWindowFileCallback", menus);
                 // Save-as is handed to the One-Window companion once it runs; it does not yet.
                 Assert.Contains("add-in save-as SaveOneWindowFileCallback: null", SwHost.Answer(output, "save-as " + sw.Dir + "x.mph"));
-                // Open starts the companion, which is not installed here.
-                Assert.Contains("LoadAddIn: no file ", SwHost.Answer(output, "open " + sw.Dir + "m.mph"));
-                Assert.Contains("Rennetor.LiveLink.SOLIDWORKS.OneWindow.dll", SwHost.Answer(output, "open " + sw.Dir + "m.mph"));
+                // Open starts the companion and hands it the file.
+                Assert.Contains("onewindow <- OpenOneWindowFile " + sw.Dir + "m.mph", SwHost.Answer(output, "open " + sw.Dir + "m.mph"));
             }
         }
 

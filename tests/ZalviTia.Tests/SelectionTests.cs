@@ -82,12 +82,12 @@ namespace ZalviTia.Tests
                     "select Body1.F1", "page button 16", "select Body1.F2", "page button 16", "page list 4 0",
                     "page text 10 Selection 2", "page text 10 Copper", "page check 12 off", "page text 10 Brass",
                     "page check 12 on", "page #after check", "page ok");
-                Assert.Contains("dialog \"RENNETOR\": The_name_already_exists_or_is_invalid: Selection 2 [OK]", SwHost.Answer(output, "page text 10 Selection 2"));
+                Assert.Contains("dialog NameErrorDialog \"RENNETOR\" [The_name_already_exists_or_is_invalid: Selection 2]", SwHost.Answer(output, "page text 10 Selection 2"));
                 // With material selections on, each material of the bodies is a selection name.
-                Assert.Contains("The_name_already_exists_or_is_invalid: Copper [OK]", SwHost.Answer(output, "page text 10 Copper"));
+                Assert.Contains("The_name_already_exists_or_is_invalid: Copper]", SwHost.Answer(output, "page text 10 Copper"));
                 Assert.DoesNotContain("dialog", SwHost.Answer(output, "page text 10 Brass"));
                 // Switching material selections on while a selection has a material's name is refused.
-                Assert.Contains("The_name_already_exists_or_is_invalid: Brass [OK]", SwHost.Answer(output, "page check 12 on"));
+                Assert.Contains("The_name_already_exists_or_is_invalid: Brass]", SwHost.Answer(output, "page check 12 on"));
                 Assert.Contains("Checkbox \"Auto-generate_selections_from_materials\" checked=False", SwHost.Answer(output, "page #after check"));
             }
         }

@@ -13,7 +13,7 @@ namespace Rennetor.ComAddIn.ZalviTia
 {
     /// <summary>
     /// The simulation model file (.mph) side of the add-in: the desktop's save, storage-prompt,
-    /// preference and model-document commands, and the .mph entries of the File dialogs.
+    /// preference and model-document commands.
     /// </summary>
     public partial class SwAddin
     {
@@ -43,7 +43,6 @@ namespace Rennetor.ComAddIn.ZalviTia
                 return string.Empty;
             };
             SwAddinBridgeCommands.SetupRennetorModelDocDel = SetupRennetorModelDoc;
-            AddOpenAndSaveMphFileMenu(_cookie);
         }
 
         /// <summary>
