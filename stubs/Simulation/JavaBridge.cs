@@ -15,7 +15,7 @@ namespace Rennetor.ComAddIn.Bridge
     /// </summary>
     public delegate string CallDotNetDelegate(string commandId, params string[] arguments);
 
-    public static class JavaBridge
+    public static partial class JavaBridge
     {
         /// <summary>
         /// Raised for every call the desktop makes into .NET.
@@ -47,6 +47,7 @@ namespace Rennetor.ComAddIn.Bridge
             ProductName = productName;
             IsRunning = true;
             Log?.WriteLine("java: desktop started for " + productName + " from " + csRoot);
+            FillCadCommands();
         }
 
         public static void Destroy()
@@ -127,6 +128,10 @@ namespace Rennetor.ComAddIn.Bridge
         /// </summary>
         public static string CallDotNet(string commandId, params string[] args)
         {
+            if (DesktopCalls.ContainsKey(commandId))
+            {
+                return DesktopCalls[commandId](args);
+            }
             if (CallDotNetFunc == null)
             {
                 throw new InvalidOperationException("The bridge is not connected");

@@ -991,7 +991,7 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
             }
 
             var uri = new Uri(path);
-            return uri.LocalPath.TrimEnd('\\');
+            return uri.LocalPath.Replace('/', '\\').TrimEnd('\\');
         }
 
         /// <summary>
@@ -1011,7 +1011,7 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
                 return path.Replace(@"\", @"\\").Replace(driveLetter + @":", driveLetter + @"\:");
             }
 
-            var uri = new Uri(path);
+            var uri = new Uri(path.Replace('\\', '/'));
             return uri.LocalPath.Replace(@"\", @"\\");
         }
 

@@ -347,9 +347,16 @@ namespace SolidWorksHost
 	public class ProgressBarObject : UserProgressBar
 	{
 		public TextWriter Log;
-		public bool Start(int LowerBound, int UpperBound, string TitleBarMessage) { Log.WriteLine("progress start: " + TitleBarMessage); return true; }
-		public int UpdateProgress(int Position) { Log.WriteLine("progress " + Position); return (int)swUpdateProgressError_e.swUpdateProgressError_Success; }
+		/// <summary>As in SolidWorks, the bar takes updates only between Start and End.</summary>
+		public bool Started;
+		public bool Start(int LowerBound, int UpperBound, string TitleBarMessage) { Started = true; Log.WriteLine("progress start: " + TitleBarMessage); return true; }
+		public int UpdateProgress(int Position)
+		{
+			if (!Started) { Log.WriteLine("progress " + Position + " refused: not started"); return (int)swUpdateProgressError_e.swUpdateProgressError_NotInitialized; }
+			Log.WriteLine("progress " + Position);
+			return (int)swUpdateProgressError_e.swUpdateProgressError_Success;
+		}
 		public bool UpdateTitle(string TitleBarMessage) { Log.WriteLine("progress title: " + TitleBarMessage); return true; }
-		public bool End() { Log.WriteLine("progress end"); return true; }
+		public bool End() { if (!Started) return false; Started = false; Log.WriteLine("progress end"); return true; }
 	}
 }

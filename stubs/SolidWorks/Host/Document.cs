@@ -85,7 +85,7 @@ namespace SolidWorksHost
 		public bool SetUserPreferenceIntegerValue(int UserPreferenceValue, int Value) { if (UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitsLinear) LengthUnit = Value; return true; }
 		public void ClearSelection2(bool All) => SelectionMgr.Clear();
 		public void SetSaveFlag() => Dirty = true;
-		public void WindowRedraw() { }
+		public void WindowRedraw() => View.Repaint();
 		public bool ForceRebuild3(bool TopOnly) { ApplyEquations(); Raise("RegenPostNotify2", new object[] { null }); return true; }
 		public object GetDependencies2(bool Traverseflag, bool Searchflag, bool AddReadOnlyInfo) => Components.Where(c => c.Model != null).SelectMany(c => new[] { c.Model.Title, c.Model.Path }).ToArray();
 		public int Save() { App.SaveDocument(this, Path, false); return 0; }

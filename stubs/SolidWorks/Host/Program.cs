@@ -36,6 +36,10 @@ namespace SolidWorksHost
   service <operation> <args...>   a simulation program's service call: setEquations n1=v1 ..., exportModel2 <file>,
                             exportModel3 <file> <all>, getGeomUnit <type>, getLastError, openModel <file>, saveModel <file>, close, quit
   desktop <command-id> <args...>  a command of the simulation program's desktop (JavaBridge.CallDotNet)
+  form [list] | form click <text> | form select <node>/<node>... | form folder <path> | form close
+                            work the add-in's own windows: list them, click a button, select a tree node, answer the
+                            next folder dialog, close them (message boxes are answered OK and printed)
+  wait <ms>                 let time pass (windows keep working)
   quit                      disconnect the add-in and end";
 
 		static Application _app;
@@ -50,6 +54,7 @@ namespace SolidWorksHost
 			ActiveXFactory.SearchFolders.Add(Path.GetDirectoryName(_addinPath));
 			int rc = _app.LoadAddIn(_addinPath);
 			Console.WriteLine(rc == 0 ? "connected" : "ConnectToSW returned false");
+			Rennetor.ComAddIn.Bridge.JavaBridge.CadHost = _app.AddIns.FirstOrDefault()?.Instance;
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -65,6 +70,8 @@ namespace SolidWorksHost
 			Console.WriteLine("disconnected");
 			return 0;
 		}
+
+		static IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
 
 		static List<string> Split(string line)
 		{
@@ -127,11 +134,16 @@ namespace SolidWorksHost
 				case "state":
 					foreach (string s in Active.State()) Console.WriteLine(s);
 					foreach (SelectionManager.Selected i in Active.SelectionMgr.Items) Console.WriteLine("  selected " + (i.Comp != null ? i.Comp.Name2 + "/" : "") + i.Object + " mark " + i.Mark);
+					Console.WriteLine("  view display mode " + (SolidWorks.Interop.swconst.swViewDisplayMode_e)Active.View.DisplayMode + ", selection filter " + string.Join(",", _app.SelectionFilters.Where(f => f.Value).Select(f => (SolidWorks.Interop.swconst.swSelectType_e)f.Key)));
 					break;
 				case "tabs":
 					foreach (Document d in _app.Documents)
 					{
-						foreach (KeyValuePair<string, Control> t in d.Views.ControlTabs) Console.WriteLine("  " + d.Title + " view tab \"" + t.Key + "\" " + t.Value.GetType().FullName + (d.Views.ActiveTab == t.Key ? " active" : ""));
+						foreach (KeyValuePair<string, Control> t in d.Views.ControlTabs)
+						{
+							Console.WriteLine("  " + d.Title + " view tab \"" + t.Key + "\" " + t.Value.GetType().FullName + (d.Views.ActiveTab == t.Key ? " active" : ""));
+							foreach (Button b in Descendants(t.Value).OfType<Button>()) Console.WriteLine("    button" + (b.Visible ? " shown" : " hidden") + (b.Enabled ? " enabled" : " disabled"));
+						}
 						foreach (FeatMgrViewObject f in d.Views.FeatureTabs) Console.WriteLine("  " + d.Title + " feature tab \"" + f.ToolTip + "\" " + f.Control?.GetType().FullName + (f.Active ? " active" : ""));
 					}
 					foreach (TaskpaneViewObject t in _app.TaskPanes) Console.WriteLine("  task pane \"" + t.ToolTip + "\" " + t.Control?.GetType().FullName + " buttons=" + string.Join(",", t.Buttons));
@@ -147,6 +159,10 @@ namespace SolidWorksHost
 						break;
 					}
 				case "service": Console.WriteLine("result: " + Service(a)); break;
+				case "form": Forms.Run(a); break;
+				case "wait":
+					for (DateTime end = DateTime.Now.AddMilliseconds(int.Parse(a[1])); DateTime.Now < end; System.Threading.Thread.Sleep(20)) System.Windows.Forms.Application.DoEvents();
+					break;
 				case "desktop": Console.WriteLine("result: " + Rennetor.ComAddIn.Bridge.JavaBridge.CallDotNet(a[1], a.Skip(2).ToArray())); break;
 				default: Console.WriteLine("unknown command; type help"); break;
 			}

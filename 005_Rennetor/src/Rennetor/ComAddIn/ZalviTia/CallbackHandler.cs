@@ -23,7 +23,7 @@ using Rennetor.LiveLink.ApplicationsLaunching;
 
 namespace Rennetor.ComAddIn.ZalviTia
 {
-    public class CallbackHandler : System.Runtime.InteropServices.Expando.IExpando, System.Reflection.IReflect, IRennetorSwAddin, IParameterVersionHandler
+    public partial class CallbackHandler : System.Runtime.InteropServices.Expando.IExpando, System.Reflection.IReflect, IRennetorSwAddin, IParameterVersionHandler
     {
         private IOneWindowAutomation _AutomationInterface;
         private readonly bool _isClientInstallation;
@@ -987,6 +987,10 @@ namespace Rennetor.ComAddIn.ZalviTia
             }
             else if (cmdtag.Equals("openmodlibButton"))
             {
+                if (!OneWindowStarted)
+                {
+                    return ShowModelLibraryPreJava();
+                }
                 AutomationInterface.OpenAppLib();
                 return null;
             }

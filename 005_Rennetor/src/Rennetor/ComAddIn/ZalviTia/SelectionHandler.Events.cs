@@ -4,15 +4,14 @@ namespace Rennetor.ComAddIn.ZalviTia
 {
     internal partial class SelectionHandler
     {
-        private bool _selectionEventsAttached;
-
         /// <summary>
         /// Hooks the document's selection notifies to the handlers of this class; a second call
-        /// while attached does nothing.
+        /// while attached does nothing. The add-in attaches them when it makes the handler, so
+        /// picks in SolidWorks reach the simulation side.
         /// </summary>
-        private void AttachSelectionEvents()
+        internal void AttachSelectionEvents()
         {
-            if (_selectionEventsAttached)
+            if (_SelectionEventsAttached)
                 return;
 
             var partDoc = _rennetorModelDoc as PartDoc;
@@ -31,12 +30,12 @@ namespace Rennetor.ComAddIn.ZalviTia
                 assemblyDoc.ClearSelectionsNotify += ClearSelectionEventHandler;
                 assemblyDoc.NewSelectionNotify += SelectEventHandler;
             }
-            _selectionEventsAttached = true;
+            _SelectionEventsAttached = true;
         }
 
         private void DetachSelectionEvents()
         {
-            if (!_selectionEventsAttached)
+            if (!_SelectionEventsAttached)
                 return;
 
             var partDoc = _rennetorModelDoc as PartDoc;
@@ -55,7 +54,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                 assemblyDoc.ClearSelectionsNotify -= ClearSelectionEventHandler;
                 assemblyDoc.NewSelectionNotify -= SelectEventHandler;
             }
-            _selectionEventsAttached = false;
+            _SelectionEventsAttached = false;
         }
     }
 }

@@ -152,6 +152,9 @@ namespace Rennetor.ComAddIn.ZalviTia
                     }
                     System.Windows.Forms.Application.DoEvents();
                 }
+                // Windows destroys a thread's windows when the thread ends; Mono keeps them, so the window is closed here.
+                if (_splashScreen != null) _splashScreen.Close();
+                if (_progressWindow != null) _progressWindow.Close();
             }
 
             private void HideBtn_Click(object sender, EventArgs e)

@@ -27,7 +27,7 @@ namespace Rennetor.ComAddIn.ZalviTia
     /// </summary>
     [Guid("b98317ac-5b46-4e3b-a370-5ea1f0c014d3")]
     [ComVisible(true)]
-    public class SwAddin : ISwAddin
+    public partial class SwAddin : ISwAddin
     {
         /// <summary>
         /// Add-in title; VersionHandler derives the one-window version name from it.
@@ -343,6 +343,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     EmbeddedControlsHandler = new EmbeddedControlsHandler(_callbackHandler, ResourceHandler) { Utils = new UtilsBase() },
                     GeometryHandler = new GeomHandler()
                 };
+                SetDesktopCommandHandlers();
 
                 AttachStartupEvents();
                 SetupMenusForActiveDoc();

@@ -48,6 +48,33 @@ namespace Rennetor.ComAddIn.AddIn.DesktopHostHandling
     /// </summary>
     public interface ICadEmbeddedDesktop
     {
+        /// <summary>
+        /// The control the view with this id is drawn into, placed where the CAD host shows that view.
+        /// </summary>
+        System.Windows.Forms.Control GetHostForView(string viewID);
+        void SetTitle(string viewID, string title);
+        void SetIcon(string viewID, string icon);
+        void ShowView(string viewID);
+
+        /// <summary>
+        /// Size and place (left, top) of the desktop, from the CAD program's frame.
+        /// </summary>
+        int GetWidth();
+        int GetHeight();
+        int[] GetDesktopLocation();
+
+        /// <summary>
+        /// Progress of the desktop's operation in percent: 0 starts, 100 ends.
+        /// </summary>
+        void SetProgress(int work);
+        void HideProgress(bool operationalCancelButton);
+        void SetCancel(bool visible, bool enabled, string icon, string cancelTooltip, string progressTooltip);
+
+        /// <summary>
+        /// The desktop's main window is blocked (a modal operation runs) or free again.
+        /// </summary>
+        void MainWindowBlocked(bool newValue);
+        void CloseRennetorDesktop();
     }
 }
 
