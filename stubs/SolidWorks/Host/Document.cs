@@ -527,7 +527,8 @@ namespace SolidWorksHost
 		public int AddSelectionListObjects(object Objects, SelectData Data)
 		{
 			int n = 0;
-			foreach (object o in (Array)Objects) { Select(o, true, Data == null ? 0 : Data.Mark); n++; }
+			// A DispatchWrapper passes the object it wraps, as COM marshals it.
+			foreach (object o in (Array)Objects) { Select(o is System.Runtime.InteropServices.DispatchWrapper w ? w.WrappedObject : o, true, Data == null ? 0 : Data.Mark); n++; }
 			return n;
 		}
 		public bool SetSelectedObjectMark(int AtIndex, int Mark, int Action)

@@ -295,7 +295,7 @@ namespace SolidWorksHost
 
 	public class ModelViewObject : ModelView
 	{
-		public int DisplayMode { get; set; }
+		public int DisplayMode { get; set; } = (int)swViewDisplayMode_e.swViewDisplayMode_ShadedWithEdges;
 		public event DModelViewEvents_GraphicsRenderPostNotifyEventHandler GraphicsRenderPostNotify;
 		public event DModelViewEvents_BufferSwapNotifyEventHandler BufferSwapNotify;
 		public event DModelViewEvents_RenderLayer0NotifyEventHandler RenderLayer0Notify;
