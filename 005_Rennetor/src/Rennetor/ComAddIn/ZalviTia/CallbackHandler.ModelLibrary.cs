@@ -22,6 +22,9 @@ namespace Rennetor.ComAddIn.ZalviTia
                 return null;
             }
 
+            // The panel takes its icons from the resources' image list, which is otherwise only loaded
+            // when the toolbar's image cache is (re)built, not on a start with a valid cache.
+            GetResourceHandler().csResources.GetImageList();
             var modelLibraryControl = new ModelLibraryControl(LocalizationHelper.GetLibraryTranslator());
             modelLibraryControl.AddModelsContent(ModelFilterContent.LiveLinkForSolidWorksOneWindow);
             modelLibraryControl.OpenModelCalled += OpenLibraryModel;
