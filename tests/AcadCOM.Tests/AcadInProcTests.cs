@@ -41,8 +41,7 @@ namespace AcadCOM.Tests
                 acad.WaitFor("Loaded AcadCOM.AcadInProc");
                 Assert.True(acad.ServiceListening(true));
 
-                acad.Finish();
-                Assert.False(acad.ServiceListening(false));
+                Assert.EndsWith("Service: Closed\n", acad.Finish());
             }
         }
 
@@ -200,7 +199,7 @@ namespace AcadCOM.Tests
                 Assert.Contains("Command: quit\n-> (void)\n", output);
                 // Input after quit is not read.
                 Assert.DoesNotContain("getLastError", output);
-                Assert.False(acad.ServiceListening(false));
+                Assert.EndsWith("Service: Closed\n", output);
             }
         }
     }

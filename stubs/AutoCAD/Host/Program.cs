@@ -8,6 +8,7 @@
 // initialized there and commands run there; service calls come from another thread (the input
 // reader), as calls over the pipe do, so the plug-in marshals them itself.
 using System;
+using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -57,8 +58,17 @@ namespace AutoCADHost
 
             new Thread(ReadInput) { IsBackground = true }.Start();
             System.Windows.Forms.Application.Run();
+            // What the simulation program would see of the plug-in's service at the end: its host's state.
+            Console.WriteLine("Service: " + ((System.ServiceModel.ServiceHost)typeof(BidirectionalBase).GetField("_bidirServiceHost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_app)).State);
+            // The program ends here without Mono's shutdown, which aborts the thread that its net.pipe
+            // listener leaves waiting and at times crashes doing so.
+            Console.Out.Flush();
+            _exit(0);
             return 0;
         }
+
+        [DllImport("libc")]
+        private static extern void _exit(int status);
 
         private static void ReadInput()
         {

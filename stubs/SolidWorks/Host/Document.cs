@@ -90,7 +90,7 @@ namespace SolidWorksHost
 		public bool SetUserPreferenceIntegerValue(int UserPreferenceValue, int Value) { if (UserPreferenceValue == (int)swUserPreferenceIntegerValue_e.swUnitsLinear) LengthUnit = Value; return true; }
 		public void ClearSelection2(bool All) => SelectionMgr.Clear();
 		public void SetSaveFlag() => Dirty = true;
-		public void WindowRedraw() { }
+		public void WindowRedraw() => View.Repaint();
 		public bool ForceRebuild3(bool TopOnly) { ApplyEquations(); Raise("RegenPostNotify2", new object[] { null }); return true; }
 		public object GetDependencies2(bool Traverseflag, bool Searchflag, bool AddReadOnlyInfo) => Components.Where(c => c.Model != null).SelectMany(c => new[] { c.Model.Title, c.Model.Path }).ToArray();
 		public int Save() { App.SaveDocument(this, Path, false); return 0; }
@@ -577,7 +577,8 @@ namespace SolidWorksHost
 		public int AddSelectionListObjects(object Objects, SelectData Data)
 		{
 			int n = 0;
-			foreach (object o in (Array)Objects) { Select(o, true, Data == null ? 0 : Data.Mark); n++; }
+			// A DispatchWrapper passes the object it wraps, as COM marshals it.
+			foreach (object o in (Array)Objects) { Select(o is System.Runtime.InteropServices.DispatchWrapper w ? w.WrappedObject : o, true, Data == null ? 0 : Data.Mark); n++; }
 			return n;
 		}
 		public bool SetSelectedObjectMark(int AtIndex, int Mark, int Action)

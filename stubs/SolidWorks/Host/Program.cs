@@ -43,6 +43,10 @@ namespace SolidWorksHost
   desktop <command-id> <args...>  a command of the simulation program's desktop (JavaBridge.CallDotNet)
   onewindow <member> [<args...>]  a call of the One-Window add-in (simulation program) on the add-in's interface
   answer <button> [text=<t>] [row=<n>]  the answer to the next modal dialog (unanswered dialogs are cancelled)
+  form [list] | form click <text> | form select <node>/<node>... | form folder <path> | form close
+                            work the add-in's own windows: list them, click a button, select a tree node, answer the
+                            next folder dialog with a folder, close them
+  wait <ms>                 let time pass (windows keep working)
   quit                      disconnect the add-in and end";
 
 		static Application _app;
@@ -60,6 +64,7 @@ namespace SolidWorksHost
 			dialogs.Start();
 			int rc = _app.LoadAddIn(_addinPath);
 			Console.WriteLine(rc == 0 ? "connected" : "ConnectToSW returned false");
+			Rennetor.ComAddIn.Bridge.JavaBridge.CadHost = _app.AddIns.FirstOrDefault()?.Instance;
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -80,8 +85,21 @@ namespace SolidWorksHost
 			// What the add-in left in SolidWorks' menus, File dialogs and command tabs.
 			foreach (Application.MenuEntry m in _app.Menus) Console.WriteLine("  left " + m.Kind + " doc" + m.DocType + " \"" + m.Name + "\" callback=" + m.Callback);
 			foreach (CommandTabObject t in _app.CommandManagers.Values.SelectMany(c => c.Tabs)) Console.WriteLine("  left tab doc" + t.DocType + " \"" + t.Name + "\"");
+			// The program ends here without Mono's shutdown, which aborts the thread that its net.pipe
+			// listener leaves waiting and at times crashes doing so. Mono keeps the emulated registry's
+			// changes in memory until then; they are saved first, as Windows would have stored them.
+			Type keyHandler = typeof(Microsoft.Win32.Registry).Assembly.GetType("Microsoft.Win32.KeyHandler");
+			foreach (object handler in ((System.Collections.Hashtable)keyHandler.GetField("dir_to_handler", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Values)
+				keyHandler.GetMethod("Flush", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(handler, null);
+			Console.Out.Flush();
+			_exit(0);
 			return 0;
 		}
+
+		[System.Runtime.InteropServices.DllImport("libc")]
+		static extern void _exit(int status);
+
+		static IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Descendants(x)));
 
 		static List<string> Split(string line)
 		{
@@ -159,11 +177,16 @@ namespace SolidWorksHost
 				case "state":
 					foreach (string s in Active.State()) Console.WriteLine(s);
 					foreach (SelectionManager.Selected i in Active.SelectionMgr.Items) Console.WriteLine("  selected " + (i.Comp != null ? i.Comp.Name2 + "/" : "") + i.Object + " mark " + i.Mark);
+					Console.WriteLine("  view display mode " + (SolidWorks.Interop.swconst.swViewDisplayMode_e)Active.View.DisplayMode + ", selection filter " + string.Join(",", _app.SelectionFilters.Where(f => f.Value).Select(f => (SolidWorks.Interop.swconst.swSelectType_e)f.Key)));
 					break;
 				case "tabs":
 					foreach (Document d in _app.Documents)
 					{
-						foreach (KeyValuePair<string, Control> t in d.Views.ControlTabs) Console.WriteLine("  " + d.Title + " view tab \"" + t.Key + "\" " + t.Value.GetType().FullName + (d.Views.ActiveTab == t.Key ? " active" : ""));
+						foreach (KeyValuePair<string, Control> t in d.Views.ControlTabs)
+						{
+							Console.WriteLine("  " + d.Title + " view tab \"" + t.Key + "\" " + t.Value.GetType().FullName + (d.Views.ActiveTab == t.Key ? " active" : ""));
+							foreach (Button b in Descendants(t.Value).OfType<Button>()) Console.WriteLine("    button" + (b.Visible ? " shown" : " hidden") + (b.Enabled ? " enabled" : " disabled"));
+						}
 						foreach (FeatMgrViewObject f in d.Views.FeatureTabs) Console.WriteLine("  " + d.Title + " feature tab \"" + f.ToolTip + "\" " + f.Control?.GetType().FullName + (f.Active ? " active" : ""));
 					}
 					foreach (TaskpaneViewObject t in _app.TaskPanes) Console.WriteLine("  task pane \"" + t.ToolTip + "\" " + t.Control?.GetType().FullName + " buttons=" + string.Join(",", t.Buttons));
@@ -179,12 +202,16 @@ namespace SolidWorksHost
 						break;
 					}
 				case "service": Console.WriteLine("result: " + Service(a)); break;
+				case "form": Forms.Run(a); break;
+				case "wait":
+					for (DateTime end = DateTime.Now.AddMilliseconds(int.Parse(a[1])); DateTime.Now < end; System.Threading.Thread.Sleep(20)) System.Windows.Forms.Application.DoEvents();
+					break;
 				case "desktop": Console.WriteLine("result: " + Rennetor.ComAddIn.Bridge.JavaBridge.CallDotNet(a[1], a.Skip(2).ToArray())); break;
 				default: Console.WriteLine("unknown command; type help"); break;
 			}
 		}
 
-		static readonly Queue<List<string>> _answers = new Queue<List<string>>();
+		internal static readonly Queue<List<string>> _answers = new Queue<List<string>>();
 
 		/// <summary>The user answering a modal dialog (a message box or a form) that the add-in shows: the dialog
 		/// and its texts are printed, then the next queued "answer" is given (its button clicked, after text= goes
@@ -200,6 +227,15 @@ namespace SolidWorksHost
 				+ string.Concat(controls.OfType<CheckBox>().Select(c => " [" + (c.Checked ? "x" : " ") + "] " + c.Text))
 				+ string.Concat(controls.OfType<ListView>().SelectMany(v => v.Items.Cast<ListViewItem>()).Select(i => " row \"" + string.Join(";", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text)) + "\"")));
 			List<string> answer = _answers.Count > 0 ? _answers.Dequeue() : new List<string> { "Cancel" };
+			if (form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) is FolderBrowserDialog folder)
+			{
+				// A folder dialog takes the folder= of its answer as the chosen folder.
+				string path = answer.FirstOrDefault(p => p.StartsWith("folder="))?.Substring(7);
+				if (path != null) folder.SelectedPath = path;
+				Console.WriteLine("answered " + (path != null ? path : "Cancel"));
+				form.DialogResult = path != null ? DialogResult.OK : DialogResult.Cancel;
+				return;
+			}
 			foreach (string part in answer.Skip(1))
 			{
 				Control box = controls.FirstOrDefault(c => c is TextBox || c is ComboBox);

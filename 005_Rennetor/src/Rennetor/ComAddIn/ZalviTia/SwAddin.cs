@@ -352,6 +352,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     EmbeddedControlsHandler = new EmbeddedControlsHandler(_callbackHandler, ResourceHandler) { Utils = new UtilsBase() },
                     GeometryHandler = new GeomHandler()
                 };
+                SetDesktopCommandHandlers();
 
                 AttachModelFileHandling();
                 AttachStartupEvents();
