@@ -37,9 +37,9 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                acad.Start(acad.Drawing("d.txt", Parts));
+                acad.Start(acad.File("d.txt", Parts));
                 acad.WaitFor("Loaded AcadCOM.AcadInProc");
-                Assert.True(acad.ServiceListening(true));
+                Assert.True(acad.ServiceListening());
 
                 Assert.EndsWith("Service: Closed\n", acad.Finish());
             }
@@ -50,7 +50,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string output = acad.Run(acad.Drawing("d.txt", Parts), "TESTACISOUT");
+                string output = acad.Run(acad.File("d.txt", Parts), "TESTACISOUT");
 
                 Assert.DoesNotContain("error", output);
                 Assert.Equal(
@@ -78,7 +78,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string output = acad.Run(acad.Drawing("d.txt", Blocks), "getGeomUnit 1", "exportModel2");
+                string output = acad.Run(acad.File("d.txt", Blocks), "getGeomUnit 1", "exportModel2");
 
                 string d = acad.Dir;
                 Assert.Contains("-> 4 item(s)\n   " + d + "rennetor_autocad_0.sat\n   " + d + "rennetor_autocad_0.txt\n   " +
@@ -97,7 +97,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string output = acad.Run(acad.Drawing("d.txt", Parts), "exportModel3 ids.txt 1");
+                string output = acad.Run(acad.File("d.txt", Parts), "exportModel3 ids.txt 1");
 
                 Assert.Contains("-> 8 item(s)\n   " + acad.Dir + "rennetor_autocad_0.sat\n", output);
                 Assert.Contains("   " + acad.Dir + "rennetor_autocad_3.txt\n", output);
@@ -109,7 +109,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string output = acad.Run(acad.Drawing("d.txt", "measurement metric", "variable 50 width 10 = 10"), "exportModel2", "getLastError");
+                string output = acad.Run(acad.File("d.txt", "measurement metric", "variable 50 width 10 = 10"), "exportModel2", "getLastError");
 
                 Assert.Contains("Command: exportModel2\n-> 0 item(s)\nCommand: getLastError\n-> \"No_valid_current_file_is_open_in_AutoCAD\"", output);
                 Assert.Empty(Directory.GetFiles(acad.Dir, "rennetor_autocad_*"));
@@ -121,7 +121,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string output = acad.Run(acad.Drawing("d.txt", Variables),
+                string output = acad.Run(acad.File("d.txt", Variables),
                     "setEquations width=30 height=width+5 depth=4", "saveModel " + acad.Dir + "saved.txt");
 
                 Assert.Contains("Command: setEquations width=30 height=width+5 depth=4\n-> 1\n", output);
@@ -136,8 +136,8 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string english = acad.Drawing("english.txt", "measurement english", "solid 2A");
-                string output = acad.Run(acad.Drawing("d.txt", Parts), "getGeomUnit 1", "getGeomUnit 2", "openModel " + english, "getGeomUnit 1");
+                string english = acad.File("english.txt", "measurement english", "solid 2A");
+                string output = acad.Run(acad.File("d.txt", Parts), "getGeomUnit 1", "getGeomUnit 2", "openModel " + english, "getGeomUnit 1");
 
                 Assert.Contains("getGeomUnit 1\n-> \"mm\"\nCommand: getGeomUnit 2\n-> \"\"\n", output);
                 Assert.Contains("english.txt\n-> 1\nCommand: getGeomUnit 1\n-> \"in\"\n", output);
@@ -149,8 +149,8 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string other = acad.Drawing("other.txt", "measurement metric", "surface 5A", "face 1");
-                string output = acad.Run(acad.Drawing("d.txt", Parts), "openModel " + other, "exportModel2", "openModel " + acad.Dir + "missing.txt", "getLastError");
+                string other = acad.File("other.txt", "measurement metric", "surface 5A", "face 1");
+                string output = acad.Run(acad.File("d.txt", Parts), "openModel " + other, "exportModel2", "openModel " + acad.Dir + "missing.txt", "getLastError");
 
                 Assert.Contains("Command: openModel " + other + "\n-> 1\n", output);
                 Assert.Contains("-> 2 item(s)", output);
@@ -164,7 +164,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string output = acad.Run(acad.Drawing("d.txt", Blocks), "saveModel " + acad.Dir + "saved.txt", "saveModel", "getLastError");
+                string output = acad.Run(acad.File("d.txt", Blocks), "saveModel " + acad.Dir + "saved.txt", "saveModel", "getLastError");
 
                 Assert.Contains("saved.txt\n-> 1\nCommand: saveModel\n-> 0\nCommand: getLastError\n-> \"Save_model_failed\"", output);
                 Assert.Contains("block 32 Pair\ninsert 33 Bolt 1,0,0,5,0,1,0,0,0,0,1,0,0,0,0,1\nend\n", acad.Temp("saved.txt"));
@@ -176,8 +176,8 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                string first = acad.Drawing("d.txt", Variables);
-                string second = acad.Drawing("e.txt", Variables);
+                string first = acad.File("d.txt", Variables);
+                string second = acad.File("e.txt", Variables);
                 string output = acad.Run(first, "openModel " + second, "setEquations width=30", "close", "saveModel " + acad.Dir + "saved.txt");
 
                 Assert.Contains("Command: close\n-> 1\n", output);
@@ -192,7 +192,7 @@ namespace AcadCOM.Tests
         {
             using (AcadHost acad = new AcadHost())
             {
-                acad.Start(acad.Drawing("d.txt", Parts));
+                acad.Start(acad.File("d.txt", Parts));
                 acad.WaitFor("Loaded AcadCOM.AcadInProc");
                 string output = acad.Finish("quit", "getLastError");
 
