@@ -328,7 +328,6 @@ namespace SolidWorksHost
 		public bool DeleteView() => App.TaskPanes.Remove(this);
 		public object AddControl(string ProgId, string LicenseKey) => Control = ActiveXFactory.Create(ProgId);
 		public bool DisplayWindowFromHandlex64(long Handle) { Control = Control.FromHandle(new IntPtr(Handle)); return Control != null; }
-		public bool AddStandardButton(int Standardbutton, string Tooltip) { Buttons.Add(Tooltip); return true; }
 		public bool AddCustomButton(string Bitmap, string Tooltip) { Buttons.Add(Tooltip); return true; }
 		public void ClickButton(int index) => TaskPaneToolbarButtonClicked?.Invoke(index);
 	}

@@ -102,7 +102,6 @@ namespace SolidWorks.Interop.sldworks
 		bool DeleteView();
 		object AddControl(string ProgId, string LicenseKey);
 		bool DisplayWindowFromHandlex64(long Handle);
-		bool AddStandardButton(int Standardbutton, string Tooltip);
 		bool AddCustomButton(string Bitmap, string Tooltip);
 	}
 	public interface TaskpaneView : ITaskpaneView
