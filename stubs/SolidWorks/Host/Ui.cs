@@ -329,7 +329,6 @@ namespace SolidWorksHost
 		public object AddControl(string ProgId, string LicenseKey) => Control = ActiveXFactory.Create(ProgId);
 		public bool DisplayWindowFromHandlex64(long Handle) { Control = Control.FromHandle(new IntPtr(Handle)); return Control != null; }
 		public bool AddCustomButton(string Bitmap, string Tooltip) { Buttons.Add(Tooltip); return true; }
-		public void ClickButton(int index) => TaskPaneToolbarButtonClicked?.Invoke(index);
 	}
 
 	/// <summary>A document's third-party storage. The add-in casts it to its own COM IStorage declaration,
