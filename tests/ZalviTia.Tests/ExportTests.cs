@@ -38,7 +38,8 @@ namespace ZalviTia.Tests
                 sw.File("p.sldprt", "solidworks-standin part", "units mm", "feature Boss-Extrude1 Extrusion",
                     "body Body1 solid faces=7 edges=12 vertices=8 feature=Boss-Extrude1", "body Body2 solid faces=1 edges=0 vertices=0");
                 int before = output.Length;
-                output = sw.Run("open " + part, "service exportModel2 " + sw.Dir + "assoc.bin").Substring(before);
+                output = sw.Run("open " + part, "service exportModel2 " + sw.Dir + "assoc.bin", "service exportModel2 " + sw.Dir + "assoc.bin #again",
+                    "service exportModel3 " + sw.Dir + "assoc.bin 0").Substring(before);
                 files = Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "assoc.bin"));
                 geometry = File.ReadAllText(files[0]);
                 Assert.Contains("name Body1.F1 \"RENNETOR 1 1\"", geometry);
@@ -46,6 +47,11 @@ namespace ZalviTia.Tests
                 Assert.Contains("name Body1.V8 \"RENNETOR 26 26\"", geometry);
                 Assert.Contains("name Body1.F7 \"RENNETOR 27 -1\"", geometry);
                 Assert.Contains("name Body2.F1 \"RENNETOR 28 -1\"", geometry);
+
+                // Exported twice unchanged, then asked for the changed bodies only: none is sent again.
+                files = Files(SwHost.Answer(output, "service exportModel3 " + sw.Dir + "assoc.bin 0"));
+                Assert.Single(files);
+                Assert.Equal(new[] { "UnchangedBodyId: BodyMinVertex$19", "UnchangedBodyId: BodyMinFace$28" }, File.ReadAllLines(files[0]).Skip(4));
             }
         }
 
@@ -103,6 +109,27 @@ namespace ZalviTia.Tests
                 Assert.True(changed.All(f => f.EndsWith(".txt")));
                 Assert.Contains("UnchangedBodyId: BodyMinVertex$19", File.ReadAllLines(changed[0]));
                 Assert.Contains("UnchangedBodyId: BodyMinFace$27", File.ReadAllLines(changed[1]));
+            }
+        }
+
+        [Fact]
+        public void APartsStoredSelectionIsInItsInstancesExportsBeforeAndAfterTheAssemblysSelectionsPage()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string part = sw.File("p.sldprt", "solidworks-standin part", "units mm", "body B solid faces=6 edges=12 vertices=8");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component P-1 p.sldprt", "component P-2 p.sldprt");
+                string ids = sw.Dir + "ids.bin";
+                // The selection is made in the part; the assembly is opened in a new run.
+                int before = sw.Run("open " + part, "click ShowSelectionsPMPageCallback", "select B.F1 B.F2", "page list 4 0", "page text 10 Seat", "page ok", "save").Length;
+                string output = sw.Run("open " + assembly, "service exportModel2 " + ids, "click ShowSelectionsPMPageCallback", "page ok",
+                    "service exportModel2 " + ids + " #after the page").Substring(before);
+                foreach (string export in new[] { "service exportModel2 " + ids, "service exportModel2 " + ids + " #after the page" })
+                {
+                    string[] files = Files(SwHost.Answer(output, export));
+                    Assert.Contains("SelectionName: Seat\nInstanceIDSel: P-1\nBodyId: BodyMinVertex$19\nFaceSel: 1 2\n", File.ReadAllText(files[1]));
+                    Assert.Contains("SelectionName: Seat\nInstanceIDSel: P-2\nBodyId: BodyMinVertex$45\nFaceSel: 27 28\n", File.ReadAllText(files[3]));
+                }
             }
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace ZalviTia.Tests
@@ -117,6 +118,60 @@ namespace ZalviTia.Tests
                 string state = SwHost.Answer(output, "state");
                 Assert.Contains("selected f-1/Body1.F1", state);
                 Assert.Contains("selected f-1/Body1.F2", state);
+            }
+        }
+
+        [Fact]
+        public void RenamingRenamesTheRowBeingEditedAndRevertToSavedWorksAfterTheFirstSave()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback",
+                    "select Body1.F1", "page button 16", "select Body1.F2", "page button 16", "select Body1.F3",
+                    "page list 4 1", "page text 10 Renamed", "page #renamed", "page ok", "save",
+                    "click ShowSelectionsPMPageCallback", "page button 18", "page button 15", "page #reverted", "page cancel");
+                // The edit box gets the focus before the text is typed, so the row chosen is the one renamed.
+                Assert.Contains("items=[Selection 1, Selection 3, Renamed]", SwHost.Answer(output, "page #renamed"));
+                Assert.Contains("items=[Selection 1, Selection 3, Renamed]", SwHost.Answer(output, "page #reverted"));
+            }
+        }
+
+        [Fact]
+        public void SolidAndSurfaceBodyPicksAreStoredAndReadBack()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string part = sw.File("b.sldprt", "solidworks-standin part", "units mm", "feature Boss-Extrude1 Extrusion", "feature Surface-Extrude1 Extrusion",
+                    "body Body1 solid faces=6 edges=12 vertices=8 feature=Boss-Extrude1", "body S sheet faces=1 edges=4 vertices=4 feature=Surface-Extrude1");
+                // A body is no entity: the object filter (button 22) records the picked body from the selection manager.
+                string output = sw.Run("open " + part, "click ShowSelectionsPMPageCallback",
+                    "select Body1", "page button 16", "select S", "page button 16", "page list 4 0", "page button 22", "page ok", "save", "close",
+                    "open " + part, "click ShowSelectionsPMPageCallback", "page list 4 0", "page #solid", "page list 4 1", "page #surface", "page cancel");
+                Assert.DoesNotContain("Exception", output);
+                Assert.Contains("Selectionbox \"\" items=[Body1]", SwHost.Answer(output, "page #solid"));
+                Assert.Contains("Selectionbox \"\" items=[S]", SwHost.Answer(output, "page #surface"));
+            }
+        }
+
+        [Fact]
+        public void SelectionsOnComponentsAreStoredInTheAssemblyAndReadBackPerInstance()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "body B solid faces=6 edges=12 vertices=8");
+                sw.File("q.sldprt", "solidworks-standin part", "units mm", "body C solid faces=6 edges=12 vertices=8");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component P-1 p.sldprt", "component P-2 p.sldprt", "component Q-1 q.sldprt");
+                string output = sw.Run("open " + assembly, "click ShowSelectionsPMPageCallback",
+                    "select P-2/B.F1", "page button 16", "select Q-1/C.E1 Q-1/C.E2", "page ok", "save", "close",
+                    "open " + assembly, "click ShowSelectionsPMPageCallback", "page #reopened", "page list 4 0", "state", "page cancel",
+                    "service exportModel2 " + sw.Dir + "assoc.bin");
+                Assert.Contains("Listbox \"\" items=[Selection 1, Selection 2]", SwHost.Answer(output, "page #reopened"));
+                // The face of the second instance of p is that instance's, not the first one's.
+                Assert.Contains("selected P-2/B.F1", SwHost.Answer(output, "state"));
+                string[] texts = Directory.GetFiles(sw.Dir, "*.txt").OrderBy(f => f).Select(File.ReadAllText).ToArray();
+                Assert.DoesNotContain("SelectionName", texts[0]);
+                Assert.Contains("SelectionName: Selection 1\nInstanceIDSel: P-2\nBodyId: BodyMinVertex$45\nFaceSel: 27\n", texts[1]);
+                Assert.Contains("SelectionName: Selection 2\nInstanceIDSel: Q-1\nBodyId: BodyMinVertex$71\nEdgeSel: 59 60\n", texts[2]);
             }
         }
     }

@@ -115,7 +115,8 @@ namespace SolidWorksHost
 			if (slash > 0)
 			{
 				Component c = Components.FirstOrDefault(x => x.Name2 == id.Substring(0, slash));
-				return c?.Model?.Find(id.Substring(slash + 1));
+				object o = c?.Model?.Find(id.Substring(slash + 1));
+				return o is Selectable e ? c.Instance(e) : o;
 			}
 			return (object)Bodies.FirstOrDefault(b => b.Id == id)
 				?? (object)Bodies.SelectMany(b => b.Faces.Cast<Entity>().Concat(b.Edges).Concat(b.Vertices)).FirstOrDefault(e => e.Id == id)
@@ -248,7 +249,7 @@ namespace SolidWorksHost
 							break;
 						}
 					case "name":
-						((Entity)doc.Find(t[1])).ModelName = t[2];
+						((Selectable)doc.Find(t[1])).ModelName = t[2];
 						break;
 					case "attribute":
 						{
@@ -420,12 +421,12 @@ namespace SolidWorksHost
 
 		public byte[] GetPersistReference3(object DispatchObject)
 		{
-			Entity e = DispatchObject as Entity;
+			Selectable e = DispatchObject as Selectable;
 			if (e == null) return null;
 			string id = e is Dimension d ? d.FullName : e.Id;
 			if (e.Doc != Doc && e.Doc != null)
 			{
-				Component c = Doc.Components.FirstOrDefault(x => x.Model == e.Doc);
+				Component c = e.Owner ?? Doc.Components.FirstOrDefault(x => x.Model == e.Doc);
 				if (c != null) id = c.Name2 + "/" + id;
 			}
 			return Encoding.UTF8.GetBytes(id);
@@ -521,14 +522,14 @@ namespace SolidWorksHost
 			if (box != null && !box.Selections.Contains(o))
 			{
 				string text = o.ToString();
-				if (byUser || box.Page.Handler.OnSubmitSelection(box.Id, o, (o as Entity)?.GetType() ?? 0, ref text))
+				if (byUser || box.Page.Handler.OnSubmitSelection(box.Id, o, (o as Selectable)?.GetType() ?? 0, ref text))
 				{
 					box.Selections.Add(o);
 					box.Items.Add(text);
 					if (!byUser) box.Page.Handler.OnSelectionboxListChanged(box.Id, box.Selections.Count);
 				}
 			}
-			if (!Items.Any(i => i.Object == o)) Items.Add(new Selected { Object = o, Mark = mark, Comp = comp ?? (o as Entity)?.Owner });
+			if (!Items.Any(i => i.Object == o)) Items.Add(new Selected { Object = o, Mark = mark, Comp = comp ?? (o as Selectable)?.Owner });
 			Doc.Raise("NewSelectionNotify");
 			Doc.Raise("UserSelectionPostNotify");
 			return true;
@@ -570,7 +571,7 @@ namespace SolidWorksHost
 		public int GetSelectedObjectType3(int Index, int Mark)
 		{
 			object o = GetSelectedObject6(Index, Mark);
-			return o is Entity e ? e.GetType() : 0;
+			return o is Selectable e ? e.GetType() : 0;
 		}
 		public SelectData CreateSelectData() => new SelectDataObject();
 		public Component2 GetSelectedObjectsComponent3(int Index, int Mark) { List<Selected> m = Marked(Mark); return Index >= 1 && Index <= m.Count ? m[Index - 1].Comp : null; }

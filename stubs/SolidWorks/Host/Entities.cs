@@ -8,25 +8,32 @@ using SolidWorks.Interop.swconst;
 namespace SolidWorksHost
 {
 	/// <summary>Anything selectable: it has a type code, a persistent id and an optional entity name.</summary>
-	public class Entity : IEntity
+	public class Selectable
 	{
 		public Document Doc;
 		public string Id;
 		public int TypeCode;
-		public string ModelName { get; set; } = "";
+		string _modelName = "";
+		/// <summary>The name is the model's: an instance's name is its original's.</summary>
+		public string ModelName { get => Original?.ModelName ?? _modelName; set { if (Original != null) Original.ModelName = value; else _modelName = value; } }
+		/// <summary>In an assembly: the component instance the object belongs to, and the model's own object.</summary>
 		public Component Owner;
+		public Selectable Original;
+
+		/// <summary>This object's counterpart of an object of the same model (its own instance of it in a component).</summary>
+		protected T Mine<T>(T o) where T : Selectable => Owner == null ? o : Owner.Instance(o);
 
 		public new int GetType() => TypeCode;
 		public bool DeleteModelName() { ModelName = ""; return true; }
 		/// <summary>An entity of a part that the active assembly holds is selected in the assembly, through its component.</summary>
-		Document Target => Doc.App?.ActiveDoc is Document a && a != Doc && a.Components.Any(c => c.Model == Doc) ? a : Doc;
+		Document Target => Owner?.Doc ?? (Doc.App?.ActiveDoc is Document a && a != Doc && a.Components.Any(c => c.Model == Doc) ? a : Doc);
 		public bool Select4(bool Append, SelectData Data) => Select2(Append, Data == null ? 0 : Data.Mark);
 		/// <summary>Selecting an entity that is already selected deselects it (it toggles, as a click on it does).</summary>
 		public bool Select2(bool Append, int Mark)
 		{
 			Document t = Target;
 			if (t.SelectionMgr.Items.Any(i => i.Object == this)) return t.SelectionMgr.Remove(this);
-			return t.SelectionMgr.Select(this, Append, Mark, t == Doc ? null : t.Components.First(c => c.Model == Doc));
+			return t.SelectionMgr.Select(this, Append, Mark, t == Doc ? null : Owner ?? t.Components.First(c => c.Model == Doc));
 		}
 		public bool Select2(bool Append, SelectData Data) => Select4(Append, Data);
 		public bool Select(bool Append, int Mark) => Select2(Append, Mark);
@@ -38,13 +45,17 @@ namespace SolidWorksHost
 			return Doc.Features.Select(f => f.Attribute).Where(a => a != null && a.Definition == def && a.Entities.Contains(Id)).Skip(WhichOne).FirstOrDefault();
 		}
 		public override string ToString() => Id;
+		public object Copy() => MemberwiseClone();
 	}
+
+	/// <summary>What SolidWorks hands out as an IEntity: all that is selectable but a body.</summary>
+	public class Entity : Selectable, IEntity { }
 
 	public class Face : Entity, SolidWorks.Interop.sldworks.Face, Face2
 	{
 		public Body Body;
 		public Feature Feature;
-		public Body2 GetBody() => Body;
+		public Body2 GetBody() => Mine(Body);
 		public SolidWorks.Interop.sldworks.Feature GetFeature() => Feature;
 	}
 
@@ -52,24 +63,25 @@ namespace SolidWorksHost
 	{
 		public Body Body;
 		public Vertex Start, End;
-		public Body2 GetBody() => Body;
-		public SolidWorks.Interop.sldworks.Vertex GetStartVertex() => Start;
-		public SolidWorks.Interop.sldworks.Vertex GetEndVertex() => End;
+		public Body2 GetBody() => Mine(Body);
+		public SolidWorks.Interop.sldworks.Vertex GetStartVertex() => Mine(Start);
+		public SolidWorks.Interop.sldworks.Vertex GetEndVertex() => Mine(End);
 		public Body2 CreateWireBody() => new Body { Doc = Doc, Id = Id + ".wire", Name = Id + ".wire", BodyType = (int)swBodyType_e.swWireBody };
 	}
 
 	public class Vertex : Entity, SolidWorks.Interop.sldworks.Vertex
 	{
 		public Body Body;
-		public object[] GetEdges() => Body.Edges.Where(e => e.Start == this || e.End == this).ToArray<object>();
+		public object[] GetEdges() => Body.Edges.Where(e => e.Start == (Original ?? this) || e.End == (Original ?? this)).Select(Mine).ToArray<object>();
 	}
 
-	public class Body : Entity, Body2
+	public class Body : Selectable, Body2
 	{
 		public string Name { get; set; }
 		public int BodyType;
 		public string Material = "";
-		public bool Visible { get; set; } = true;
+		bool _visible = true;
+		public bool Visible { get => ((Body)Original)?.Visible ?? _visible; set { if (Original != null) ((Body)Original).Visible = value; else _visible = value; } }
 		public void HideBody(bool Hide) => Visible = !Hide;
 		public List<Face> Faces = new List<Face>();
 		public List<Edge> Edges = new List<Edge>();
@@ -80,11 +92,11 @@ namespace SolidWorksHost
 		public int GetFaceCount() => Faces.Count;
 		public int GetEdgeCount() => Edges.Count;
 		public int GetVertexCount() => Vertices.Count;
-		public object[] GetFaces() => Faces.ToArray<object>();
-		public object[] GetEdges() => Edges.ToArray<object>();
-		public object[] GetVertices() => Vertices.ToArray<object>();
+		public object[] GetFaces() => Faces.Select(Mine).ToArray<object>();
+		public object[] GetEdges() => Edges.Select(Mine).ToArray<object>();
+		public object[] GetVertices() => Vertices.Select(Mine).ToArray<object>();
 		public object GetFeatures() => Features.ToArray<object>();
-		public Face2 GetFirstFace() => Faces.FirstOrDefault();
+		public Face2 GetFirstFace() => Mine(Faces.FirstOrDefault());
 		public string GetMaterialIdName2() => Material;
 		// The body changes when its definition does: the stamp follows its type and entity counts.
 		public int GetUpdateStamp() => 1 + BodyType + 10 * Vertices.Count + 10000 * Edges.Count + 10000000 * Faces.Count;
@@ -260,14 +272,29 @@ namespace SolidWorksHost
 		public Document Model;
 		public bool Root;
 		public List<Component> Children = new List<Component>();
+		readonly Dictionary<Selectable, Selectable> _instances = new Dictionary<Selectable, Selectable>();
+
+		/// <summary>The component's own object for an object of its model: as in SolidWorks, each instance has its
+		/// own objects, whose component is the instance; their names and shown state are the model's.</summary>
+		public T Instance<T>(T o) where T : Selectable
+		{
+			if (o == null || o is Component || o.Owner != null) return o;
+			if (!_instances.TryGetValue(o, out Selectable i))
+			{
+				_instances[o] = i = (Selectable)o.Copy();
+				i.Owner = this;
+				i.Original = o;
+			}
+			return (T)i;
+		}
 
 		public dynamic GetModelDoc2() => Model;
 		public ModelDoc2 IGetModelDoc() => Model;
 		public object[] GetChildren() => Children.ToArray<object>();
 		public object[] GetMates() => new object[0];
-		public object[] GetBodies2(int BodyType) => Model == null ? new object[0] : Model.BodiesOf(BodyType);
+		public object[] GetBodies2(int BodyType) => Model == null ? new object[0] : Model.BodiesOf(BodyType).Select(b => Instance((Body)b)).ToArray<object>();
 		public object[] GetBodies3(int BodyType, out object BodiesInfo) { object[] b = GetBodies2(BodyType); BodiesInfo = b.Select(x => 0).ToArray(); return b; }
-		public object GetBody() => Model?.Bodies.FirstOrDefault();
+		public object GetBody() => Instance(Model?.Bodies.FirstOrDefault());
 		public SolidWorks.Interop.sldworks.Feature FirstFeature() => Model?.Features.FirstOrDefault();
 		public bool IsRoot() => Root;
 		public bool IsSuppressed() => false;

@@ -265,7 +265,7 @@ namespace SolidWorksHost
 			foreach (string id in ids)
 			{
 				object o = doc.Find(id) ?? throw new ArgumentException("No entity " + id + " in " + doc.Title);
-				int type = o is Entity e ? e.GetType() : 0;
+				int type = o is Selectable e ? e.GetType() : 0;
 				string text = id;
 				if (box != null && !page.Handler.OnSubmitSelection(box.Id, o, type, ref text)) { Console.WriteLine("page refused " + id); continue; }
 				// The selection manager puts the object into the page's selection box too.
@@ -294,7 +294,7 @@ namespace SolidWorksHost
 						break;
 					}
 				case "check": page.Control(id).Checked = a[3] == "on"; page.Handler.OnCheckboxCheck(id, a[3] == "on"); break;
-				case "text": page.Control(id).Text = string.Join(" ", a.Skip(3)); page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
+				case "text": page.Handler.OnGainedFocus(id); page.Control(id).Text = string.Join(" ", a.Skip(3)); page.Handler.OnTextboxChanged(id, page.Control(id).Text); page.Handler.OnLostFocus(id); break;
 				case "list":
 					{
 						// Several items: the first is clicked, the others are added with Ctrl-click.

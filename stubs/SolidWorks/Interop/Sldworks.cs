@@ -298,7 +298,7 @@ namespace SolidWorks.Interop.sldworks
 		event DAssemblyDocEvents_EndInContextEditNotifyEventHandler EndInContextEditNotify;
 	}
 
-	/// <summary>Anything that can be selected and named: faces, edges, vertices, features, bodies, components.</summary>
+	/// <summary>Anything that can be selected and named: faces, edges, vertices, features, components (a body is no entity).</summary>
 	public interface IEntity
 	{
 		int GetType();

@@ -96,6 +96,7 @@ namespace zalvitia.Associativity
                         else
                         {
                             GeomUtils.CreateUnchangedBodyIds(assocBodyMap, ref unchangedBodyLabels);
+                            KeepEntitiesOfUnchangedBody(assocBodyMap);
                         }
 
                         if (_IsOneWindowActive && synchronizationProgressUpdate != null)
@@ -140,7 +141,9 @@ namespace zalvitia.Associativity
                         else
                         {
                             GeomUtils.CreateUnchangedBodyIds(assocBodyMap, ref unchangedBodyLabels);
+                            KeepEntitiesOfUnchangedBody(assocBodyMap);
                         }
+                        assocBodyMap.VisibilityState = (int)(AssocVisibilityStateMachineStates.VisibilityProcessed);
 
                     }
                 }
@@ -423,6 +426,17 @@ namespace zalvitia.Associativity
             if (minLabel == int.MaxValue)
                 return -1;
             return minLabel;
+        }
+
+        /// <summary>
+        /// An unchanged body keeps its labels: its entities count as matched in this pass, so the
+        /// deferred removal of unmatched entities (components) does not drop them.
+        /// </summary>
+        private static void KeepEntitiesOfUnchangedBody(AssocBodyMap assocBodyMap)
+        {
+            foreach (PersistentIdList<AssocEntity> entities in new[] { assocBodyMap.Faces, assocBodyMap.Edges, assocBodyMap.Vertices })
+                foreach (AssocEntity assocEntity in entities)
+                    assocEntity.SetIsMatched(true);
         }
 
         private bool CheckIfTheBodyNeedsAnUpdate(AssocBodyMap assocBodyMap, IBody2 geomBody, IComponent2 component)

@@ -122,8 +122,21 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             if (modelDoc.GetType() == (int)swDocumentTypes_e.swDocASSEMBLY)
                 components = (object[])((IAssemblyDoc)modelDoc).GetComponents(false) ?? components;
             var loadSelections = new LoadSelectionsFromCAD(modelDoc, _SwSelectionsHandler);
+            var componentBodyHandler = new ComponentBodyHandler(components);
             LoadParameterListFromStorageStore(loadSelections,
-                new LoadMaterialStatusFromStorageStore(_SwSelectionsHandler), new ComponentBodyHandler(components));
+                new LoadMaterialStatusFromStorageStore(_SwSelectionsHandler), componentBodyHandler);
+            // An assembly's component documents keep stored lists of their own: each is read once, as
+            // the Selections page reads them, and recorded as loaded for the assembly.
+            var componentDocs = new List<IModelDoc2>();
+            foreach (IComponent2 component in components)
+            {
+                var componentDoc = component.GetModelDoc2() as IModelDoc2;
+                if (componentDoc == null || componentDocs.Contains(componentDoc))
+                    continue;
+                componentDocs.Add(componentDoc);
+                _SwSelectionsHandler.AddModelDocToLoadedModelDocList(modelDoc.GetTitle(), componentDoc);
+                LoadParameterListFromStorageStore(componentDoc, components, loadSelections, componentBodyHandler);
+            }
             // What was read is the document's loaded state (Revert to Saved) and its active transfer list.
             _SwSelectionsHandler.AddIModelDocSelectionsToLoadedSelectionsList(modelDoc.GetTitle(), loadSelections.GetLoadedIModelDocSelections);
             _SwSelectionsHandler.AddIModelDocSelectionsToTransferList(modelDoc.GetTitle(), loadSelections.GetLoadedIModelDocSelections);

@@ -297,7 +297,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
                 // Update the active selections list since SolidWorks might not save when asked too
                 Dictionary<string, Dictionary<string, List<SelectionEntity>>> activeTransferList = swSelectionsTransferHandler.GetActiveTransferList;
-                Dictionary<string, Dictionary<string, List<SelectionEntity>>> loadedSelectionList = swSelectionsTransferHandler.GetLoadedSelectionsList;
+                Dictionary<string, Dictionary<string, List<SelectionEntity>>> loadedSelectionList = swSelectionsTransferHandler.GetLoadedSelectionsList ?? new Dictionary<string, Dictionary<string, List<SelectionEntity>>>();
 
                 // The document title is the key into both handler lists; without an active entry
                 // for it, the loaded list is left untouched.

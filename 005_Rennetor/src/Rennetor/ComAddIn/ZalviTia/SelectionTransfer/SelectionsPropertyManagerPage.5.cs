@@ -365,8 +365,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     break;
                                 }
 
-                              // Casts the pick to Surface; the reference taken is the pick's own.
-                              var   SurfaceBody = (Surface) selectedObject;
+                              // The pick is a body; the reference taken is the pick's own.
+                              var   SurfaceBody = (Body2) selectedObject;
 
                                 brepCompPersistData =
                                     (byte[]) swModelDocExt.GetPersistReference3(SurfaceBody);

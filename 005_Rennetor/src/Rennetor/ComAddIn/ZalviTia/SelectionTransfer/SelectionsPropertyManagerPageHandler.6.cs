@@ -422,7 +422,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, tempSolidPersistentBodyIdTwo, tempSolidPersistentIdTwo);
 										break;
 									case swSelectType_e.swSelSURFACEBODIES:
-										Surface surfaceBody = (Surface)modSelObj;
+										Body2 surfaceBody = (Body2)modSelObj;
 										persistentBodyId = modelDocExtension.GetPersistReference3(surfaceBody);
 										byte[] tempSurfacePersistentIdTwo = persistentId;
 										byte[] tempSurfacePersistentBodyIdTwo = persistentBodyId;
