@@ -148,6 +148,23 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void FileDialogsAnswerTheFileGivenOrEmptyWhenCancelledAndTheApplicationButtonLoadsItsFile()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                // The folder (the host's home) holds the add-in's images, of which Mono's file dialogs make thumbnails.
+                string mph = sw.File("app.mph");
+                string output = sw.Run("open " + Part(sw), "form file " + mph, "desktop SELECTFILE Open " + sw.Dir + " 0 \"\"",
+                    "form file " + sw.Dir + "new.mph", "desktop SELECTFILE Save " + sw.Dir + " 1 \"\"",
+                    "desktop SELECTFILE Cancelled " + sw.Dir + " 0 \"\"", "form file " + mph, "click Run_application");
+                Assert.EndsWith("result: " + mph + "\n", SwHost.Answer(output, "desktop SELECTFILE Open " + sw.Dir + " 0 \"\""));
+                Assert.EndsWith("result: " + sw.Dir + "new.mph\n", SwHost.Answer(output, "desktop SELECTFILE Save " + sw.Dir + " 1 \"\""));
+                Assert.EndsWith("answered Cancel\njava -> SELECTFILE: \nresult: \n", SwHost.Answer(output, "desktop SELECTFILE Cancelled " + sw.Dir + " 0 \"\""));
+                Assert.Contains("java <- LOADMODEL desktop1 " + mph + "\n", SwHost.Answer(output, "click Run_application"));
+            }
+        }
+
+        [Fact]
         public void DesktopCommandsReachTheirHandlersAndTheRepliesComeBack()
         {
             using (SwHost sw = new SwHost())

@@ -67,6 +67,18 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void SaveAsWritesTheModelToTheFileChosenInTheDialog()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + sw.File("p.sldprt", Part), "desktop PREFERENCECHANGED save.optionsdialog.showwhensave off",
+                    "desktop SETUPCOMSOLDOC", "form file " + sw.Dir + "as.mph", "desktop SAVECHANGES true");
+                Assert.Contains("java <- SAVEMPHCMD desktop1 save " + sw.Dir + "as.mph\n", SwHost.Answer(output, "desktop SAVECHANGES true"));
+                Assert.Contains("owswdata/p.sldprt", Entries(sw.Dir + "as.mph"));
+            }
+        }
+
+        [Fact]
         public void TheSaveOptionsFollowThePreferencesAndTheOptionsDialog()
         {
             using (SwHost sw = new SwHost())

@@ -49,7 +49,8 @@ namespace SolidWorksHost
 						Console.WriteLine("selected " + node.FullPath);
 						break;
 					}
-				case "folder": Program._answers.Enqueue(new List<string> { "OK", "folder=" + arg }); Console.WriteLine("the next folder dialog gets " + arg); break;
+				case "folder":
+				case "file": Program._answers.Enqueue(new List<string> { "OK", verb + "=" + arg }); Console.WriteLine("the next " + verb + " dialog gets " + arg); break;
 				case "close": foreach (Form f in Open) f.Close(); Console.WriteLine("closed"); break;
 				default: Console.WriteLine("unknown form command"); break;
 			}

@@ -43,9 +43,9 @@ namespace SolidWorksHost
   desktop <command-id> <args...>  a command of the simulation program's desktop (JavaBridge.CallDotNet)
   onewindow <member> [<args...>]  a call of the One-Window add-in (simulation program) on the add-in's interface
   answer <button> [text=<t>] [row=<n>]  the answer to the next modal dialog (unanswered dialogs are cancelled)
-  form [list] | form click <text> | form select <node>/<node>... | form folder <path> | form close
+  form [list] | form click <text> | form select <node>/<node>... | form folder <path> | form file <path> | form close
                             work the add-in's own windows: list them, click a button, select a tree node, answer the
-                            next folder dialog with a folder, close them
+                            next folder (file) dialog with a folder (file), close them
   wait <ms>                 let time pass (windows keep working)
   quit                      disconnect the add-in and end";
 
@@ -220,6 +220,20 @@ namespace SolidWorksHost
 		{
 			Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
 			if (form == null) return;
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			object owner = form.GetType().GetField("owner", flags)?.GetValue(form);
+			// Mono's file dialog makes thumbnails of the folder's images on a thread that holds a lock while it waits for
+			// this (UI) thread, and closing the dialog takes that lock (a close then hangs): it is answered while the lock is free.
+			object view = owner is FileDialog ? typeof(FileDialog).GetField("mwfFileView", flags).GetValue(owner) : null;
+			object thumbs = view?.GetType().GetField("thumbCreator", flags).GetValue(view);
+			object busy = thumbs?.GetType().GetField("lockobject", flags).GetValue(thumbs) ?? form;
+			if (!System.Threading.Monitor.TryEnter(busy)) return;
+			try { Answer(form, owner); }
+			finally { System.Threading.Monitor.Exit(busy); }
+		}
+
+		static void Answer(Form form, object owner)
+		{
 			List<Control> controls = All(form).ToList();
 			string message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string;
 			Console.WriteLine("dialog " + form.GetType().Name + " \"" + form.Text + "\"" + (message != null ? ": " + message : "")
@@ -227,13 +241,21 @@ namespace SolidWorksHost
 				+ string.Concat(controls.OfType<CheckBox>().Select(c => " [" + (c.Checked ? "x" : " ") + "] " + c.Text))
 				+ string.Concat(controls.OfType<ListView>().SelectMany(v => v.Items.Cast<ListViewItem>()).Select(i => " row \"" + string.Join(";", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text)) + "\"")));
 			List<string> answer = _answers.Count > 0 ? _answers.Dequeue() : new List<string> { "Cancel" };
-			if (form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) is FolderBrowserDialog folder)
+			if (owner is FolderBrowserDialog || owner is FileDialog)
 			{
-				// A folder dialog takes the folder= of its answer as the chosen folder.
-				string path = answer.FirstOrDefault(p => p.StartsWith("folder="))?.Substring(7);
-				if (path != null) folder.SelectedPath = path;
+				// A folder (file) dialog takes the folder= (file=) of its answer as the chosen path, or is cancelled.
+				string key = owner is FileDialog ? "file=" : "folder=";
+				string path = answer.FirstOrDefault(p => p.StartsWith(key))?.Substring(key.Length);
 				Console.WriteLine("answered " + (path != null ? path : "Cancel"));
-				form.DialogResult = path != null ? DialogResult.OK : DialogResult.Cancel;
+				if (owner is FolderBrowserDialog folder)
+				{
+					if (path != null) folder.SelectedPath = path;
+					form.DialogResult = path != null ? DialogResult.OK : DialogResult.Cancel;
+					return;
+				}
+				// Mono's file dialog ends as cancelled unless its Open (Save) button took the name typed into its file name box.
+				((Control)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner)).Text = path;
+				(path != null ? form.AcceptButton : form.CancelButton).PerformClick();
 				return;
 			}
 			foreach (string part in answer.Skip(1))
