@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Windows.Forms;
 
 namespace Rennetor.ComAddIn.Bridge
 {
@@ -79,6 +80,10 @@ namespace Rennetor.ComAddIn.Bridge
                     return "success";
                 case "SAVEMPHCMD":
                     return SaveModel(args.Length > 2 && args[1] == "save" ? args[2] : ModelPath);
+                case "GETPREFSIZE":
+                    // The preference view fills the window whose handle it is given (desktop, view, handle).
+                    Control view = Control.FromHandle(new IntPtr(long.Parse(args[2])));
+                    return view.ClientSize.Width + "," + view.ClientSize.Height;
                 default:
                     return string.Empty;
             }

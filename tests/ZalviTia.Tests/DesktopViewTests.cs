@@ -165,6 +165,19 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void ThePreferencesWindowOpensSizedByTheDesktopAndTheDesktopClosesIt()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("desktop CREATEDIALOGVIEW desktop1 PreferencesView Preferences \"\" NOTMODAL", "form",
+                    "desktop CLOSEMODALDIALOG desktop1 PreferencesView", "form");
+                Assert.EndsWith("java -> CREATEDIALOGVIEW: \nresult: \n", SwHost.Answer(output, "desktop CREATEDIALOGVIEW desktop1 PreferencesView Preferences \"\" NOTMODAL"));
+                Assert.StartsWith("window \"Preferences\" MphDialog\n", Nth(output, "form", 1));
+                Assert.StartsWith("no windows\n", Nth(output, "form", 2));
+            }
+        }
+
+        [Fact]
         public void DesktopCommandsReachTheirHandlersAndTheRepliesComeBack()
         {
             using (SwHost sw = new SwHost())
