@@ -48,6 +48,13 @@ namespace Rennetor.ComAddIn.Bridge
             ProductName = productName;
             IsRunning = true;
             Log?.WriteLine("java: desktop started for " + productName + " from " + csRoot);
+            // The simulation program makes its preferences file at start when it is missing.
+            string prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".rennetor/v42a/rennetor.prefs");
+            if (!File.Exists(prefs))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(prefs));
+                File.WriteAllText(prefs, "");
+            }
             FillCadCommands();
         }
 

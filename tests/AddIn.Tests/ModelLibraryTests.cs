@@ -9,13 +9,16 @@ using Xunit;
 namespace AddIn.Tests
 {
     /// <summary>
-    /// The model library is the models folder of the install root (bin/models), made here.
+    /// The model library is made here and set as the install root's library in the simulation program's
+    /// preferences, in a home of the test's own (XDG_DATA_HOME/../..); the shipped library (bin/models) is left as it is.
     /// </summary>
     public class ModelLibraryTests
     {
+        private static readonly string Home = Path.Combine(Path.GetTempPath(), "home-" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+
         private static string Model(string folder, string name, string comments)
         {
-            string dir = Path.Combine(CsPaths.CsRoot, "models", folder);
+            string dir = Path.Combine(Home, "models", folder);
             Directory.CreateDirectory(dir);
             string mph = Path.Combine(dir, name + ".mph");
             TestZip.Write(mph, ("model.xml", "<model entityComments=\"" + comments + "\" entityName=\"" + name + "\"/>", false));
@@ -30,7 +33,10 @@ namespace AddIn.Tests
         [Fact]
         public void LibraryFoldersAreListedInTheCodesOrderAndOpenGivesTheModelFile()
         {
-            string models = Path.Combine(CsPaths.CsRoot, "models");
+            string models = Path.Combine(Home, "models");
+            Directory.CreateDirectory(Path.Combine(Home, ".rennetor/v42a"));
+            File.WriteAllText(Path.Combine(Home, ".rennetor/v42a/rennetor.prefs"), "general.custom.modlibroot.values=" + models + "\ngeneral.custom.modlibroot.keys=" + CsPaths.CsRoot + "\n");
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local/share"));
             Model("LiveLink_for_SolidWorks", "bracket", "LiveLink_for_SolidWorks/bracket");
             Model("LiveLink_for_MATLAB", "script", "LiveLink_for_MATLAB/script");
             string busbar = Model("Heat_Transfer", "busbar", "Heat_transfer/busbar");
@@ -60,7 +66,8 @@ namespace AddIn.Tests
             }
             finally
             {
-                Directory.Delete(models, true);
+                System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+                Directory.Delete(Home, true);
             }
         }
     }

@@ -8,12 +8,13 @@ namespace ZalviTia.Tests
 {
     /// <summary>
     /// The Model Library panel the add-in shows from its Application libraries button before One-Window runs.
-    /// The library is the install root's models folder (bin/models), made here; the preferences file is the
-    /// simulation program's (HOME/.rennetor/v42a/rennetor.prefs).
+    /// The library is made here and set as the install root's library in the simulation program's preferences
+    /// file (HOME/.rennetor/v42a/rennetor.prefs); the library shipped in the install root (bin/models) is left as it is.
     /// </summary>
     public sealed class ModelLibraryAddinTests : IDisposable
     {
-        private readonly string _models = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "models"));
+        private readonly string _root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
+        private readonly string _models = Path.Combine(Path.GetTempPath(), "models-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         private readonly SwHost _sw = new SwHost();
 
         public void Dispose()
@@ -39,7 +40,7 @@ namespace ZalviTia.Tests
         private string Part()
         {
             Directory.CreateDirectory(_sw.Dir + ".rennetor/v42a");
-            File.WriteAllText(_sw.Dir + ".rennetor/v42a/rennetor.prefs", "general.units=SI\n");
+            File.WriteAllText(_sw.Dir + ".rennetor/v42a/rennetor.prefs", "general.custom.modlibroot.values=" + _models + "\ngeneral.custom.modlibroot.keys=" + _root + "\n");
             return _sw.File("p.sldprt", "solidworks-standin part", "units mm", "body Body1 solid faces=1 edges=1 vertices=1");
         }
 
@@ -105,7 +106,7 @@ namespace ZalviTia.Tests
             Assert.DoesNotContain("label \"Busbar\"", output.Substring(output.IndexOf("> form click Refresh")));
             // The root and the user library are written to the preferences and read back when the panel opens again.
             Assert.Contains("general.custom.modlibroot.values=" + root + "\n", prefs);
-            Assert.Contains("general.custom.modlibroot.keys=" + Path.GetFullPath(Path.Combine(_models, "..")) + "\n", prefs);
+            Assert.Contains("general.custom.modlibroot.keys=" + _root + "\n", prefs);
             Assert.Contains("dialog MessageBoxForm \"Duplicate_model_libraries\"", output);
             string reopened = output.Substring(output.IndexOf("> click openmodlibButton", output.IndexOf("> form close")));
             Assert.Contains("    node \"RENNETOR Multiphysics\" modlib_rennetor.png\n      node \"intro\" general_leaf.png\n"
@@ -114,6 +115,17 @@ namespace ZalviTia.Tests
             // Remove takes the user library out of the tree and the preferences.
             Assert.Contains("general.custom.usermodellibraries=\n", prefs);
             Assert.DoesNotContain("node \"mine\"", reopened.Substring(reopened.IndexOf("> form click Remove Selected")));
+        }
+
+        [Fact]
+        public void OnAFreshHomeThePanelShowsTheShippedModelAndSetsTheRootInThePreferencesTheDesktopMade()
+        {
+            Directory.CreateDirectory(_sw.Dir + "mine");
+            string output = _sw.Run("new part", "click openmodlibButton", "form select Heat Transfer/busbar", "form",
+                "form folder " + _sw.Dir + "mine", "form click Set Model Library Root");
+            Assert.Contains("  label \"Busbar heated by an electric current\"\n", SwHost.Answer(output, "form"));
+            Assert.Equal("general.custom.modlibroot.values=" + _sw.Dir + "mine\ngeneral.custom.modlibroot.keys=" + _root + "\n",
+                File.ReadAllText(_sw.Dir + ".rennetor/v42a/rennetor.prefs"));
         }
     }
 }
