@@ -46,8 +46,8 @@ namespace zalvitia.UIinitializer
       if (InitializeForActiveDoc() && IsHighestLiveLinkVersion)
       {
         _swParameterHandler.LoadParameterListFromStorageStore();
-        // The page lists what was read from this document; otherwise (an assembly without
-        // selections of its own) it gathers its components' selections when it opens.
+        // The page lists what was read from this document (for an assembly, also from its
+        // components' documents); with nothing read it gathers the components' selections when it opens.
         _SwSelectionsPMPHandler.SelectionsLoadedFromStorage = _SwSelectionsHandler.RetrieveSelectionList(((IModelDoc2)SwApp.ActiveDoc).GetTitle()) != null;
       }
       return 0;
