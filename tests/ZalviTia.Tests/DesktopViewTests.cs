@@ -165,6 +165,25 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void PromptsOfTheFileDialogsAreAnsweredAndACancelledPromptLeavesTheDialogToBeCancelled()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                // Mono's save dialog asks before it overwrites a file, and its open dialog warns of a missing file.
+                string mph = sw.File("app.mph");
+                string overwrite = "desktop SELECTFILE Overwrite " + sw.Dir + " 1 \"\"", keep = "desktop SELECTFILE Keep " + sw.Dir + " 1 \"\"";
+                string missing = "desktop SELECTFILE Missing " + sw.Dir + " 0 \"\"";
+                string output = sw.Run("form file " + mph, "answer Yes", overwrite, "form file " + mph, keep, "form file " + sw.Dir + "missing.mph", missing, "form");
+                Assert.Contains("already exists. Do you want to overwrite it?\nanswered Yes\njava -> SELECTFILE: " + mph + "\nresult: " + mph + "\n", SwHost.Answer(output, overwrite));
+                Assert.Contains("already exists. Do you want to overwrite it?\nanswered Cancel\n", SwHost.Answer(output, keep));
+                Assert.Contains("does not exist. Please verify that you have entered the correct file name.\nanswered Cancel\n", SwHost.Answer(output, missing));
+                foreach (string command in new[] { keep, missing })
+                    Assert.EndsWith("answered Cancel\njava -> SELECTFILE: \nresult: \n", SwHost.Answer(output, command));
+                Assert.StartsWith("no windows\n", SwHost.Answer(output, "form"));
+            }
+        }
+
+        [Fact]
         public void ThePreferencesWindowOpensSizedByTheDesktopAndTheDesktopClosesIt()
         {
             using (SwHost sw = new SwHost())

@@ -219,7 +219,7 @@ namespace SolidWorksHost
 		static void AnswerDialog()
 		{
 			Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-			if (form == null) return;
+			if (form == null || _clicking != null) return;
 			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
 			object owner = form.GetType().GetField("owner", flags)?.GetValue(form);
 			// Mono's file dialog makes thumbnails of the folder's images on a thread that holds a lock while it waits for
@@ -228,11 +228,28 @@ namespace SolidWorksHost
 			object thumbs = view?.GetType().GetField("thumbCreator", flags).GetValue(view);
 			object busy = thumbs?.GetType().GetField("lockobject", flags).GetValue(thumbs) ?? form;
 			if (!System.Threading.Monitor.TryEnter(busy)) return;
-			try { Answer(form, owner); }
+			try
+			{
+				// The thread may have passed its stop check and wait for the lock; its one more call would reach the closed
+				// dialog's view: it is stopped, and that call goes to a window that stays and does nothing.
+				if (thumbs != null)
+				{
+					if (_stays == null) { _stays = new ListView(); _ = _stays.Handle; }
+					thumbs.GetType().GetMethod("Stop").Invoke(thumbs, null);
+					thumbs.GetType().GetField("control", flags).SetValue(thumbs, _stays);
+					FieldInfo draw = thumbs.GetType().GetField("thumbnailDelegate", flags);
+					draw.SetValue(thumbs, Delegate.CreateDelegate(draw.FieldType, typeof(Program).GetMethod(nameof(NoThumbnail), BindingFlags.NonPublic | BindingFlags.Static)));
+				}
+				Answer(form, owner, busy);
+			}
 			finally { System.Threading.Monitor.Exit(busy); }
 		}
 
-		static void Answer(Form form, object owner)
+		static ListView _stays;
+
+		static void NoThumbnail(object item) { }
+
+		static void Answer(Form form, object owner, object busy)
 		{
 			List<Control> controls = All(form).ToList();
 			string message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string;
@@ -254,8 +271,10 @@ namespace SolidWorksHost
 					return;
 				}
 				// Mono's file dialog ends as cancelled unless its Open (Save) button took the name typed into its file name box.
+				// The button is clicked after this timer tick (again while the lock is free), so that a prompt it raises
+				// (overwrite, missing file) is answered by the next tick as any other dialog.
 				((Control)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner)).Text = path;
-				(path != null ? form.AcceptButton : form.CancelButton).PerformClick();
+				Click((Button)(path != null ? form.AcceptButton : form.CancelButton), busy);
 				return;
 			}
 			foreach (string part in answer.Skip(1))
@@ -272,6 +291,22 @@ namespace SolidWorksHost
 			Console.WriteLine("answered " + answer[0]);
 			if (button != null) button.PerformClick();
 			else form.DialogResult = (DialogResult)Enum.Parse(typeof(DialogResult), answer[0], true);
+		}
+
+		static Button _clicking;
+
+		/// <summary>Clicks a file dialog's button once this tick is over and the lock is free; till then the
+		/// dialog is not answered again.</summary>
+		static void Click(Button button, object busy)
+		{
+			_clicking = button;
+			button.BeginInvoke((Action)(() =>
+			{
+				if (!System.Threading.Monitor.TryEnter(busy)) { Click(button, busy); return; }
+				_clicking = null;
+				try { button.PerformClick(); }
+				finally { System.Threading.Monitor.Exit(busy); }
+			}));
 		}
 
 		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
