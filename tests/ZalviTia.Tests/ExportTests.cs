@@ -134,6 +134,21 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void APartsSelectionIsInTheExportOfAnAssemblyOpenedInTheRunThatClosedThePart()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string part = sw.File("case.sldprt", "solidworks-standin part", "units mm", "body Case solid faces=6 edges=12 vertices=8");
+                sw.File("axle.sldprt", "solidworks-standin part", "units mm", "body Axle solid faces=3 edges=2 vertices=0");
+                string assembly = sw.File("gear.sldasm", "solidworks-standin assembly", "units mm", "component Case-1 case.sldprt", "component Axle-1 axle.sldprt");
+                string output = sw.Run("open " + part, "click ShowSelectionsPMPageCallback", "select Case.F1 Case.F6", "page text 10 Lid", "page ok", "save", "close",
+                    "open " + assembly, "service exportModel2 " + sw.Dir + "gear.bin");
+                string[] files = Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "gear.bin"));
+                Assert.Contains("SelectionName: Lid\nInstanceIDSel: Case-1\nBodyId: BodyMinVertex$19\nFaceSel: 1 6\n", File.ReadAllText(files[1]));
+            }
+        }
+
+        [Fact]
         public void WithNoDocumentOpenTheExportIsEmptyAndGetLastErrorSaysWhy()
         {
             using (SwHost sw = new SwHost())

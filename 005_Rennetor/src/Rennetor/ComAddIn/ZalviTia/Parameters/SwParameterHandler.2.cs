@@ -2213,8 +2213,13 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
         {
             if (destroyType == (int)swDestroyNotifyType_e.swDestroyNotifyDestroy)
             {
-                // When a document is destroyed, its list is emptied.
+                // When a document is destroyed, its lists are emptied: parameters, selections (active and
+                // loaded) and the component documents loaded for it.
                 SaveParameterNameListForActiveDoc(new List<string>());
+                string title = ((IModelDoc2)SwApp.ActiveDoc).GetTitle();
+                _SwSelectionsHandler.DeleteSelectionsFromActiveTransferList(title);
+                _SwSelectionsHandler.DeleteModelDocSelectionsFromLoadedSelectionsList(title);
+                _SwSelectionsHandler.DeleteAssemblyNameFromLoadedModelDocList(title);
                 DetachCloseEvents((IModelDoc2)SwApp.ActiveDoc);
             }
             return 0;
