@@ -396,6 +396,14 @@ namespace Rennetor.ComAddIn.Csaddinimplementation
         }
 
         /// 
+        /// Create toolbars delegate
+        /// 
+        public static AddinDelegate CreateToolbarsDel
+        {
+            get => _createToolbarsDel; set => _createToolbarsDel = value;
+        }
+
+        /// 
         /// Change mouse listener delegate
         /// 
         public static AddinDelegate ChangeMouseListenerDel
