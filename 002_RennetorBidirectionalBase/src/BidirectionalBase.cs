@@ -124,6 +124,7 @@ namespace Rennetor.Bidirectional.Base
                 // A failed Open, typically because another instance already owns the pipe address,
                 // is reported to the user instead of thrown, so the plugin keeps loading without
                 // the service.
+                _bidirServiceHost.Abort();
                 System.Windows.Forms.MessageBox.Show(e.Message + "Rennetor will NOT be able to run the LiveLink with this instance of the CAD-program. This is probably because an instance of the same CAD-program is already running");
             }
         }                
