@@ -108,8 +108,8 @@ namespace Rennetor.ComAddIn.AddIn
         private static ImageList _imageList = null;
 
         /// <summary>
-        /// Static and public, so it is shared by every instance. Once set, no later instance
-        /// extracts icons again, even though each constructor deletes its own extract folder.
+        /// Static and public, so it is shared by every instance. A constructor that deletes its
+        /// extract folder extracts the icons into it again.
         /// </summary>
         public static bool _allIconsAreExtracted = false;
 
@@ -354,8 +354,9 @@ namespace Rennetor.ComAddIn.AddIn
             {
                 Directory.Delete(_extractFolder, true);
             }
-            // Icons are extracted only by the first instance in the process. The flag is set
-            // afterwards even if extraction found nothing.
+            // Icons are extracted by every instance, since its folder was just cleared. The flag
+            // is set afterwards even if extraction found nothing.
+            _allIconsAreExtracted = false;
             if (!_allIconsAreExtracted)
             {
                 ExtractAllIconResources();
@@ -385,7 +386,7 @@ namespace Rennetor.ComAddIn.AddIn
             {
                 Directory.Delete(_extractFolder, true);
             }
-            if (!_allIconsAreExtracted)
+            if (!_allIconsAreExtracted || CacheNeedsToBeRecreated)
             {
                 if (resourceUnpacker != null)
                 {
@@ -462,8 +463,8 @@ namespace Rennetor.ComAddIn.AddIn
                 }
             }
             // If neither jar has a non-empty entry, fileEntry is still null here and decoding
-            // throws. The bytes are decoded as UTF-7.
-            string cc = Encoding.UTF7.GetString(fileEntry);
+            // throws. The bytes are decoded as UTF-8.
+            string cc = Encoding.UTF8.GetString(fileEntry);
             // Only CRLF separates lines. Empty lines are dropped, so line[0] below always exists.
             resourceLines = cc.Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
 
@@ -655,8 +656,11 @@ namespace Rennetor.ComAddIn.AddIn
                 DirectoryInfo iconFolder = new DirectoryInfo(Path.Combine(ExtractFolder, "Icons"));
                 foreach (FileInfo file in iconFolder.GetFiles("*.png"))
                 {
-                    // Image.FromFile keeps each png file locked while the image is alive.
-                    _imageList.Images.Add(file.Name, Image.FromFile(file.FullName));
+                    // Each png is copied into memory so the file is not kept locked.
+                    using (Image fileImage = Image.FromFile(file.FullName))
+                    {
+                        _imageList.Images.Add(file.Name, new Bitmap(fileImage));
+                    }
                 }
 
             }

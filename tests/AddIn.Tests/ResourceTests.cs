@@ -12,8 +12,7 @@ namespace AddIn.Tests
     public class ResourceTests
     {
         /// <summary>
-        /// One instance for the run, as the add-in makes one: a later instance wipes the icons the
-        /// first extracted.
+        /// One instance for the run, as the add-in makes one.
         /// </summary>
         internal static readonly CsResources Resources = new CsResources("llsw_test");
 
