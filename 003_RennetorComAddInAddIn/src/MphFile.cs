@@ -55,6 +55,7 @@ namespace Rennetor.ComAddIn.AddIn
                 {
                     if (found)
                     {
+                        bool dirExisted = Directory.Exists(extractDirectory);
                         Directory.CreateDirectory(extractDirectory);
                         try
                         {
@@ -73,7 +74,7 @@ namespace Rennetor.ComAddIn.AddIn
                         }
                         catch (Exception)
                         {
-                            if (Directory.Exists(extractDirectory))
+                            if (!dirExisted && Directory.Exists(extractDirectory))
                             {
                                 Directory.Delete(extractDirectory, true);
                             }
