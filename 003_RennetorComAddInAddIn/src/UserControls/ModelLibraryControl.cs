@@ -891,7 +891,7 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
                     foreach (var compressedFile in mphModelFileCompressedFiles)
                     {
                         if (compressedFile.FileName.CompareTo("modelimage.png") != 0) continue;
-                        using var imageStream = new MemoryStream(ZipFile.GetZipFileEntry(compressedFile));
+                        var imageStream = new MemoryStream(ZipFile.GetZipFileEntry(compressedFile));
                         var img = Image.FromStream(imageStream);
                         modelPictureBox.Image = img;
                     }
@@ -1114,7 +1114,7 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
                     rennetorPreferencesLines[rennetorMlResFolderRootValuesLineNumber] =
                         "general.custom.modlibroot.values=" + rennetorMlResFolderRootValues;
                 }
-                else if (rennetorMlResFolderRootValuesLineNumber != -1)
+                else if (rennetorMlResFolderRootValuesLineNumber != -1 && rennetorMlResFolderRootKeysLineNumber != -1)
                 {
                     rennetorPreferencesLines[rennetorMlResFolderRootValuesLineNumber] =
                         "general.custom.modlibroot.values=" + rennetorMlResFolderRootValues + "," +
