@@ -195,9 +195,11 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
                         {
                             // Image.FromStream expects the stream to stay open for the image's
                             // lifetime. This stream is disposed when the using block ends, so
-                            // later drawing or saving of ModelImagePng may fail.
-                            Image outputImage = Image.FromStream(ms);
-                            ModelImagePng = outputImage;
+                            // ModelImagePng holds a Bitmap copy that does not depend on it.
+                            using (Image outputImage = Image.FromStream(ms))
+                            {
+                                ModelImagePng = new Bitmap(outputImage);
+                            }
                         }
                     }
                 }
