@@ -474,7 +474,7 @@ namespace Rennetor.ComAddIn.AddIn
                     foreach (ZipFile.CompressedFileEntry entry in ZipFile.ReadZipCompressedFile(mphFile))
                     {
                         // Local file header: signature (4), version (2), flags (2); flag bit 0 = encrypted.
-                        stream.Seek(entry.RelativeOffset64 != 0L ? entry.RelativeOffset64 : entry.RelativeOffset, SeekOrigin.Begin);
+                        stream.Seek(entry.RelativeOffset64 != 0L ? entry.RelativeOffset64 : (long)(uint)entry.RelativeOffset, SeekOrigin.Begin);
                         if (stream.Read(header, 0, 8) == 8 && System.BitConverter.ToUInt32(header, 0) == 0x04034b50 && (header[6] & 1) != 0)
                         {
                             encrypted = true;

@@ -75,7 +75,7 @@ namespace Rennetor.ComAddIn.AddIn
                             byte[] commentString = new byte[intCommentLength[0]];
                             sr.Read(commentString, 0, intCommentLength[0]);
                             Encoding.ASCII.GetString(commentString);
-                            sr.Position = int32[0];
+                            sr.Position = (long)(uint)int32[0];
                             break;
                         }
                     }
@@ -333,7 +333,7 @@ namespace Rennetor.ComAddIn.AddIn
             {
                 if (fileEntry.RelativeOffset != -1)
                 {
-                    infile.Position = fileEntry.RelativeOffset;
+                    infile.Position = (long)(uint)fileEntry.RelativeOffset;
                 }
                 else
                 {
@@ -426,6 +426,7 @@ namespace Rennetor.ComAddIn.AddIn
             }
             catch (Exception)
             {
+                throw;
             }
             return uncompressedBytes;
         }
