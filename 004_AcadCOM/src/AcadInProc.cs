@@ -127,6 +127,7 @@ namespace AcadCOM
             {
                 for (int i = 0; i < arrName.GetLength(0); i++)
                 {
+                    m_iStatus = 0;
                     if (syncCtrl.InvokeRequired)
                     {
                         syncCtrl.Invoke(new AddOrModifyVariableDelegate(AddOrModifyVariable), new object[] { arrName[i], arrValue[i] });
@@ -135,6 +136,7 @@ namespace AcadCOM
                     {
                         AddOrModifyVariable(arrName[i], arrValue[i]);
                     }
+                    status = m_iStatus;
                     if (returnValue == 1 || status == 1)
                         break;
                 }
@@ -144,9 +146,9 @@ namespace AcadCOM
                 if (returnValue == 1 || status == 1)
                     returnValue = 1;
             }
-            // Status is reset to 0, so a variable that cannot be found or set never shows up as a
+            // Status is 1 when setting a variable failed; a variable that cannot be found is not a
             // failure.
-            status = 0;
+            status = (int)returnValue;
             return returnValue;
         }
 
@@ -366,6 +368,18 @@ namespace AcadCOM
                         }
                         else
                             return;
+                        // The .sat file is written while the transaction is still open; the .sat
+                        // and .txt files with the same counter form a pair and are listed in
+                        // that order.
+                        DBObjectCollection ents = new DBObjectCollection();
+                        ents.Add(oEnt);
+                        // For counter 3, the files are <temp>rennetor_autocad_3.sat and _3.txt; they are
+                        // overwritten on each export.
+                        acisfilename = filepath + "_" + bodycounter + ".sat";
+                        Body.AcisOut(acisfilename, ents);
+                        filenames.Add(acisfilename);
+                        filenames.Add(datafilename);
+                        bodycounter++;
                         // commit the transaction
 
                         tBody.Commit();
@@ -381,19 +395,6 @@ namespace AcadCOM
                 {
                     tBody.Dispose();
                 }
-
-                // The write to the .sat file runs after the transaction closes, using the object
-                // opened in it; the .sat and .txt files with the same counter form a pair and are
-                // listed in that order.
-                DBObjectCollection ents = new DBObjectCollection();
-                ents.Add(oEnt);
-                // For counter 3, the files are <temp>rennetor_autocad_3.sat and _3.txt; they are
-                // overwritten on each export.
-                acisfilename = filepath + "_" + bodycounter + ".sat";
-                Body.AcisOut(acisfilename, ents);
-                filenames.Add(acisfilename);
-                filenames.Add(datafilename);
-                bodycounter++;
          }
 	}
 
@@ -682,6 +683,7 @@ namespace AcadCOM
 	   	
                 catch
                 {
+                    m_iStatus = 1;
                     return;
 		}
             }
