@@ -23,8 +23,8 @@ namespace AcadCOM {
         /// <param name="ths">Ponteiro (AcDbSurface*) jogado para IntPtr.</param>
         /// <param name="bdyPtr">Ponteiro (AcDbBody*) jogado para IntPtr.</param>
         /// <returns>Status.</returns>
-        // ?setBody@AcDbBody@@UEAA?AW4ErrorStatus@Acad@@PEBX@Z 
-        [DllImport("acdb18.dll", EntryPoint = "?setBody@AcDbBody@@UEAA?AW4ErrorStatus@Acad@@PEBX@Z", CallingConvention = CallingConvention.ThisCall)]
+        // ?setBody@AcDbSurface@@UEAA?AW4ErrorStatus@Acad@@PEBX@Z 
+        [DllImport("acdb18.dll", EntryPoint = "?setBody@AcDbSurface@@UEAA?AW4ErrorStatus@Acad@@PEBX@Z", CallingConvention = CallingConvention.ThisCall)]
         public static extern int CreateSurfBdy(IntPtr ths, IntPtr bdyPtr);
     }
 }
