@@ -76,8 +76,7 @@ namespace Rennetor.ComAddIn.ZalviTia
             store.Close();
 
             IEnumerator iterator = assocGlobalMap.GetEnumerator();
-            iterator.MoveNext();
-            if (((AssocBodyMap)iterator.Current).BodyMinLabel == 0)
+            if (iterator.MoveNext() && ((AssocBodyMap)iterator.Current).BodyMinLabel == 0)
             {
                 foreach (AssocBodyMap assocBodyMap in assocGlobalMap)
                     assocBodyMap.ModelTimeStamp = int.MinValue;   // invalidate it
