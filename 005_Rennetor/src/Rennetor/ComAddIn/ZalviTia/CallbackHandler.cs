@@ -232,7 +232,7 @@ namespace Rennetor.ComAddIn.ZalviTia
 
             if (!isAdded)
             {
-                string tagName = "SetOneWindowToUse_" + menuName;
+                string tagName = "SetOneWindowToUse_4_2";
                 _methodList.Add(new MethodHandler(tagName));
                 string enableTagName = String.Format("SW_ENABLE_{0}", tagName);
                 _methodList.Add(new MethodHandler(enableTagName));
