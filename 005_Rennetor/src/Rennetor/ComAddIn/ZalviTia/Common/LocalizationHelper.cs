@@ -245,7 +245,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Common
             {
                 // Splits after a space or any character from '-' to '/', keeping the separator at
                 // the end of each piece, so "save as-copy" becomes "save ", "as-", "copy".
-                string[] partialParts = Regex.Split(Localize(input), @"(?<=[ -/])");
+                string[] partialParts = Regex.Split(Localize(input), @"(?<=[ \-./])");
                 string partialPart = null;
 
                 for (int i = 0; i < partialParts.Length; i++)
@@ -298,7 +298,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Common
             {
                 return localized;
             }
-            return Regex.Replace(localized, @"(^|[ -/])(\p{Ll})", m => m.Groups[1].Value + m.Groups[2].Value.ToUpper());
+            return Regex.Replace(localized, @"(^|[ \-./])(\p{Ll})", m => m.Groups[1].Value + m.Groups[2].Value.ToUpper());
         }
 
         public static string LocalizeError(string input)
