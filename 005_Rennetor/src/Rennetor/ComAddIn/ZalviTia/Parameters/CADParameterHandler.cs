@@ -63,10 +63,10 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters {
             }
 
             // Clearing and refilling in place keeps references handed out by RetrieveParameterList
-            // valid. If the caller passes the stored list itself, Clear empties it first and the
-            // result is an empty list.
+            // valid. The new names are copied first, so passing the stored list itself keeps them.
+            List<string> newNames = new List<string>(newParameterList);
             this._ParameterListDictionary[cadPathFileName].Clear();
-            this._ParameterListDictionary[cadPathFileName].AddRange(newParameterList);
+            this._ParameterListDictionary[cadPathFileName].AddRange(newNames);
         }
 
         public void SaveLoadedParameterNameList(List<string> newParameterList, string cadPathFileName) {
