@@ -288,6 +288,7 @@ namespace SolidWorksHost
 			return (T)i;
 		}
 
+		public object GetCorresponding(object Obj) => Obj is Selectable s && s.Doc == Model ? Instance(s) : null;
 		public dynamic GetModelDoc2() => Model;
 		public ModelDoc2 IGetModelDoc() => Model;
 		public object[] GetChildren() => Children.ToArray<object>();

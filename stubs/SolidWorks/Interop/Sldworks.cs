@@ -388,6 +388,7 @@ namespace SolidWorks.Interop.sldworks
 		bool Select2(bool Append, int Mark);
 		bool Select4(bool Append, SelectData Data, bool ShowPopup);
 		bool DeSelect();
+		object GetCorresponding(object Obj);
 	}
 	public interface Component2 : IComponent2 { }
 

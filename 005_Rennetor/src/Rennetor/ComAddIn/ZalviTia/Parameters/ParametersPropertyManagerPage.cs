@@ -247,6 +247,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
         /// </summary>
         public void DisposeControls()
         {            
+            ParameterListControl.OnMouseDown -= ParameterRowClicked;
             try
             {
                 //Dispose of the two dotNet window controls
@@ -424,7 +425,8 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                                                             // rounding difference is not selected.
                                                             if (point.X == handle1.X && point.Y == handle1.Y && point.Z == handle1.Z)
                                                             {
-                                                                point.Select4(false, selectionData);
+                                                                SketchPoint selPoint = component != null ? component.GetCorresponding(point) as SketchPoint : point;
+                                                                if (selPoint != null) selPoint.Select4(false, selectionData);
                                                             }
                                                         }
                                                         // The first matching handle ends the search. The
@@ -463,6 +465,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             // The click handler is attached to the static OnMouseDown event of
             // ParameterListControl before the page opens, so row clicks in either list reach
             // ParameterRowClicked.
+            ParameterListControl.OnMouseDown -= ParameterRowClicked;
             ParameterListControl.OnMouseDown += ParameterRowClicked;
             _SwPropertyManangerPage.Show2(options);
         }
@@ -483,12 +486,12 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
 
         public void SetSaveParameterListCheckBox(bool check)
         {
-            _SaveParameterListCheckBox.Checked = check;
+            if (_SaveParameterListCheckBox != null) _SaveParameterListCheckBox.Checked = check;
         }
 
         public bool GetSaveParameterListCheckBoxValue()
         {
-            return _SaveParameterListCheckBox.Checked;
+            return _SaveParameterListCheckBox != null && _SaveParameterListCheckBox.Checked;
         }
      
     }
