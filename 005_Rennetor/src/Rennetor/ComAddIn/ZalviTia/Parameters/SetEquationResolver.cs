@@ -819,6 +819,8 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             // reactivated before any spline point is edited.
             ModelDoc2 original = _SetEquationData._SwApp.ActiveDoc as ModelDoc2;
             BidirectionalHandler.SkipOWDocumentChangeHandling = true;
+            try
+            {
             int errors = 0;
             IModelDoc2 activeDoc = _SetEquationData._SwApp.ActiveDoc as IModelDoc2;
             //When sketch parameters are set, the document needs to be an AssemblyDoc (if its an assemblydoc),
@@ -1002,19 +1004,18 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                                                             switch (splitString[1])
                                                             {
                                                                 case "X":
-                                                                    // Parsed without the supplied number format, so the
-                                                                    // current culture's decimal separator applies. For
+                                                                    // Parsed with the supplied number format. For
                                                                     // example, with a scale of 0.001, the value 25 is
                                                                     // written as 0.025.
-                                                                    sketchHandle.X = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint]) * scale;
+                                                                    sketchHandle.X = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint], _SetEquationData._NumberFormat) * scale;
                                                                     found = true;
                                                                     break;
                                                                 case "Y":
-                                                                    sketchHandle.Y = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint]) * scale;
+                                                                    sketchHandle.Y = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint], _SetEquationData._NumberFormat) * scale;
                                                                     found = true;
                                                                     break;
                                                                 case "Z":
-                                                                    sketchHandle.Z = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint]) * scale;
+                                                                    sketchHandle.Z = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint], _SetEquationData._NumberFormat) * scale;
                                                                     found = true;
                                                                     break;
                                                                 case "Tangent Magnitude direction 1":
@@ -1022,12 +1023,12 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                                                                     // tangent is driving. The continue moves on to the
                                                                     // next handle with found still false.
                                                                     if (!tangentDriving) continue;
-                                                                    sketchHandle[1] = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint]) * scale;
+                                                                    sketchHandle[1] = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint], _SetEquationData._NumberFormat) * scale;
                                                                     found = true;
                                                                     break;
                                                                 case "Tangent Magnitude direction 2":
                                                                     if (!tangentDriving) continue;
-                                                                    sketchHandle[2] = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint]) * scale;
+                                                                    sketchHandle[2] = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint], _SetEquationData._NumberFormat) * scale;
                                                                     found = true;
                                                                     break;
                                                                 case "Radial Direction":
@@ -1035,7 +1036,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                                                                     // The angle is converted from degrees to radians
                                                                     // without the length scale. For example, 90 becomes
                                                                     // about 1.5708.
-                                                                    sketchHandle.TangentRadialDirection = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint]) * (Math.PI / 180);
+                                                                    sketchHandle.TangentRadialDirection = double.Parse(_SetEquationData._SketchParametersToSet[sketchPoint], _SetEquationData._NumberFormat) * (Math.PI / 180);
                                                                     found = true;
                                                                     break;
                                                                 default:
@@ -1062,7 +1063,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     // another document.
                     original = _SetEquationData._SwApp.ActiveDoc as ModelDoc2;
                     // In an assembly, the component document opened for editing is closed again.
-                    if (_SetEquationData._SwApp.ActiveDoc as IModelDoc2 is AssemblyDoc)
+                    if (rootComponent != null && _SetEquationData._SOLIDWORKSDocument is AssemblyDoc)
                         _SetEquationData._SwApp.CloseDoc((rootComponent.GetModelDoc2() as IModelDoc2).GetPathName());
 
                     //close the doc in the assembly that changed
@@ -1079,6 +1080,11 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     //Clear any selection that might exist
                     (_SetEquationData._SwApp.ActiveDoc as IModelDoc2).ClearSelection2(true);
                 }
+            }
+            }
+            finally
+            {
+                BidirectionalHandler.SkipOWDocumentChangeHandling = false;
             }
         }
         /// <summary>
