@@ -929,7 +929,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                             List<string> parameters = new List<string>();
                             foreach (string str in add)
                             {
-                                if (!str.Contains(".SLDPRT") || !str.Contains(".sldprt") || !str.Contains(".SLDASM") || !str.Contains(".sldasm"))
+                                if (!(str.Contains(".SLDPRT") || str.Contains(".sldprt") || str.Contains(".SLDASM") || str.Contains(".sldasm")))
                                 {
                                     string addressedName = str + "@" + split[split.Length - 1];
                                     if (allSelectedParameterNames != null)
@@ -1082,6 +1082,9 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             string cadName=string.Empty;
             if(comp != null)
                 cadName = ((IModelDoc2)comp.GetModelDoc2()).GetTitle();
+            // Handle coordinates are divided by the scale of the document that holds the sketch,
+            // as RetrieveParameterInfo and SetEquationResolver do.
+            double scale = GetSolidWorksDocScale(comp != null ? (IModelDoc2)comp.GetModelDoc2() : _solidWorksDoc);
 
             // The sketch object is also used as a Feature: its own name and its owner feature's
             // name become the last two addresses of each handle parameter.
@@ -1115,14 +1118,14 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                 if (sketch.GetSplineCount(ref status) == 0)
                     return;
                 handleParameters = (object[])spline.GetSplineHandles();
-                // Five slots are reserved per handle: X, Y, then Z only for 3D sketches, then two
+                // Six slots are reserved per handle: X, Y, then Z only for 3D sketches, then two
                 // tangent magnitudes and the radial direction only for tangent-driving handles.
                 // actualHandlerIndex advances once per filled slot, so the slots run on from one
                 // handle into the next.
-                parameters = new string[handleParameters.Length * 5] ;
-                parameterValues = new double[handleParameters.Length * 5];
-                typesValues = new int[handleParameters.Length * 5];
-                typesUnit = new string[handleParameters.Length * 5];
+                parameters = new string[handleParameters.Length * 6] ;
+                parameterValues = new double[handleParameters.Length * 6];
+                typesValues = new int[handleParameters.Length * 6];
+                typesUnit = new string[handleParameters.Length * 6];
                 int actualHandlerIndex = -1;
                 for (int idx = 0; idx < handleParameters.Length; idx++)
                 {
@@ -1138,10 +1141,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                         handle.Editable = true;
                     if (!tangentControl) 
                         handle.TangentDriving = true;
-                    // Coordinates are divided by the scale of the active document, whose linear
-                    // unit setting selects the factor. The sketch's own component document is not
-                    // used here.
-                    parameterValues[actualHandlerIndex] = (double)(handle.X / GetSolidWorksDocScale(_solidWorksDoc));
+                    parameterValues[actualHandlerIndex] = (double)(handle.X / scale);
                     //x
                     parameters[actualHandlerIndex] = "P" + handle.SplinePointNumber + "_X@" + spline_name +
                         "@" + fatherFeatureName + "@" + fatherName;
@@ -1149,7 +1149,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     typesValues[actualHandlerIndex] = ParameterData.DIMENSIONLESS;
 
                     actualHandlerIndex++;
-                    parameterValues[actualHandlerIndex] = (double)(handle.Y / GetSolidWorksDocScale(_solidWorksDoc));
+                    parameterValues[actualHandlerIndex] = (double)(handle.Y / scale);
                     //y
                     parameters[actualHandlerIndex] = "P" + handle.SplinePointNumber + "_Y@" + spline_name +
                         "@" + fatherFeatureName + "@" + fatherName;
@@ -1159,7 +1159,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     actualHandlerIndex++;
                     if (sketch.Is3D())
                     {
-                        parameterValues[actualHandlerIndex] = (double)(handle.Z / GetSolidWorksDocScale(_solidWorksDoc));
+                        parameterValues[actualHandlerIndex] = (double)(handle.Z / scale);
                         //z
                         parameters[actualHandlerIndex] = "P" + handle.SplinePointNumber + "_Z@" + spline_name +
                             "@" + fatherFeatureName + "@" + fatherName;
@@ -1170,7 +1170,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     }
                     if (tangentControl)
                     {
-                        parameterValues[actualHandlerIndex] =  (double)(handle[1] / GetSolidWorksDocScale(_solidWorksDoc));
+                        parameterValues[actualHandlerIndex] =  (double)(handle[1] / scale);
                         //tanmag1
                         parameters[actualHandlerIndex] = "P" + handle.SplinePointNumber + "_Tangent Magnitude direction 1@" + spline_name +
                             "@" + fatherFeatureName + "@" + fatherName;
@@ -1178,7 +1178,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                         typesValues[actualHandlerIndex] = ParameterData.DIMENSIONLESS;
 
                         actualHandlerIndex++;
-                        parameterValues[actualHandlerIndex] = (double)(handle[2] / GetSolidWorksDocScale(_solidWorksDoc));
+                        parameterValues[actualHandlerIndex] = (double)(handle[2] / scale);
                         //tanmag2
                         parameters[actualHandlerIndex] = "P" + handle.SplinePointNumber + "_Tangent Magnitude direction 2@" + spline_name +
                             "@" + fatherFeatureName + "@" + fatherName;
