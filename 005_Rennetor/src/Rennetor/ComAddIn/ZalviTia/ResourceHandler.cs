@@ -84,12 +84,11 @@ namespace Rennetor.ComAddIn.ZalviTia
         /// </summary>
         public ResourceHandler(ResourceUnpacker resourceUnpacker)
         {
-            // The static flag means only the first instance in the process builds csResources,
-            // deletes the cache and extracts images; later instances leave csResources null, so
-            // their instance members that use it will throw.
+            // Every instance builds csResources; the static flag means only the first load in the
+            // process deletes the cache and extracts images.
+            csResources = new CsResources(Addin.ProductName, true, resourceUnpacker);
             if (!IsLoaded)
             {
-                csResources = new CsResources(Addin.ProductName, true, resourceUnpacker);
                 // A stale cache is removed before extraction so that LoadEmbeddedResources
                 // rewrites every image instead of keeping files from an older build.
                 if (csResources.CacheNeedsToBeRecreated && Directory.Exists(folderForWriting))
@@ -99,6 +98,9 @@ namespace Rennetor.ComAddIn.ZalviTia
                 // This must run before the splash image and image list are taken from the extract
                 // folder, and it sets IsLoaded, so it has to stay inside this branch.
                 LoadEmbeddedResources();
+            }
+            if (_splashImageFile == null)
+            {
                 _splashImageFile = csResources.ExtractSplashImageResource();
                 // Only the path is recorded here; the file is written later, when
                 // GetImageListLocation is called with an image list.
