@@ -75,6 +75,7 @@ namespace Rennetor.ComAddIn.ZalviTia
             _importObjectList = new List<ImportObject>();
             _geometryMapping = new Dictionary<Tuple<int, int>, Object>();
             _reversedGeometryMapping = new Dictionary<Object, Tuple<int, int>>();
+            _mapCalculated = false;
         }
         
         public void CalculateSelectionMap()
@@ -276,6 +277,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                 }
             }
             _importObjectList.Add(newEnt);
+            _mapCalculated = false;
         }
     }
 }
