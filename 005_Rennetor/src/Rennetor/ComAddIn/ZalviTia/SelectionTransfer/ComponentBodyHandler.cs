@@ -154,7 +154,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 // other documents get a component and document but no origin body.
                 if ((component.GetModelDoc2() as IModelDoc2) is PartDoc)
                 {
-                    foreach (var originBody in ((PartDoc)(component.GetModelDoc2() as IModelDoc2)).GetBodies2((int)swBodyType_e.swAllBodies, true) as IEnumerable<object>)
+                    foreach (var originBody in ((PartDoc)(component.GetModelDoc2() as IModelDoc2)).GetBodies2((int)swBodyType_e.swAllBodies, true) as IEnumerable<object> ?? new object[0])
                     {
                         // Bodies are paired by name alone; the first part body with the same name
                         // wins and the loop stops there.
