@@ -232,11 +232,11 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 string entityName = currentActiveDoc.GetEntityName(curCurrentLevelEntity);
                 // An entity goes into only one cache: the entity-name cache if it has an entity
-                // name, otherwise the model-name cache. Add throws if two entities of one body
-                // share a key.
+                // name, otherwise the model-name cache if it has a model name. Add throws if two
+                // entities of one body share a key.
                 if (entityName != string.Empty)
                     currentLevelEntitiesEntityName.Add(entityName, curCurrentLevelEntity);
-                else
+                else if (curCurrentLevelEntity.ModelName != string.Empty)
                     currentLevelEntitiesModelName.Add(curCurrentLevelEntity.ModelName, curCurrentLevelEntity);
             }
 
