@@ -749,6 +749,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                             else if (featureObject == null && entityitem.ParentBodyId != null && entityitem.ParentBodyId.Length != 0)
                             {
                                 component = LevelEntityFeatureObject as IComponent2;
+                                if (component == null)
+                                    continue;
                             }
                             else
                             {
@@ -822,11 +824,14 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 {
                                     if (((IFeature)LevelEntityFeatureObject).GetTypeName2() != "WeldMemberFeat")
                                     {
-                                        if (((IFeature)LevelEntityFeatureObject).GetFaceCount() != ((IBody2)featureObject).GetFaces().Length)
+                                        if (((IFeature)LevelEntityFeatureObject).GetFaceCount() == ((IBody2)featureObject).GetFaces().Length)
                                         {
-                                            // When the face counts differ, the later-entry branch
-                                            // skips the entry. This is the reverse of the
-                                            // first-entry branch, which splits in that case.
+                                            // When the face counts match, the body is kept as a
+                                            // whole solid body, as in the first-entry branch.
+                                            entityitem.FeatureOutputType = SelectionEntity.SOLIDBODY;
+                                            entityitem.SelectionEntityType = SelectionEntity.SOLIDBODY;
+                                            _CADSelectionHandler.AddToSelectionList(((IModelDoc2)SwApp.ActiveDoc).GetTitle(), entityitem.ParentSelectionName, entityitem.ParentBodyId, entityitem.EntityId);
+                                            _CADSelectionHandler.AddToTransferSelectionList(((IModelDoc2)SwApp.ActiveDoc).GetTitle(), entityitem.ParentSelectionName, entityitem.ParentBodyId, entityitem.EntityId);
                                             continue;
                                         }
                                         foreach (IFace2 face in ((IBody2)featureObject).GetFaces())
