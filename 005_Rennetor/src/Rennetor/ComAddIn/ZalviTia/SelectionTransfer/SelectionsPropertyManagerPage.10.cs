@@ -30,10 +30,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             // The transfer list is refreshed for this document before the old selection is read
             // and the list is cleared.
             _SelectionHandler.GetSelectionTransferListForSelectionsGUI(swModelDoc.GetTitle());
-            if (_SelectionsList_PM_Listbox.ItemCount != 0)
+            if (_SelectionsList_PM_Listbox.GetSelectedItemsCount() > 0)
             {
-                // Only the first selected row is remembered, and the cast assumes at least one row
-                // is selected whenever the list has items.
+                // Only the first selected row is remembered.
                 var firstSelectedItem = ((short[])_SelectionsList_PM_Listbox.GetSelectedItems())[0];
                 v_SelectedItem = _SelectionsList_PM_Listbox[firstSelectedItem];
             }
@@ -75,9 +74,10 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     // A null body with a live entity means the stored body
                                     // reference does not resolve at assembly level, so the body is
                                     // looked up again inside the component's own document. This
-                                    // branch assumes an assembly: in any other document the
+                                    // branch runs only in an assembly: in any other document the
                                     // handler is null.
                                     if (anObjectBody == null &&
+                                        _ComponentBodyHandler != null &&
                                         anObject is IEntity)
                                     {
                                         IBody2 originBodyFromEntity = EntityUtils.GetBodyFromIEntity(anObject as IEntity) as IBody2;
@@ -147,10 +147,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 ((IModelDoc2)SwApp.ActiveDoc).ClearSelection2(true);
                 // With nothing kept, row 0 is picked and its entities are shown. If no selection
-                // matched, the list is empty and this still asks for row 0.
-                _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
-                v_SelectedItem = _SelectionsList_PM_Listbox[0];
-                PopulateEntityListBox(new short[] { 0 });
+                // matched, the list is empty and nothing is picked.
+                if (_SelectionsList_PM_Listbox.ItemCount != 0)
+                {
+                    _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
+                    v_SelectedItem = _SelectionsList_PM_Listbox[0];
+                    PopulateEntityListBox(new short[] { 0 });
+                }
             }
         }
 
@@ -164,10 +167,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             var title = swModelDoc.GetTitle();
             string v_SelectedItem = string.Empty;
             _SelectionHandler.GetSelectionTransferListForSelectionsGUI(swModelDoc.GetTitle());
-            if (_SelectionsList_PM_Listbox.ItemCount != 0)
+            if (_SelectionsList_PM_Listbox.GetSelectedItemsCount() > 0)
             {
-                // Only the first selected row is remembered, and the cast assumes at least one row
-                // is selected whenever the list has items.
+                // Only the first selected row is remembered.
                 var firstSelectedItem = ((short[])_SelectionsList_PM_Listbox.GetSelectedItems())[0];
                 v_SelectedItem = _SelectionsList_PM_Listbox[firstSelectedItem];
             }
@@ -208,6 +210,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     // relies on the handler existing, which holds only for
                                     // assemblies.
                                     if (anObjectBody == null &&
+                                        _ComponentBodyHandler != null &&
                                         anObject is IEntity)
                                     {
                                         IBody2 originBodyFromEntity = EntityUtils.GetBodyFromIEntity(anObject as IEntity) as IBody2;
@@ -252,10 +255,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 ((IModelDoc2)SwApp.ActiveDoc).ClearSelection2(true);
                 // With nothing kept, row 0 is picked and its entities are shown. If no vertex
-                // selection was found, the list is empty and this still asks for row 0.
-                _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
-                v_SelectedItem = _SelectionsList_PM_Listbox[0];
-                PopulateEntityListBox(new short[] { 0 });
+                // selection was found, the list is empty and nothing is picked.
+                if (_SelectionsList_PM_Listbox.ItemCount != 0)
+                {
+                    _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
+                    v_SelectedItem = _SelectionsList_PM_Listbox[0];
+                    PopulateEntityListBox(new short[] { 0 });
+                }
             }
         }
     }
