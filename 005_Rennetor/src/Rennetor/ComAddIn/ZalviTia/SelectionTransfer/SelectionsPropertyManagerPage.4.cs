@@ -246,11 +246,11 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 sketchInfo = "@" + parts[1];
                                 configOrPartName = "";
                                 // If the file is in an assembly
-                                if (parts[2].LastIndexOf('/') > -1)
+                                if (parts.Length > 2 && parts[2].LastIndexOf('/') > -1)
                                 {
                                     configOrPartName = "@" + parts[2].Substring(0, parts[2].LastIndexOf('/'));
                                 }
-                                else
+                                else if (parts.Length > 2)
                                 {
                                     configOrPartName = "@" + parts[2];
                                 }
@@ -438,13 +438,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             InitializeGeometricEntitiesSelectionFilters();
             // Update Selection Name Textbox and populate the Entity ListBox
             largestNum++;
-            // This assumes at least one list item is selected. Every branch above selects one,
-            // except openSelPMP true with exactly one pick that turns out to be a duplicate, or
-            // with no picks and a list that is not empty.
+            // Every branch above selects one list item, except openSelPMP true with exactly one
+            // pick that turns out to be a duplicate, or with no picks and a list that is not empty.
             var selectedItem = (short[])_SelectionsList_PM_Listbox.GetSelectedItems();
             // Names not yet stored are stored here. When something was already added above, this
             // is skipped so the store does not get a second copy.
-            if (_SelectionsList_PM_Listbox[selectedItem[0]] != "" && added == false)
+            if (selectedItem != null && _SelectionsList_PM_Listbox[selectedItem[0]] != "" && added == false)
             {
                 AddNewSelectionName(_SelectionsList_PM_Listbox[selectedItem[0]]);
                 _SelectionName_PM_Textbox.Text = _SelectionsList_PM_Listbox[selectedItem[0]];
