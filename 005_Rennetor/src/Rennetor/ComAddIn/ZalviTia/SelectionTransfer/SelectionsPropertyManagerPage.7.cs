@@ -130,6 +130,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                             compid = swModelDocExt.GetPersistReference3(edgeBody);
                             //handle hooks
                             if (((IBody2)edgeBody).GetType() == (int)swBodyType_e.swWireBody) {
+                                bool foundCurve = false;
                                 Feature swFeat;
                                 swFeat = myModel.FirstFeature();
                                 while (swFeat != null)
@@ -146,12 +147,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                             if (edge == thisEdge)
                                             {
                                                 compid = swModelDocExt.GetPersistReference3(swFeat);
+                                                foundCurve = true;
                                                 break;
                                             }   
                                         }
                                         
                                     }
-                                    if (compid != null)
+                                    if (foundCurve)
                                     {
                                         break;
                                     }
@@ -179,12 +181,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                             object[] edges = vertex.GetEdges() as object[];
                             object vertexBody = ((Edge)edges[0]).GetBody();
                             compid = swModelDocExt.GetPersistReference3(vertexBody);
-                            // A null body reference leads to the component of the first selected
+                            // A null body reference leads to the component of the current selected
                             // object. Each of its bodies is visited in turn, so the reference of
                             // the last body is the one kept.
                             if (compid == null)
                             {
-                                IComponent2 comp2 = swSelMgr.GetSelectedObjectsComponent3(1, /*mark*/-1);
+                                IComponent2 comp2 = swSelMgr.GetSelectedObjectsComponent3(iteratorA, /*mark*/-1);
                                 if (comp2 != null)
                                 {
                                     foreach (IBody2 body2 in comp2.GetBodies2((int)swBodyType_e.swAllBodies))
@@ -198,6 +200,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                             // at this vertex.
                             if (((IBody2)vertexBody).GetType() == (int)swBodyType_e.swWireBody)
                             {
+                                bool foundCurve = false;
                                 Feature swFeat;
                                 swFeat = myModel.FirstFeature();
                                 while (swFeat != null)
@@ -214,11 +217,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                             if (segmentedVertex == vertex || thisEdge.GetEndVertex() == vertex)
                                             {
                                                 compid = swModelDocExt.GetPersistReference3(swFeat);
+                                                foundCurve = true;
                                                 break;
                                             }
                                         }
                                     }
-                                    if (compid != null)
+                                    if (foundCurve)
                                     {
                                         break;
                                     }
