@@ -181,9 +181,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                     byte[] entityIdentifier = (byte[])((IModelDoc2)SwApp.ActiveDoc).Extension.GetPersistReference3(activeEntity);
                                                     int stateVar = 0;
                                                     activeEntity = ((IModelDoc2)SwApp.ActiveDoc).Extension.GetObjectByPersistReference3(entityIdentifier, out stateVar) as IEntity;
-                                                    _UpdateEntityListFlag = true;
-                                                    activeEntity.Select4(true, swSelectionData);
-                                                    originSelectionList.Add(activeEntity);
+                                                    if(activeEntity != null)
+                                                    {
+                                                        _UpdateEntityListFlag = true;
+                                                        activeEntity.Select4(true, swSelectionData);
+                                                        originSelectionList.Add(activeEntity);
+                                                    }
                                                 }
                                             }
                                             else
