@@ -30,6 +30,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     return;
                 }
                 _SelectionHandler.SetSaveSelectionsStatus(SwApp.ActiveDoc, true);
+                List<object> swObjects = new List<object>();
                 foreach (short t in rgw)
                 {
                     // The list box item is deselected first, then its stored value is used as the
@@ -38,7 +39,10 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     _SelectionEntityList_PM_Selectionbox.SetSelectedItem(t, false);
                     int count =
                         _SelectionEntityList_PM_Selectionbox[t];
-                    object swObject = mSelectionManager.GetSelectedObject6(count, -1);
+                    swObjects.Add(mSelectionManager.GetSelectedObject6(count, -1));
+                }
+                foreach (object swObject in swObjects)
+                {
 
                     // Only entities and components can be deselected. Other selected objects are
                     // left selected.
@@ -246,15 +250,16 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 }
             }
 
-            // This path assumes row 0 exists. With an empty list, indexing row 0 depends on the
-            // list box's behaviour.
             if (!reselectActive)
             {
                 // Select first item
                 mActiveModel.ClearSelection2(true);
-                _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
-                activeItem = _SelectionsList_PM_Listbox[0];
-                PopulateEntityListBox(new short[1] { 0 });
+                if (_SelectionsList_PM_Listbox.ItemCount != 0)
+                {
+                    _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
+                    activeItem = _SelectionsList_PM_Listbox[0];
+                    PopulateEntityListBox(new short[1] { 0 });
+                }
             }
             else
             {
@@ -281,7 +286,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             _SelectionHandler.GetSelectionTransferListForSelectionsGUI(mActiveModel.GetTitle());
 
             // Remember current active item
-            if (_SelectionsList_PM_Listbox.ItemCount != 0)
+            if (_SelectionsList_PM_Listbox.GetSelectedItemsCount() > 0)
             {
                 short selItem = ((short[])_SelectionsList_PM_Listbox.GetSelectedItems())[0];
                 activeItem = _SelectionsList_PM_Listbox[selItem];
@@ -322,7 +327,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 // When the body id no longer resolves in the top model, it is
                                 // looked up inside the owning component's own model. The result of
                                 // that lookup is not used here.
-                                if (mActiveModel.Extension.GetObjectByPersistReference3(selEntityId, out componentiipe) == null)
+                                if (compOriginBodyHandler != null && mActiveModel.Extension.GetObjectByPersistReference3(selEntityId, out componentiipe) == null)
                                 {
                                     if (retItem is IEntity)
                                     {
@@ -381,9 +386,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 // Select first item
                 mActiveModel.ClearSelection2(true);
-                _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
-                activeItem = _SelectionsList_PM_Listbox[0];
-                PopulateEntityListBox(new short[1] { 0 });
+                if (_SelectionsList_PM_Listbox.ItemCount != 0)
+                {
+                    _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
+                    activeItem = _SelectionsList_PM_Listbox[0];
+                    PopulateEntityListBox(new short[1] { 0 });
+                }
             }
         }
 
@@ -401,7 +409,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             _SelectionHandler.GetSelectionTransferListForSelectionsGUI(mActiveModel.GetTitle());
 
             // Remember current active item
-            if (_SelectionsList_PM_Listbox.ItemCount != 0)
+            if (_SelectionsList_PM_Listbox.GetSelectedItemsCount() > 0)
             {
                 short selItem = ((short[])_SelectionsList_PM_Listbox.GetSelectedItems())[0];
                 activeItem = _SelectionsList_PM_Listbox[selItem];
@@ -441,7 +449,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
                                 // If the body id does not resolve, its owning component is found
                                 // through the helper. That helper is null outside assemblies.
-                                if (mActiveModel.Extension.GetObjectByPersistReference3(selEntityId, out componenttype) == null)
+                                if (compOriginBodyHandler != null && mActiveModel.Extension.GetObjectByPersistReference3(selEntityId, out componenttype) == null)
                                 {
                                     if (retItem is IEntity)
                                     {
@@ -501,9 +509,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 // Select first item
                 mActiveModel.ClearSelection2(true);
-                _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
-                activeItem = _SelectionsList_PM_Listbox[0];
-                PopulateEntityListBox(new short[1] { 0 });
+                if (_SelectionsList_PM_Listbox.ItemCount != 0)
+                {
+                    _SelectionsList_PM_Listbox.SetSelectedItem(0, true);
+                    activeItem = _SelectionsList_PM_Listbox[0];
+                    PopulateEntityListBox(new short[1] { 0 });
+                }
             }
         }
     }
