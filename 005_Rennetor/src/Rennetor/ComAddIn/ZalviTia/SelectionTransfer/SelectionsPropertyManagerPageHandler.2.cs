@@ -26,10 +26,10 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 foreach (var selection in modelSelectionsList)
                 {
-                    // Dictionary.Add throws on a repeated key, so every name in the list must be
-                    // unique. The value 1 is only a placeholder; the dictionary serves as a name
-                    // lookup.
-                    _SelectionNames.Add(selection, 1);
+                    // A name repeated in the list is kept once. The value 1 is only a placeholder;
+                    // the dictionary serves as a name lookup.
+                    if(!_SelectionNames.ContainsKey(selection))
+                        _SelectionNames.Add(selection, 1);
                 }
 
                 return modelSelectionsList;
@@ -50,8 +50,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 foreach (var selection in modelSelectionsList)
                 {
-                    // A name repeated in the list is kept once here, so this load accepts
-                    // duplicates that the other two loads do not.
+                    // A name repeated in the list is kept once here, so this load, like the
+                    // storage load, accepts duplicates that the selection transfer load does not.
                     if(!_SelectionNames.ContainsKey(selection))
                         _SelectionNames.Add(selection, 1);
                 }
@@ -73,7 +73,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             {
                 foreach (var selection in modelSelectionsList)
                 {
-                    // As with the storage load, a repeated name here throws instead of being
+                    // Unlike the other two loads, a repeated name here throws instead of being
                     // skipped.
                     _SelectionNames.Add(selection, 1);
                 }
