@@ -145,8 +145,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             if (Id == _SelectionsPMPPage.GetNewSelectionNameTextBoxID())
             {
                 // This keeps the index of the first selected list item, which is taken as the name
-                // being edited. An empty selection would throw here.
-                _OldSelectionNameListBoxID = _SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems()[0];
+                // being edited. With nothing selected it is -1.
+                short[] selectedItems = _SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems();
+                _OldSelectionNameListBoxID = selectedItems != null && selectedItems.Length > 0 ? selectedItems[0] : (short)-1;
                 _ListBoxId = Id;
             }
         }
@@ -226,6 +227,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     // The rule: several groups may be selected together only if all their entities
                     // share one entity type. The first entity found sets that type.
                     short[] _SelectedItems = _SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems();
+                    if (_SelectedItems == null || _SelectedItems.Length == 0)
+                        return;
                     //select multiple items
                     if (_SelectedItems.Length > 1)
                     {
