@@ -89,8 +89,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             string CurrentSelectionName = string.Empty;
             // With items present, the group name comes from the first selected list item; with an
             // empty list it stays empty.
-            if (_SelectionsPMPPage._SelectionsList_PM_Listbox.ItemCount != 0)
-                CurrentSelectionName = _SelectionsPMPPage._SelectionsList_PM_Listbox[((short[])_SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems())[0]];
+            short[] selectedSelectionItems = _SelectionsPMPPage._SelectionsList_PM_Listbox.ItemCount != 0 ? (short[])_SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems() : null;
+            if (selectedSelectionItems != null && selectedSelectionItems.Length != 0)
+                CurrentSelectionName = _SelectionsPMPPage._SelectionsList_PM_Listbox[selectedSelectionItems[0]];
 
             Dictionary<string, List<SelectionEntity>> selectionList = null;
             if (_SwSelectionsHandler.GetActiveTransferList != null && _SwSelectionsHandler.GetActiveTransferList.Keys.Count != 0 && _SwSelectionsHandler.GetActiveTransferList.ContainsKey(currentDocName))
