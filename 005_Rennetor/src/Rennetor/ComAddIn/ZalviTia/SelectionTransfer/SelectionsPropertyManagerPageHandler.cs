@@ -229,6 +229,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
 						// Walks every document recorded for this assembly, including ones recorded
 						// on earlier calls.
+						if (_SwSelectionsHandler.LoadedModelDocs.ContainsKey(((ModelDoc2)SwApp.ActiveDoc).GetTitle()))
 						foreach (ModelDoc2 ComponentModelDoc in _SwSelectionsHandler.LoadedModelDocs[((ModelDoc2)SwApp.ActiveDoc).GetTitle()])
 						{
 							var Name = string.Empty;
@@ -264,6 +265,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 foreach (IComponent2 ModelComponent in ModelComponents)
 								{
 									List<IBody2> FinalizedBodies = new List<IBody2>();
+									TempSelectionList = new List<SelectionEntity>();
 
 									// A fresh copy is made for each instance, so rebinding one
 									// instance never changes the source list.
@@ -455,8 +457,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                         }
                                                     }
 
-                                                    else if (((IEntity)Selection.SelectionEntityObjectCurrentLevel).GetType() == (int)swSelectType_e.swSelHELIX ||
-                                                        ((IEntity)Selection.SelectionEntityObjectCurrentLevel).GetType() == (int)swSelectType_e.swSelREFCURVES)
+                                                    else if (Selection.SelectionEntityObjectCurrentLevel is IEntity &&
+                                                        (((IEntity)Selection.SelectionEntityObjectCurrentLevel).GetType() == (int)swSelectType_e.swSelHELIX ||
+                                                        ((IEntity)Selection.SelectionEntityObjectCurrentLevel).GetType() == (int)swSelectType_e.swSelREFCURVES))
                                                     {
                                                         string FeatureName = ((IFeature)Selection.SelectionEntityObjectCurrentLevel).Name;
 
