@@ -474,13 +474,16 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
               // Material ids have the form "database|material". The part after the bar is the key,
               // so the same material seen again reuses the full name stored first.
               string[] tmpMatName = matName.Split('|');
-              // A name without a bar makes tmpMatName[1] in the else branch throw an
-              // IndexOutOfRangeException; the body and assembly branches below handle that case
-              // separately.
+              // A name without a bar is keyed by its whole text, as in the body and assembly
+              // branches below.
               if (tmpMatName.Length > 1 && m_MaterialNameDictionary.ContainsKey(tmpMatName[1]))
                 matName = m_MaterialNameDictionary[tmpMatName[1]].MaterialFullName;
-              else
+              else if (tmpMatName.Length > 1)
                 m_MaterialNameDictionary.Add(tmpMatName[1], new Material(matName));
+              else if (tmpMatName.Length == 1 && m_MaterialNameDictionary.ContainsKey(tmpMatName[0]))
+                matName = m_MaterialNameDictionary[tmpMatName[0]].MaterialFullName;
+              else if (tmpMatName.Length == 1)
+                m_MaterialNameDictionary.Add(tmpMatName[0], new Material(matName));
 
               mp1 = new List<string>();
               mp2 = new List<string>();
@@ -1121,7 +1124,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 // When the body reference does not resolve at the assembly level, the body is
                 // resolved inside the component that owns the entity and mapped back up to the
                 // assembly level.
-                if (bodyIdObject == null && entityObject is IEntity)
+                if (bodyIdObject == null && entityObject is IEntity && componentBodyHandler != null)
                 {
                   IBody2 bodyObject = EntityUtils.GetBodyFromIEntity(entityObject as IEntity) as IBody2;
                   IComponent2 parentComponent = componentBodyHandler.GetComponentFromBody(bodyObject);
@@ -1389,7 +1392,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
               {
                 foreach (byte[] selTs in bodyIdForNewSelectionEntityFromTransferSelectionList)
                 {
-                  List<byte[]> entityIdTransList = GetEntityIdList(modelPath, orgSelectionName, selTs);
+                  List<byte[]> entityIdTransList = GetEntityIdTransferList(modelPath, orgSelectionName, selTs);
                   if (entityIdTransList != null)
                   {
                     foreach (byte[] tranEnt in entityIdTransList)
