@@ -16,6 +16,7 @@ namespace Rennetor.ComAddIn.ZalviTia
         private string _label;
         private Image _backgroundImage;
         private static int _referenceCount = 0;
+        private static readonly object _syncRoot = new object();
         private bool _visible = true;
 
         private int _progress;
@@ -39,6 +40,7 @@ namespace Rennetor.ComAddIn.ZalviTia
         {
             // Only a caller passing startAlone creates the window; other callers only join an
             // existing one and change its label.
+            lock (_syncRoot)
             if (StatusHandler._statusHandler == null && startAlone)
             {
                 StatusHandler._statusHandler = new StatusHandler(label, backgroundImage, approxFollowingTasks);
@@ -60,6 +62,7 @@ namespace Rennetor.ComAddIn.ZalviTia
 
         public static void SplashDown()
         {
+            lock (_syncRoot)
             if (StatusHandler._statusHandler != null)
             {
                 // Progress is capped at 100 so extra SplashDown calls cannot overflow the bar.
@@ -100,6 +103,7 @@ namespace Rennetor.ComAddIn.ZalviTia
             StatusHandler _handler;
             SplashScreen _splashScreen;
             ProgressWindow _progressWindow;
+            bool _hidden;
 
             public SplashScreenThread(StatusHandler handler)
             {
@@ -134,7 +138,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                 }
                 System.Windows.Forms.Application.DoEvents();
 
-                while (_handler.ReferenceCount > 0)
+                while (!_hidden && StatusHandler._statusHandler == _handler && _handler.ReferenceCount > 0)
                 {
                     // The window is refreshed once per second, so changes in progress, label and
                     // visibility show up with up to that delay.
@@ -159,9 +163,9 @@ namespace Rennetor.ComAddIn.ZalviTia
 
             private void HideBtn_Click(object sender, EventArgs e)
             {
-                // Zeroing the count ends the refresh loop at once, although the handler instance
-                // stays set until SplashDown runs.
-                _handler.ReferenceCount = 0;
+                // Ends the refresh loop at once, while the count and handler instance stay set
+                // until the matching SplashDown calls run.
+                _hidden = true;
             }
         }
     }
