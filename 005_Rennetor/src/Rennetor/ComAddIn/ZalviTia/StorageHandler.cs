@@ -295,9 +295,8 @@ namespace Rennetor.ComAddIn.ZalviTia
                 var dataBytes = new byte[streamInfo.cbSize];
                 stream.Read(dataBytes, dataBytes.Length, System.IntPtr.Zero);
 
-                // ASCII in both directions: characters outside ASCII in paths are stored as '?'
-                // and do not survive a round trip.
-                string xmlStr = Encoding.ASCII.GetString(dataBytes);
+                // UTF-8 in both directions; content written earlier as ASCII reads the same.
+                string xmlStr = Encoding.UTF8.GetString(dataBytes);
 
                 solidworksDocXml.LoadXml(xmlStr);
             }
@@ -342,7 +341,7 @@ namespace Rennetor.ComAddIn.ZalviTia
 
                 var solidworksDocXml = new XmlDocument();
                 solidworksDocXml = ModelSession.Instance.SolidWorksDocFileXml;
-                byte[] xmlByteArray = Encoding.ASCII.GetBytes(solidworksDocXml.OuterXml);
+                byte[] xmlByteArray = Encoding.UTF8.GetBytes(solidworksDocXml.OuterXml);
                 var writtenBytes = System.IntPtr.Zero;
                 stream.Write(xmlByteArray, xmlByteArray.Length, writtenBytes); 
                 // Commits the stream; the bytes-written output is ignored.
