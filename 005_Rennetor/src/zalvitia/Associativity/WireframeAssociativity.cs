@@ -186,6 +186,7 @@ namespace zalvitia.Associativity
             foreach (byte[] wirebody in wirebodyEdgeDictionary.Keys)
             {              
                 AssocBodyMap assocBdyMap = null;
+                virtualWireProcessingDone = true;
                 if (component == null)
                 {
                     // Bodies in the top-level document and bodies inside a component are looked up
