@@ -222,6 +222,7 @@ namespace zalvitia.SelectionTransfer
             m_IsBodyFeature = false;
             m_IsBodySelection = false;
             m_FeatureBodyId = null;
+            m_UpdatedPatternEntityList = null;
             // Body ids are byte arrays, so the dictionaries compare them by content through
             // ByteArrayComparer and not by reference.
             m_FeatureDictionary = new Dictionary<byte[], List<byte[]>>(new ByteArrayComparer());
@@ -459,11 +460,10 @@ namespace zalvitia.SelectionTransfer
                 // reach the comparison.
                 if (entityId != null && bodyId.Length != 0 && SwUtils.ByteArrayCompare(bodyId, entityId))
                 {
-                    m_StrBuildrPart.Append("BodySel: BodyMin");
-
                     // SWACOMP-55
                     if (assocBodyMapDictionary.ContainsKey(m_UpdatedBodyIdDictionaryOldNew[entityId]))
                     {
+                        m_StrBuildrPart.Append("BodySel: BodyMin");
                         m_StrBuildrPart.Append(m_SwSelectionTransferHandler.stringOutputFormatter(assocBodyMapDictionary[m_UpdatedBodyIdDictionaryOldNew[entityId]]));
                         status = OK;
                     }
@@ -703,9 +703,10 @@ namespace zalvitia.SelectionTransfer
 
             List<byte[]> entityIdList = new List<byte[]>();
 
-            // Indexes the old-to-new map without a ContainsKey check. This relies on the caller's
-            // condition having found bodyId there, or an exception follows.
-            m_StrBuildrEntity.Append(m_SwSelectionTransferHandler.stringOutputFormatter(assocBodyMapDictionary[m_UpdatedBodyIdDictionaryOldNew[bodyId]]));
+            // Uses the re-resolved id when it has a body map, and the stored id otherwise. The
+            // caller's condition ensures that one of them is in the body map dictionary.
+            byte[] mapBodyId = m_UpdatedBodyIdDictionaryOldNew.ContainsKey(bodyId) && assocBodyMapDictionary.ContainsKey(m_UpdatedBodyIdDictionaryOldNew[bodyId]) ? m_UpdatedBodyIdDictionaryOldNew[bodyId] : bodyId;
+            m_StrBuildrEntity.Append(m_SwSelectionTransferHandler.stringOutputFormatter(assocBodyMapDictionary[mapBodyId]));
 
             entityIdList = GetEntityIdList(m_SelectionName, bodyId);
             entities = new List<int>();
@@ -754,7 +755,7 @@ namespace zalvitia.SelectionTransfer
             }
 
 
-            m_StrBuildrEntity.Append(TraverseEntityIdListForNonBodyFeature(entities, assocBodyMapDictionary[m_UpdatedBodyIdDictionaryOldNew[bodyId]], entityIdList, out status));
+            m_StrBuildrEntity.Append(TraverseEntityIdListForNonBodyFeature(entities, assocBodyMapDictionary[mapBodyId], entityIdList, out status));
             foreach (int entity in entities)
             {
                 m_StrBuildrEntity.Append(entity).Append(" ");
@@ -1647,15 +1648,14 @@ namespace zalvitia.SelectionTransfer
                 entityIdList = entityIdListUpdated;
             }
 
-            // The old-to-new map is indexed directly, so bodyId must have resolved to an object in
-            // GetBodyIdList. Otherwise this throws KeyNotFoundException.
-            if (!m_IsBodyFeature && assocBodyMapDictionary.ContainsKey(m_UpdatedBodyIdDictionaryOldNew[bodyId]))
+            // Only a bodyId that resolved to an object in GetBodyIdList is in the old-to-new map.
+            if (!m_IsBodyFeature && m_UpdatedBodyIdDictionaryOldNew.ContainsKey(bodyId) && assocBodyMapDictionary.ContainsKey(m_UpdatedBodyIdDictionaryOldNew[bodyId]))
             {
                 m_StrBuildrEntity.Append(m_SwSelectionTransferHandler.stringOutputFormatter(assocBodyMapDictionary[m_UpdatedBodyIdDictionaryOldNew[bodyId]]));
                 tmpSelectionType = TraverseEntityIdListForNonBodyFeature(entities, assocBodyMapDictionary[m_UpdatedBodyIdDictionaryOldNew[bodyId]], entityIdList, out status);
                 AppendAssemblyEntitySelectionToStrBldr(entities, tmpSelectionType);
             }
-            else if (m_IsBodyFeature && assocBodyMapDictionary.ContainsKey(m_FeatureBodyId))
+            else if (m_IsBodyFeature && m_FeatureBodyId != null && assocBodyMapDictionary.ContainsKey(m_FeatureBodyId))
             {
                 TraverseEntityIdListForNonBodySelections(assocBodyMapDictionary[m_FeatureBodyId], entityIdList, out status);
             }
@@ -1803,11 +1803,11 @@ namespace zalvitia.SelectionTransfer
         private void AppendBodyWithoutAssyFeaturesToStrBldr(byte[] entityId, Dictionary<byte[], AssocBodyMap> assocBodyMapDictionary, out int status)
         {
             status = NOT_FOUND;
-            // The "BodySel: BodyMin" prefix is appended even when the body is not found. In that
-            // case status stays NOT_FOUND and the text is not completed.
-            m_strBuildrAsse.Append("BodySel: BodyMin");
+            // The "BodySel: BodyMin" prefix is appended only when the body is found. Otherwise
+            // status stays NOT_FOUND and nothing is written.
             if (assocBodyMapDictionary.ContainsKey(entityId))
             {
+                m_strBuildrAsse.Append("BodySel: BodyMin");
                 m_strBuildrAsse.Append(m_SwSelectionTransferHandler.stringOutputFormatter(assocBodyMapDictionary[entityId]));
                 m_IsBodySelection = true;
                 status = OK;
@@ -1885,6 +1885,10 @@ namespace zalvitia.SelectionTransfer
 
             object bodiesInfo;
             object[] bodiesArray = (object[])m_AssemblyComponent.GetBodies3((int)SolidWorks.Interop.swconst.swBodyType_e.swAllBodies, out bodiesInfo);
+            if (bodiesArray == null)
+            {
+                return strBuilderBodies;
+            }
 
             // Only the first body is inspected, so a component that mixes solid and sheet bodies
             // is classified by whichever body comes first.
