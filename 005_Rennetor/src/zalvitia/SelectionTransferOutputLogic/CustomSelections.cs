@@ -835,6 +835,7 @@ namespace zalvitia.SelectionTransferOutputLogic
                 if (this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabelType == "Dummy")
                     return;
                 string bodyMinName = "BodyMin" + this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabelType + "$" + this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabel;
+                selectionLevel = body.GetType() == (int) swBodyType_e.swSheetBody ? 2 : 3;
                 cadProperty.AddSelection(selectionId, selectionName, selectionLevel, bodyMinName);
             }
         }
