@@ -331,7 +331,7 @@ namespace zalvitia
                     if (!bodyMinFaceLabelDictionary.ContainsKey(bodyMinFaceLabel))
                         bodyMinFaceLabelDictionary.Add(bodyMinFaceLabel, "Edge$" + bodyMinEdgeLabel);
                     if (!bodyMinEdgeLabelDictionary.ContainsKey(bodyMinEdgeLabel))
-                        bodyMinEdgeLabelDictionary.Add(bodyMinEdgeLabel, "Vertex$" + bodyMinEdgeLabel);
+                        bodyMinEdgeLabelDictionary.Add(bodyMinEdgeLabel, "Edge$" + bodyMinEdgeLabel);
                 }
                 else
                 {
