@@ -661,7 +661,8 @@ namespace zalvitia.UIinitializer
         {
           // The panels stay blocked only while a 3D sketch is being edited. Any other edit status
           // releases them.
-          var isketch = featureSketchInEditMode as IFeature;
+          IFeature isketch;
+          featureSketchInEditMode.TryGetValue(EnvironmentKey(_solidWorksDoc), out isketch);
           if (isketch != null && isketch.GetEditStatus() == (int)swEditStatus_e.swIs3DSketch)
           {
             _SwSelectionsPMPHandler.SetPMPageIsOpen(true);
