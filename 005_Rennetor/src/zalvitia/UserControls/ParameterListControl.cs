@@ -246,7 +246,7 @@ namespace zalvitia.UserControls
             }
             else
             {
-                parameterDataGridView.Sort(new System.Collections.CaseInsensitiveComparer());
+                parameterDataGridView.Sort(new RowComparer(new System.Collections.CaseInsensitiveComparer()));
             }
         }
 
@@ -616,7 +616,7 @@ namespace zalvitia.UserControls
 
         private void parameterDataGridView_CellContentDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (_MateListControl == null)
+            if (_MateListControl == null || e.RowIndex < 0)
             {
                 return;
             }
