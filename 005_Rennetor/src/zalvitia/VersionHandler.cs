@@ -424,9 +424,10 @@ namespace zalvitia
                     DebugMsgOutputer.writeToFile("Addin with name = " + addinName + " inside SetOneWindowToUseForSupportedVersions", LogLevel.Normal);
 
                     // The mutex is created unowned and then waited on. Disposing it does not
-                    // release it, so the same thread keeps ownership until it exits. A later
-                    // WaitOne on this thread returns at once, because mutexes are reentrant.
+                    // release it, so it is released explicitly once the registry work is done.
                     rennetorSetOneWindowToUseForSupportedVersionMutex.WaitOne();
+                    try
+                    {
                     foreach (string supportedSwMajorVersion in ResourceHandler.GetSupportedMajorVersions())
                     {
                         string registeredAddin = RegistryHandler.GetVersionRegValue(supportedSwMajorVersion);
@@ -442,6 +443,11 @@ namespace zalvitia
                             }
 
                         }
+                    }
+                    }
+                    finally
+                    {
+                        rennetorSetOneWindowToUseForSupportedVersionMutex.ReleaseMutex();
                     }
                 }
             }
@@ -488,6 +494,8 @@ namespace zalvitia
                     DebugMsgOutputer.writeToFile(
                         "Addin with name = " + addinName + " inside SetOneWindowToUse", LogLevel.Normal);
                     rennetorOneWindowSetEnableMutex.WaitOne();
+                    try
+                    {
 
                     // While the incompatible 4.2 add-in is loaded, the selection is forced to 4.2
                     // whatever the user picked.
@@ -555,6 +563,11 @@ namespace zalvitia
                             // below.
                             throw new ArgumentOutOfRangeException();
                     }
+                    }
+                    finally
+                    {
+                        rennetorOneWindowSetEnableMutex.ReleaseMutex();
+                    }
 
                 }
             }
@@ -577,7 +590,14 @@ namespace zalvitia
                     using (var rennetorOneWindowSetEnableMutex = new Mutex(false, _rennetorOneWindowSetSelectionMutex_id))
                     {
                         rennetorOneWindowSetEnableMutex.WaitOne();
-                        RegistryHandler.SetVersionRegValue(SwApp, "LiveLink for RENNETOR (4.2)");
+                        try
+                        {
+                            RegistryHandler.SetVersionRegValue(SwApp, "LiveLink for RENNETOR (4.2)");
+                        }
+                        finally
+                        {
+                            rennetorOneWindowSetEnableMutex.ReleaseMutex();
+                        }
                     }
                 }
 
@@ -618,7 +638,14 @@ namespace zalvitia
                         " inside GetSelectedOneWindowToUse", LogLevel.Normal);
 
                     rennetorGetOneWindowToUseMutex.WaitOne();
-                    return RegistryHandler.GetVersionRegValue(iSwApp);
+                    try
+                    {
+                        return RegistryHandler.GetVersionRegValue(iSwApp);
+                    }
+                    finally
+                    {
+                        rennetorGetOneWindowToUseMutex.ReleaseMutex();
+                    }
                 }
             }
 
@@ -639,7 +666,14 @@ namespace zalvitia
                     rennetorOneWindowStarted.WaitOne();
                     DebugMsgOutputer.writeToFile(("Thread : " + Thread.CurrentThread.ManagedThreadId + " in Process : " + Process.GetCurrentProcess().Id + " has entered protected rennetorOneWindowStartedMutex_id area."), LogLevel.Normal);
                     // The flag passed here is false, while ResetOneWindowAddinStarted passes true.
-                    RegistryHandler.SetOwStartedRegValue(false);
+                    try
+                    {
+                        RegistryHandler.SetOwStartedRegValue(false);
+                    }
+                    finally
+                    {
+                        rennetorOneWindowStarted.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception ex)
@@ -688,6 +722,10 @@ namespace zalvitia
                 {
                     DebugMsgOutputer.writeExceptionToFile(ex, LogLevel.Normal);
                 }
+                finally
+                {
+                    rennetorOneWindowStarted.ReleaseMutex();
+                }
                 return OneWindowAddinStarted.No;
             }
         }
@@ -706,6 +744,10 @@ namespace zalvitia
                 catch (Exception ex)
                 {
                     DebugMsgOutputer.writeExceptionToFile(ex, LogLevel.Normal);
+                }
+                finally
+                {
+                    rennetorOneWindowStarted.ReleaseMutex();
                 }
             }
         }
@@ -949,7 +991,14 @@ namespace zalvitia
                     using (var rennetorOneWindowSetEnableMutex = new Mutex(false, _rennetorOneWindowSetSelectionMutex_id))
                     {
                         rennetorOneWindowSetEnableMutex.WaitOne();
-                        RegistryHandler.SetVersionRegValue(SwApp, "LiveLink for RENNETOR (4.2)");
+                        try
+                        {
+                            RegistryHandler.SetVersionRegValue(SwApp, "LiveLink for RENNETOR (4.2)");
+                        }
+                        finally
+                        {
+                            rennetorOneWindowSetEnableMutex.ReleaseMutex();
+                        }
                     }
                 }
             }
