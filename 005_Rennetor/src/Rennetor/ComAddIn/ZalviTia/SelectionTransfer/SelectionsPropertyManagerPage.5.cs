@@ -795,9 +795,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                         (Feature) swModel.FirstFeature();
 
                                     // Walks the whole feature tree from the first feature until a
-                                    // curve feature owning this edge is found. brepCompPersistData
-                                    // already holds the body reference when the walk starts, so
-                                    // the test at the bottom can stop it after the first feature.
+                                    // curve feature owning this edge is found.
+                                    bool foundCurve = false;
                                     while (swFeat != null)
                                     {
                                         string fTypeName = swFeat.GetTypeName2();
@@ -821,6 +820,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                             (byte[]) swModelDocExt
                                                                 .GetPersistReference3(
                                                                     swFeat);
+                                                        foundCurve = true;
 
                                                         break;
                                                     }
@@ -829,7 +829,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                 break;
                                         }
 
-                                        if (brepCompPersistData != null)
+                                        if (foundCurve)
                                         {
                                             break;
                                         }
@@ -873,12 +873,11 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 brepCompPersistData = (byte[]) swModelDocExt.GetPersistReference3(b3);
 
                                 // When the body has no reference in this document, falls back to
-                                // the last body of the first selected object's component. This
-                                // uses index 1, not the current index i.
+                                // the last body of the current selected object's component.
                                 if (brepCompPersistData == null)
                                 {
                                     var tempComponent =
-                                        swSelMgr.GetSelectedObjectsComponent3(1,
+                                        swSelMgr.GetSelectedObjectsComponent3(i,
                                                                               -1) as Component2;
                                     if (tempComponent != null)
                                     {
@@ -893,12 +892,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
                                 // For a wire body, the owning curve feature is searched by the
                                 // vertex's first edge and by whether the vertex is one of that
-                                // edge's ends. As with edges, a non-null body reference stops the
-                                // walk after the first feature.
+                                // edge's ends.
                                 if (((IBody2) b3).GetType()==2)
                                 {
                                     Feature swFeat =
                                         (Feature) swModel.FirstFeature();
+                                    bool foundCurve = false;
 
                                     while (swFeat != null)
                                     {
@@ -924,6 +923,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                                 (byte[]) swModelDocExt
                                                                     .GetPersistReference3(
                                                                         swFeat);
+                                                            foundCurve = true;
 
                                                             break;
                                                         }
@@ -934,7 +934,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                 break;
                                         }
 
-                                        if (brepCompPersistData != null)
+                                        if (foundCurve)
                                         {
                                             break;
                                         }

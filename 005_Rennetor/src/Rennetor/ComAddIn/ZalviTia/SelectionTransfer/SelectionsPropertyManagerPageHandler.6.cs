@@ -245,6 +245,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 										if (((IBody2)edgeBody).GetType() == (int)swBodyType_e.swWireBody)
 										{
 											Feature swFeat0 = (Feature)(modelDoc.FirstFeature());
+											bool foundCurve = false;
 											// Scans the feature tree for the first curve feature
 											// whose segments include this edge.
 											while (swFeat0 != null)
@@ -259,15 +260,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 														if (modEdge == innerEdge)
 														{
 															persistentBodyId = modelDocExtension.GetPersistReference3(swFeat0);
+															foundCurve = true;
 															break;
 														}
 													}
 												}
 
-												// persistentBodyId already holds the wire body's ID
-												// before the scan, so this break ends the scan after
-												// the first feature unless that ID was null.
-												if (persistentBodyId != null)
+												if (foundCurve)
 												{
 													break;
 												}
@@ -292,9 +291,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 										if (persistentBodyId == null)
 										{
 											// If the body gives no ID, the body ID is taken from
-											// the component of the first selected object; with
+											// the component of the last selected object; with
 											// several bodies the last one's ID is kept.
-											IComponent2 aComp = swSelMgr.GetSelectedObjectsComponent3(1, -1);
+											IComponent2 aComp = swSelMgr.GetSelectedObjectsComponent3(swSelMgr.GetSelectedObjectCount2(-1), -1);
 											if (aComp != null)
 											{
 												object[] aBody = (object[])aComp.GetBodies2((int)swBodyType_e.swAllBodies);
@@ -312,6 +311,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 										if (((IBody2)bodyV).GetType() == (int)swBodyType_e.swWireBody)
 										{
 											Feature swFeat0 = (Feature)(modelDoc.FirstFeature());
+											bool foundCurve = false;
 											while (swFeat0 != null)
 											{
 												string swFeatType = swFeat0.GetTypeName2();
@@ -324,12 +324,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 														if (modVert == edge.GetStartVertex() || modVert == edge.GetEndVertex())
 														{
 															persistentBodyId = modelDocExtension.GetPersistReference3(swFeat0);
+															foundCurve = true;
 															break;
 														}
 													}
 												}
 
-												if (persistentBodyId != null)
+												if (foundCurve)
 												{
 													break;
 												}
