@@ -22,10 +22,10 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 //selection, we iterate through each material and generate the corresponding name.
                 var materialSelNames = new List<string>();
                 var listNames = _SelectionsPMPPage._SelectionsList_PM_Listbox;
-                // When the trimmed text still equals the currently selected item the name is
-                // unchanged, so nothing is checked or renamed. Only the first selected index is
-                // read.
-                if (listNames[((short[]) _SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems())[0]] == _SelectionsPMPPage._SelectionName_PM_Textbox.Text.Trim())
+                // With no item selected there is nothing to rename. When the trimmed text still
+                // equals the currently selected item the name is unchanged, so nothing is checked
+                // or renamed. Only the first selected index is read.
+                if (_SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItemsCount() == 0 || listNames[((short[]) _SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems())[0]] == _SelectionsPMPPage._SelectionName_PM_Textbox.Text.Trim())
                     return;
 
                 var itemCount = _SelectionsPMPPage._SelectionsList_PM_Listbox.ItemCount;
