@@ -132,6 +132,19 @@ namespace AcadCOM.Tests
         }
 
         [Fact]
+        public void SetEquations_WhoseExpressionCannotBeEvaluated_FailsWithTheErrorText()
+        {
+            using (AcadHost acad = new AcadHost())
+            {
+                string output = acad.Run(acad.File("d.txt", Variables),
+                    "setEquations width=bogus*2", "getLastError", "saveModel " + acad.Dir + "saved.txt");
+
+                Assert.Contains("-> 0\nCommand: getLastError\n-> \"Updating_parameters_failed\"", output);
+                Assert.Contains("variable 50 width 10 = 10\n", acad.Temp("saved.txt"));
+            }
+        }
+
+        [Fact]
         public void GetGeomUnit_GivesMillimetresOrInchesByTheMeasurement_AndNothingForOtherTypes()
         {
             using (AcadHost acad = new AcadHost())

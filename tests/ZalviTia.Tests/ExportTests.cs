@@ -158,5 +158,20 @@ namespace ZalviTia.Tests
                 Assert.StartsWith("result: No_valid_current_file_is_open_in_SOLIDWORKS\n", SwHost.Answer(output, "service getLastError"));
             }
         }
+
+        [Fact]
+        public void AWholeBodySelectionIsWrittenAtTheLevelOfItsBodyType()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string part = sw.File("p.sldprt", "solidworks-standin part", "units mm", "feature Boss-Extrude1 Extrusion", "feature Surface-Extrude1 Extrusion",
+                    "body Body1 solid faces=6 edges=12 vertices=8 feature=Boss-Extrude1", "body S sheet faces=1 edges=4 vertices=4 feature=Surface-Extrude1");
+                string output = sw.Run("open " + part, "click ShowSelectionsPMPageCallback", "select Body1", "page button 16", "select S", "page button 16",
+                    "page ok", "service exportModel2 " + sw.Dir + "assoc.bin");
+                string text = File.ReadAllText(Files(SwHost.Answer(output, "service exportModel2 " + sw.Dir + "assoc.bin"))[1]);
+                Assert.Contains("BodySel: BodyMinVertex$19\nSelectionLevel: 3\n", text);
+                Assert.Contains("BodySel: BodyMinVertex$32\nSelectionLevel: 2\n", text);
+            }
+        }
     }
 }

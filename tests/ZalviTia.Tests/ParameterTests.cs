@@ -128,5 +128,16 @@ namespace ZalviTia.Tests
                 Assert.Contains("dimension D3@Sketch1 = 20 mm", state);
             }
         }
+
+        [Fact]
+        public void AfterSetEquationsTheOneWindowAddinHandlesDocumentChangesAgain()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw, "p.sldprt", "mm"), "click \"New RENNETOR Model\"", "activate p.sldprt",
+                    "service setEquations D1@Sketch1=14", "onewindow SkipOWDocumentChangeHandling");
+                Assert.Contains("result: False", SwHost.Answer(output, "onewindow SkipOWDocumentChangeHandling"));
+            }
+        }
     }
 }

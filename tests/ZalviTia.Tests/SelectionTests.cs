@@ -174,5 +174,33 @@ namespace ZalviTia.Tests
                 Assert.Contains("SelectionName: Selection 2\nInstanceIDSel: Q-1\nBodyId: BodyMinVertex$71\nEdgeSel: 59 60\n", texts[2]);
             }
         }
+
+        [Fact]
+        public void DeletingSeveralEntitiesOfASelectionDeletesTheHighlightedOnes()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                string output = sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback", "select Body1.F1 Body1.F2 Body1.F3", "page button 16",
+                    "page list 4 0", "page list 6 0 1", "page button 19", "page #deleted", "page ok");
+                Assert.Contains("Selectionbox \"\" items=[Body1.F3]", SwHost.Answer(output, "page #deleted"));
+            }
+        }
+
+        [Fact]
+        public void ASelectionWhoseFaceIsGoneDoesNotKeepTheOthersOfTheAssemblyFromLoading()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "body B solid faces=6 edges=12 vertices=8");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component P-1 p.sldprt");
+                sw.Run("open " + assembly, "click ShowSelectionsPMPageCallback", "select P-1/B.F6", "page button 16", "select P-1/B.F1", "page button 16",
+                    "page ok", "save", "close");
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "body B solid faces=5 edges=12 vertices=8");
+                string output = sw.Run("open " + assembly, "click ShowSelectionsPMPageCallback", "page #reopened", "page cancel");
+                string reopened = SwHost.Answer(output, "page #reopened");
+                Assert.Contains("Listbox \"\" items=[Selection 2]", reopened);
+                Assert.Contains("Selectionbox \"\" items=[B.F1]", reopened);
+            }
+        }
     }
 }
