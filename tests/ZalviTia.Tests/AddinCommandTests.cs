@@ -4,7 +4,7 @@ using Xunit;
 namespace ZalviTia.Tests
 {
     /// <summary>
-    /// Issue 4: the add-in's load and unload, its commands (enable states, the One-Window add-in) and the
+    /// The add-in's load and unload, its commands (enable states, the One-Window add-in) and the
     /// One-Window version choice.
     /// </summary>
     public class AddinCommandTests

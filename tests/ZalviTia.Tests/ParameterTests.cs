@@ -4,7 +4,7 @@ using Xunit;
 namespace ZalviTia.Tests
 {
     /// <summary>
-    /// Parameter transfer (issue 5): the Parameters page and its two lists, the transfer list in the
+    /// Parameter transfer: the Parameters page and its two lists, the transfer list in the
     /// document, and the simulation program's setEquations and getGeomUnit, run from the host.
     /// </summary>
     public class ParameterTests

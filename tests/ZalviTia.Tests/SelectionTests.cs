@@ -5,7 +5,7 @@ using Xunit;
 namespace ZalviTia.Tests
 {
     /// <summary>
-    /// Named-selection transfer (issue 6): the Selections page, material selections and the
+    /// Named-selection transfer: the Selections page, material selections and the
     /// selections kept in a part and read back in the part and in an assembly, run from the host.
     /// </summary>
     public class SelectionTests

@@ -186,7 +186,6 @@ namespace zalvitia.SelectionTransfer
                 status = NOT_FOUND;
                 m_SelectionName = selectionName;
 
-                // SWACOMP-288
                 InitializeSelections();
 
                 TraverseBodyIdList(out status);
@@ -405,7 +404,6 @@ namespace zalvitia.SelectionTransfer
 
             oldBodyFeatId = m_FeatureBodyId;
             
-            // SWACOMP-126
             if (hasEntitylist && m_NumBodies == 0 || !hasEntitylist && m_IsBodySelection && m_NumBodies == 0 || m_IsBodyFeature && m_NumBodies == 0 && OK == status)
             {
                 m_MainStrBuildr.Append(m_StrBuildrIntermediate);
@@ -460,7 +458,6 @@ namespace zalvitia.SelectionTransfer
                 // reach the comparison.
                 if (entityId != null && bodyId.Length != 0 && SwUtils.ByteArrayCompare(bodyId, entityId))
                 {
-                    // SWACOMP-55
                     if (assocBodyMapDictionary.ContainsKey(m_UpdatedBodyIdDictionaryOldNew[entityId]))
                     {
                         m_StrBuildrPart.Append("BodySel: BodyMin");
@@ -510,7 +507,7 @@ namespace zalvitia.SelectionTransfer
                 // component with several bodies yields several entries.
                 if (entityId != null && entityId.Length != 0 && assocBodyMapDictionary.ContainsKey(entityId))
                 {
-                    // SWACOMP-295: always add body selection -> there will be no body feature
+                    // always add body selection -> there will be no body feature
                     m_StrBuildrPart.Append("BodySel: BodyMin");
                     m_StrBuildrPart.Append(m_SwSelectionTransferHandler.stringOutputFormatter(assocBodyMapDictionary[entityId]));
                     m_IsBodySelection = true;
@@ -1098,7 +1095,7 @@ namespace zalvitia.SelectionTransfer
                     AppendFeatureFaceSelWithoutAssyFeatToStrBldr(assocBodyMapDictionary, bodyFeatId, out status);
                 }
 
-                // SWACOMP-318 if assembly features are set and entity type is body feature
+                // if assembly features are set and entity type is body feature
                 else if (SwUtils.AssyFeaturesApplied(m_AssocGlobalMap, bodyFeatId, m_AssemblyComponent, m_Modeldocextensions, out m_BodyExists) && m_BodyExists)
                 {
                     AppendFaceFeaturesSelectionWithAssemblyFeaturesAppliedToItToStrBldr(out status);
@@ -1591,7 +1588,6 @@ namespace zalvitia.SelectionTransfer
                 
             }
 
-            // SWACOMP-126
             else if (m_NumBodies == 0)
             {
                 // Nothing was produced for the last body, so the record is marked with level -1
@@ -1784,7 +1780,7 @@ namespace zalvitia.SelectionTransfer
 
                     }
 
-                    // SWACOMP-318 if assembly features are set and entity type is body feature
+                    // if assembly features are set and entity type is body feature
                     else if (SwUtils.AssyFeaturesApplied(m_AssocGlobalMap, entityId, m_AssemblyComponent, m_Modeldocextensions, out m_BodyExists) && m_BodyExists)
                     {
                         // This branch covers bodies altered by assembly features. Their ids no

@@ -429,7 +429,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     CommandTabBox cmdBox = null;
                     if (iCmdTab != null)
                     {
-                        //Reuse existing tab - as opposed to letting it spawn new empty tabs. [DLG-74250]
+                        //Reuse existing tab - as opposed to letting it spawn new empty tabs.
                         UseCmdMgr = true;
                         if (Types[type] == 1)
                         {
