@@ -1,5 +1,5 @@
 // Stand-in for the SolidWorks interop assembly SolidWorks.Interop.sldworks: members the add-in calls that the first
-// commit's own declarations (005_Rennetor/src/SolidWorks/Interop/sldworks) lack, added to those partial interfaces.
+// commit's own declarations (Rennetor.ComAddIn.ZalviTia/src/SolidWorks/Interop/sldworks) lack, added to those partial interfaces.
 namespace SolidWorks.Interop.sldworks
 {
 	public partial interface IBody2
