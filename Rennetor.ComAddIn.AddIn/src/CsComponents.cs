@@ -10,12 +10,12 @@ namespace Rennetor.ComAddIn.AddIn
         /// </summary>
         public string Execute(params string[] Arguments)
         {
-            string title = Arguments[0];
-            string geom = Arguments[1];
-            string icon = Arguments[2];
-            string view = Arguments[3];
+            string desktopTag = Arguments[0];
+            string viewTag = Arguments[1];
+            string title = Arguments[2];
+            string iconPath = Arguments[3];
 
-            MphDialog d = MphDialog.Create(title, geom, icon, view);
+            MphDialog d = MphDialog.Create(desktopTag, viewTag, title, iconPath);
 
             if (Arguments.Length > 4 && Arguments[4].ToUpper().Equals("NOTMODAL"))
             {
@@ -38,9 +38,9 @@ namespace Rennetor.ComAddIn.AddIn
                 throw new System.ArgumentException("Wrong number of arguments to 'CloseModalDialogCmd'");
             }
 
-            string title = Arguments[0];
-            string returnStr = Arguments[1];
-            MphDialog.CloseOpenDialog(title, returnStr);
+            string desktopTag = Arguments[0];
+            string viewTag = Arguments[1];
+            MphDialog.CloseOpenDialog(desktopTag, viewTag);
 
             return string.Empty;
         }

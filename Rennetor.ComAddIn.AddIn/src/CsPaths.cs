@@ -168,22 +168,20 @@ namespace Rennetor.ComAddIn.AddIn
             // Computed on every read and not cached. The method does not use CsRoot.
             get 
             {
-                string rootFolder;
                 // Two levels above LocalApplicationData is normally the user profile. For example,
                 // C:\Users\name\AppData\Local gives C:\Users\name/.rennetor/v42a.
-                string userSpecff = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                DirectoryInfo userSpecffInfo = new DirectoryInfo(userSpecff);
-                if (userSpecffInfo.Parent != null)
+                string localAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                DirectoryInfo userFolderInfo = new DirectoryInfo(localAppDataPath);
+                if (userFolderInfo.Parent != null)
                 {
-                    userSpecffInfo = userSpecffInfo.Parent;
-                    if (userSpecffInfo.Parent != null)
+                    userFolderInfo = userFolderInfo.Parent;
+                    if (userFolderInfo.Parent != null)
                     {
-                        userSpecffInfo = userSpecffInfo.Parent;
+                        userFolderInfo = userFolderInfo.Parent;
                     }
                 }
 
-                rootFolder = userSpecffInfo.FullName + "/.rennetor/v42a";
-                return rootFolder;
+                return userFolderInfo.FullName + "/.rennetor/v42a";
             }
         }
 

@@ -706,16 +706,16 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
             }
 
             var modelLibraryModelsList = new List<ModelLibraryModel>();
-            foreach (var dir in directoryInfo.GetFiles())
+            foreach (var file in directoryInfo.GetFiles())
             {
-                if (!dir.Name.ToLower().EndsWith(".mph")) continue;
+                if (!file.Name.ToLower().EndsWith(".mph")) continue;
                 foreach (XmlNode folderModelNode in folderModels)
                 {
                     if (folderModelNode.Attributes == null) continue;
-                    if (folderModelNode.Attributes.GetNamedItem("name").Value.CompareTo(dir.Name.Replace(".mph", "")) !=
+                    if (folderModelNode.Attributes.GetNamedItem("name").Value.CompareTo(file.Name.Replace(".mph", "")) !=
                         0)
                         continue;
-                    modelLibraryModelsList.Add(ResolveModelLibraryMph(dir, folderModelNode));
+                    modelLibraryModelsList.Add(ResolveModelLibraryMph(file, folderModelNode));
                     break;
                 }
             }
@@ -755,10 +755,10 @@ namespace Rennetor.ComAddIn.AddIn.UserControls
             }
 
             var modelLibraryModelsList = new List<ModelLibraryModel>();
-            foreach (var dir in directoryInfo.GetFiles())
+            foreach (var file in directoryInfo.GetFiles())
             {
-                if (!dir.Name.ToLower().EndsWith(".mph")) continue;
-                modelLibraryModelsList.Add(ResolveModelLibraryMph(dir));
+                if (!file.Name.ToLower().EndsWith(".mph")) continue;
+                modelLibraryModelsList.Add(ResolveModelLibraryMph(file));
             }
 
             foreach (var mdl in modelLibraryModelsList)
