@@ -117,8 +117,7 @@ namespace AcadCOM
             status = 0;
             // Names and values arrive joined by the section sign and are split in pairs; the value
             // list must have at least as many parts as the name list, or indexing fails.
-            string ss = "§";
-            char[] cc = ss.ToCharArray();
+            char[] cc = "§".ToCharArray();
             string[] arrName = null;
             string[] arrValue = null;
             arrName = name.Split(cc);
@@ -240,7 +239,6 @@ namespace AcadCOM
 
         public void acisout()
         {
-            string strFilenames = "";
             Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
@@ -268,8 +266,7 @@ namespace AcadCOM
             }
 
             // The caller splits on the same section sign, so no file name may contain it.
-            strFilenames = String.Join("§", filenames.ToArray());
-            m_strFilenames = strFilenames;
+            m_strFilenames = String.Join("§", filenames.ToArray());
 
             string destdir = "c:\\comsoltemp";
             if (System.IO.Directory.Exists(destdir))

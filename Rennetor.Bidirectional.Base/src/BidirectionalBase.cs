@@ -63,8 +63,7 @@ namespace Rennetor.Bidirectional.Base
             if (nameCounters.Count > 0)
             {
                 nameCounters.Sort();
-                int temp = nameCounters[nameCounters.Count - 1] + 1;
-                newName = temp.ToString();
+                newName = (nameCounters[nameCounters.Count - 1] + 1).ToString();
             }
 
             tempGeomFileName = String.Format("{0}{1}{2}{3}", tmpdir, BidirectionalBase.baseTempFileName, newName, tempGeomFileExtension);

@@ -31,13 +31,11 @@ namespace Rennetor.ComAddIn.AddIn
 
             using (TextWriter tw = outPutFile.CreateText())
             {
-                DirectoryInfo modelsFolderDirInfo = modelsFolderDirectoryInfo;
-
                 // get index of the last occurrence of "models" in the full name
-                int lastIndexOfModels = modelsFolderDirInfo.FullName.LastIndexOf("models");
+                int lastIndexOfModels = modelsFolderDirectoryInfo.FullName.LastIndexOf("models");
 
                 // get mph files
-                FileInfo[] mphFileInfos = modelsFolderDirInfo.GetFiles("*.mph", SearchOption.AllDirectories);
+                FileInfo[] mphFileInfos = modelsFolderDirectoryInfo.GetFiles("*.mph", SearchOption.AllDirectories);
 
                 // positive candidates counter
                 int mphFilesCount = 0;

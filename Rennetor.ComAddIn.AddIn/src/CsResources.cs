@@ -464,9 +464,8 @@ namespace Rennetor.ComAddIn.AddIn
             }
             // If neither jar has a non-empty entry, fileEntry is still null here and decoding
             // throws. The bytes are decoded as UTF-8.
-            string cc = Encoding.UTF8.GetString(fileEntry);
             // Only CRLF separates lines. Empty lines are dropped, so line[0] below always exists.
-            resourceLines = cc.Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+            resourceLines = Encoding.UTF8.GetString(fileEntry).Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
 
 
             string[] keyValuePair = null;

@@ -15,8 +15,7 @@ namespace Rennetor.ComAddIn.AddIn
             BridgeCommands.CallJavaCmds commandId 
                 = BridgeCommands.CallJavaCmds.SAVEMPHCMD;
             string[] arguments = new string[2] { "desktop1", "save" };
-            string r = BridgeCommands.CallJava(commandId, arguments);
-            return r;
+            return BridgeCommands.CallJava(commandId, arguments);
         }
 
         public static string SaveAs(string mphFilePath)
@@ -24,8 +23,7 @@ namespace Rennetor.ComAddIn.AddIn
             BridgeCommands.CallJavaCmds commandId 
                 = BridgeCommands.CallJavaCmds.SAVEMPHCMD;
             string[] arguments = new string[3] { "desktop1", "save", mphFilePath };
-            string r = BridgeCommands.CallJava(commandId, arguments);
-            return r;
+            return BridgeCommands.CallJava(commandId, arguments);
         }
 
         public static string SaveAs(bool promptUserForStorage)
@@ -37,8 +35,7 @@ namespace Rennetor.ComAddIn.AddIn
                 "saveas", 
                 promptUserForStorage.ToString().ToLower() 
             };
-            string r = BridgeCommands.CallJava(commandId, arguments);
-            return r;
+            return BridgeCommands.CallJava(commandId, arguments);
         }
 
         /// <summary>
