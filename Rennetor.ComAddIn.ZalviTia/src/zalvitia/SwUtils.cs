@@ -220,34 +220,26 @@ namespace zalvitia
             obj = modeldocextensions.GetObjectByPersistReference3(bodyId, out id);
             if (obj is IBody2)
             {
-                var bodY2 = (IBody2)obj;
-                dynamic data1 = modeldocextensions.GetPersistReference3(bodY2);
-                bodyId2 = data1;
-                return bodyId2;
+                var body = (IBody2)obj;
+                return modeldocextensions.GetPersistReference3(body);
             }
 
             if (obj is IComponent2)
             {
-                var comP2 = (IComponent2)obj;
-                dynamic data2 = modeldocextensions.GetPersistReference3(comP2);
-                bodyId2 = data2;
-                return bodyId2;
+                var component = (IComponent2)obj;
+                return modeldocextensions.GetPersistReference3(component);
             }
 
             if (obj is IFeature)
             {
-                var fuR = (IFeature)obj;
-                dynamic data4 = modeldocextensions.GetPersistReference3(fuR);
-                bodyId2 = data4;
-                return bodyId2;
+                var feature = (IFeature)obj;
+                return modeldocextensions.GetPersistReference3(feature);
             }
 
             if (obj is IEntity)
             {
-                var enT = (IEntity)obj;
-                dynamic data3 = modeldocextensions.GetPersistReference3(enT);
-                bodyId2 = data3;
-                return bodyId2;
+                var entity = (IEntity)obj;
+                return modeldocextensions.GetPersistReference3(entity);
             }
             return bodyId2;
         }
@@ -261,14 +253,12 @@ namespace zalvitia
             if (obj is IEntity)
             {
 
-                var enT = (IEntity)obj;
-                dynamic data = modeldocextensions.GetPersistReference3(enT);
-                return data;
+                var entity = (IEntity)obj;
+                return modeldocextensions.GetPersistReference3(entity);
             }
 
-            var bodY2 = obj as IBody2;
-            dynamic data2 = modeldocextensions.GetPersistReference3(bodY2);
-            return data2;
+            var body = obj as IBody2;
+            return modeldocextensions.GetPersistReference3(body);
         }
         
         /// <summary>
@@ -311,9 +301,9 @@ namespace zalvitia
             bodyMinFaceLabelDictionary = new Dictionary<int, string>();
             bodyMinEdgeLabelDictionary = new Dictionary<int, string>();
             object componentsTemp;
-            // GetBodies3(-1, ...) is cast to an array without a null check, so a component with no
+            // GetBodies3(swAllBodies, ...) is cast to an array without a null check, so a component with no
             // bodies throws here.
-            foreach (IBody2 ibdy in (object[])component.GetBodies3(-1, out componentsTemp))
+            foreach (IBody2 ibdy in (object[])component.GetBodies3((int)swBodyType_e.swAllBodies, out componentsTemp))
             {
                 RetrieveEntityLabels(bodyMinVertexDictionary, bodyMinEdgeDictionary, bodyMinFaceDictionary, ref bodyMinVertexLabel, ref bodyMinEdgeLabel, ref bodyMinFaceLabel, ibdy);
                 // The min labels are ref values that carry over between bodies. If a body has no
@@ -351,8 +341,7 @@ namespace zalvitia
         {
             if (ibdy.GetVertices() != null)
             {
-                dynamic data1 = (object[])ibdy.GetVertices();
-                List<int> vertexModelNamelist = GetEntityModelNameArray(data1);
+                List<int> vertexModelNamelist = GetEntityModelNameArray((object[])ibdy.GetVertices());
                 // Min throws InvalidOperationException if no entity of the array has a parsable
                 // label.
                 bodyMinVertexLabel = vertexModelNamelist.Min();
@@ -367,8 +356,7 @@ namespace zalvitia
             }
             if (ibdy.GetEdges() != null)
             {
-                dynamic data2 = (object[])ibdy.GetEdges();
-                List<int> edgeModelNamelist = GetEntityModelNameArray(data2);
+                List<int> edgeModelNamelist = GetEntityModelNameArray((object[])ibdy.GetEdges());
                 bodyMinEdgeLabel = edgeModelNamelist.Min();
                 if (bodyMinEdgeDictionary.ContainsKey(bodyMinEdgeLabel))
                 {
@@ -381,8 +369,7 @@ namespace zalvitia
             }
             if (ibdy.GetFaces() != null)
             {
-                dynamic data3 = (object[])ibdy.GetFaces();
-                List<int> faceModelNamelist = GetEntityModelNameArray(data3);
+                List<int> faceModelNamelist = GetEntityModelNameArray((object[])ibdy.GetFaces());
                 bodyMinFaceLabel = faceModelNamelist.Min();
                 if (bodyMinFaceDictionary.ContainsKey(bodyMinFaceLabel))
                 {
@@ -421,13 +408,13 @@ namespace zalvitia
         {
             var applied = false;
             object componentsTemp;
-            object[] bodYList = (object[])component.GetBodies3(-1, out componentsTemp);
+            object[] bodyList = (object[])component.GetBodies3((int)swBodyType_e.swAllBodies, out componentsTemp);
             byte[] persistentId = null;
             bool bodyExist = false;
 
-            if ((bodYList != null))
+            if ((bodyList != null))
             {
-                foreach (IBody2 bdy in bodYList)
+                foreach (IBody2 bdy in bodyList)
                 {
                     // Passes an empty byte array and false to getBodyAssocMap for each body.
                     byte[] persistentId2 = assocGlobalMap.getBodyAssocMap(bdy, modeldocextensions, new byte[0], false).GetPersistentId();
@@ -477,15 +464,15 @@ namespace zalvitia
         }
 
         /// <summary>
-        /// Maps a selection entity type to the level number written out: faces and 75 give 2, edges
-        /// give 1, vertices give 0, and 76 gives 3. Any other type gives -1. Like the level lines
+        /// Maps a selection entity type to the level number written out: faces and surface bodies give 2, edges
+        /// give 1, vertices give 0, and solid bodies give 3. Any other type gives -1. Like the level lines
         /// above, this writes no trailing newline.
         /// </summary>
         private static void AppendSelectionNotFoundString(StringBuilder selectionsInDocument, int selectionEntityType = -1)
         {
             switch (selectionEntityType)
             {
-                case 75:
+                case (int)swSelectType_e.swSelSURFACEBODIES:
                     selectionsInDocument.Append("SelectionLevel: 2");
                     break;
                 case (int)swSelectType_e.swSelFACES:
@@ -497,7 +484,7 @@ namespace zalvitia
                 case (int)swSelectType_e.swSelVERTICES:
                     selectionsInDocument.Append("SelectionLevel: 0");
                     break;
-                case 76:
+                case (int)swSelectType_e.swSelSOLIDBODIES:
                     selectionsInDocument.Append("SelectionLevel: 3");
                     break;
                 default:
