@@ -572,14 +572,14 @@ namespace zalvitia.UIinitializer
       try
       {
         // GetDocuments can return null when no document is open. That case is skipped.
-        var IModelDocs = SwApp.GetDocuments();
-        if (IModelDocs != null)
+        var modelDocs = SwApp.GetDocuments();
+        if (modelDocs != null)
         {
-          foreach (IModelDoc2 IModelDoc in IModelDocs)
+          foreach (IModelDoc2 modelDoc in modelDocs)
           {
-            _swParameterHandler.DetachSaveEvents(IModelDoc);
-            _swParameterHandler.DetachSaveToStorageEvents(IModelDoc);
-            _swParameterHandler.DetachCloseEvents(IModelDoc);
+            _swParameterHandler.DetachSaveEvents(modelDoc);
+            _swParameterHandler.DetachSaveToStorageEvents(modelDoc);
+            _swParameterHandler.DetachCloseEvents(modelDoc);
           }
         }
       }
@@ -846,21 +846,21 @@ namespace zalvitia.UIinitializer
         // In SolidWorks enable callbacks, 1 enables the item, 0 disables it and 3 shows it
         // checked. The value 4 is returned when the panel is already open or the selection type is
         // not supported.
-        return 4;
+        return (int)swMenuItemEnabled_e.swMenuItemHidden;
       }
       if (!SwParameterHandler.IsSelectedObjectTypeSupported())
       {
-        return 4;
+        return (int)swMenuItemEnabled_e.swMenuItemHidden;
       }
-      return 1;
+      return (int)swMenuItemEnabled_e.swMenuItemEnabled;
 
     }
 
     public int EnableOpenParametersPMPageTopMenuItem()
     {
       if (SelectionsPropertyManagerPageHandler.PMPageIsOpen() ||
-          ParametersPropertyManagerPageHandler.PMPageIsOpen()) return 0;
-      return 1;
+          ParametersPropertyManagerPageHandler.PMPageIsOpen()) return (int)swMenuItemEnabled_e.swMenuItemDisabled;
+      return (int)swMenuItemEnabled_e.swMenuItemEnabled;
     }
     #endregion // parameter properties
 
@@ -871,7 +871,7 @@ namespace zalvitia.UIinitializer
       // was last drawn.
       _AllSelectedDimensionsIsInTransferList = false;
       // Returning 0 disables the item when the selection holds no valid dimension.
-      if (!_swParameterHandler.IsSelectedDimensionsValid()) return 0;
+      if (!_swParameterHandler.IsSelectedDimensionsValid()) return (int)swMenuItemEnabled_e.swMenuItemDisabled;
 
       if (!ParametersPropertyManagerPageHandler.PMPageIsOpen())
       {
@@ -880,10 +880,10 @@ namespace zalvitia.UIinitializer
         if (_swParameterHandler.ParameterListContainsSelectedDimensions())
         {
           _AllSelectedDimensionsIsInTransferList = true;
-          return 3;  // The check box is displayed checked
+          return (int)swMenuItemEnabled_e.swMenuItemChecked;  // The check box is displayed checked
         }
         else
-          return 1;
+          return (int)swMenuItemEnabled_e.swMenuItemEnabled;
       }
       else
       {
@@ -891,10 +891,10 @@ namespace zalvitia.UIinitializer
         if (_swParameterPMPHandler.AllSelectedDimensionIsInTransferList)
         {
           _AllSelectedDimensionsIsInTransferList = true;
-          return 3;   // The check box is displayed checked
+          return (int)swMenuItemEnabled_e.swMenuItemChecked;   // The check box is displayed checked
         }
         else
-          return 1;
+          return (int)swMenuItemEnabled_e.swMenuItemEnabled;
       }
 
     }
@@ -920,8 +920,8 @@ namespace zalvitia.UIinitializer
     public int EnableOpenSelectionsPMPageTopMenuItem()
     {
       if (SelectionsPropertyManagerPageHandler.PMPageIsOpen() ||
-          ParametersPropertyManagerPageHandler.PMPageIsOpen()) return 0;
-      return 1;
+          ParametersPropertyManagerPageHandler.PMPageIsOpen()) return (int)swMenuItemEnabled_e.swMenuItemDisabled;
+      return (int)swMenuItemEnabled_e.swMenuItemEnabled;
     }
 
     /// <summary>
