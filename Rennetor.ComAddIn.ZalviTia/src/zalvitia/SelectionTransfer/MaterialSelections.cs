@@ -65,7 +65,7 @@ namespace zalvitia.SelectionTransfer
 						{
 							foreach (byte[] item in objectEdgeDictionary.EntityDictionary.Keys)
 							{
-								AssocBodyMap wbb = assocGlobalMap.getBodyAssocMap((IBody2)null, (ModelDocExtension)null, item, false);
+								AssocBodyMap wbb = assocGlobalMap.getBodyAssocMap(null, null, item, false);
 								// Maps marked "Dummy" carry no usable persistent id and are
 								// skipped.
 								if (wbb.BodyMinLabelType != "Dummy")
@@ -192,7 +192,7 @@ namespace zalvitia.SelectionTransfer
 									{
 										foreach (byte[] item in objectEdgeDictionary.EntityDictionary.Keys)
 										{
-											AssocBodyMap wbb = assocGlobalMap.getBodyAssocMap((IBody2)null, (ModelDocExtension)null, item, false);
+											AssocBodyMap wbb = assocGlobalMap.getBodyAssocMap(null, null, item, false);
 											if (wbb.BodyMinLabelType != "Dummy")
 											{
 												byte[] temp_tagArray = wbb.GetPersistentId();

@@ -56,8 +56,8 @@ namespace zalvitia.SelectionTransfer
 			{
 				if (e.ParentBodyId != null)
 				{
-					int configurationOptions = 0;
-					object entityObject = modelDocExtension.GetObjectByPersistReference3(e.ParentBodyId, out configurationOptions);
+					int errors = 0;
+					object entityObject = modelDocExtension.GetObjectByPersistReference3(e.ParentBodyId, out errors);
 					if (entityObject is IFeature)
 					{
 						// A feature without faces stops the whole pass at once, before any list
@@ -75,10 +75,10 @@ namespace zalvitia.SelectionTransfer
 							List<IFace2> faceList = new List<IFace2>();
 							foreach (var item in ((IFeature)entityObject).GetFaces())
 							{
-								IFace2 feat = (IFace2)item;
-								faceList.Add(feat);
-								SelectionEntity tempE = new SelectionEntity(modelDocExtension.GetPersistReference3(feat));
-								tempE.SelectionEntityObjectCurrentLevel = feat;
+								IFace2 face = (IFace2)item;
+								faceList.Add(face);
+								SelectionEntity tempE = new SelectionEntity(modelDocExtension.GetPersistReference3(face));
+								tempE.SelectionEntityObjectCurrentLevel = face;
 								tempE.ParentSelectionName = e.ParentSelectionName;
 								tempE.ParentBodyId = e.ParentBodyId;
 								tempE.DocumentName = e.DocumentName;

@@ -55,13 +55,13 @@ namespace zalvitia.SelectionTransferOutputLogic
             // The inner lookup uses the title as key too; an outer entry that lacks that inner key
             // throws KeyNotFoundException here.
             Dictionary<string, List<SelectionEntity>> selectionNameSelectionEntities = this.GenerateSelectionNameSelectionEntities(activeTransferList[m_SolidWorksDoc.GetTitle()][m_SolidWorksDoc.GetTitle()]);
-            string sDocumentName = "";
+            string selectionId = "";
             // Declared outside the loop, so a name with no resolvable entity keeps the level left
             // by the previous name until AppendSelectionNotFoundString overwrites it.
             int selectionLevel = -1;
             foreach (string key in selectionNameSelectionEntities.Keys)
             {
-                sDocumentName = m_SolidWorksDoc.GetTitle() + "." + key;
+                selectionId = m_SolidWorksDoc.GetTitle() + "." + key;
                 List<SelectionEntity> selectionEntityList = selectionNameSelectionEntities[key];
                 string selectionEntityTypeString = string.Empty;
                 bool isCurveSelection = false;
@@ -112,12 +112,12 @@ namespace zalvitia.SelectionTransferOutputLogic
                     if (body.Visible)
                     {
                         isSelectionFound = true;
-                        this.CreateEntitySelectionString(selectionEntityTypeString, bodySelectionList, body, body, cadProperty, sDocumentName, key);
+                        this.CreateEntitySelectionString(selectionEntityTypeString, bodySelectionList, body, body, cadProperty, selectionId, key);
                     }
                 }
                 // Receives isSelectionFound and returns true if either bodies or curves produced
                 // output; false means the name resolved to nothing visible.
-                if (!CustomSelections.CreateCurveSelectionString(selectionEntityTypeString, curveSelectionList, isSelectionFound, (IComponent2) null, cadProperty, sDocumentName, key, selectionLevel))
+                if (!CustomSelections.CreateCurveSelectionString(selectionEntityTypeString, curveSelectionList, isSelectionFound, null, cadProperty, selectionId, key, selectionLevel))
                 {
                     if (!emptySelectionsInDocument.Contains(key))
                         emptySelectionsInDocument.Add(key);
@@ -125,7 +125,7 @@ namespace zalvitia.SelectionTransferOutputLogic
                     // not-found entry still tells the simulation side what kind of selection went
                     // missing.
                     CustomSelections.AppendSelectionNotFoundString(out selectionLevel, selectionEntityType);
-                    cadProperty.AddSelection(sDocumentName, key, selectionLevel, (string) null);
+                    cadProperty.AddSelection(selectionId, key, selectionLevel, null);
                 }
             }
             return cadProperty;
@@ -300,11 +300,11 @@ namespace zalvitia.SelectionTransferOutputLogic
             // All bodies of the component in assembly context. It may be null, which the matching
             // loops below guard against only in places.
             object[] componentBodies = iComponent.GetBodies3((int) swBodyType_e.swAllBodies, out bodiesInfo);
-            // Selection names are added to ignoreDocs once one of their entities cannot be mapped
+            // Selection names are added to ignoredSelectionNames once one of their entities cannot be mapped
             // into this component; those names are then skipped entirely rather than reported as
             // not found.
             Dictionary<string, List<SelectionEntity>> _toUpdateDictionaryList = new Dictionary<string, List<SelectionEntity>>();
-            List<string> ignoreDocs = new List<string>();
+            List<string> ignoredSelectionNames = new List<string>();
             if (toUpdateTransferedSelectionEntityList.Count != 0)
             {
                 List<IBody2> usedBodies = new List<IBody2>();
@@ -327,8 +327,8 @@ namespace zalvitia.SelectionTransferOutputLogic
                         // A null persist reference means the body has no counterpart in the
                         // assembly, so the whole named selection is ignored.
                         selectionEntity.EntityId = m_Modeldocextensions.GetPersistReference3(selectionEntity.SelectionEntityObjectCurrentLevel);
-                        if (selectionEntity.EntityId == null && !ignoreDocs.Contains(selectionEntity.ParentSelectionName))
-                            ignoreDocs.Add(selectionEntity.ParentSelectionName);
+                        if (selectionEntity.EntityId == null && !ignoredSelectionNames.Contains(selectionEntity.ParentSelectionName))
+                            ignoredSelectionNames.Add(selectionEntity.ParentSelectionName);
                     }
                     else if (selectionEntity.SelectionEntityOrigin is IFeature && ((IFeature) selectionEntity.SelectionEntityOrigin).Name == "Solid Bodies")
                     {
@@ -342,8 +342,8 @@ namespace zalvitia.SelectionTransferOutputLogic
                             usedBodies.Add(bodies[0] as IBody2);
                             selectionEntity.SelectionEntityObjectCurrentLevel = componentBodyHandler.GetCurrentLevelBodyFromOriginBody(selectionEntity.SelectionEntityOrigin as IBody2, iComponent);
                             selectionEntity.EntityId = m_Modeldocextensions.GetPersistReference3(selectionEntity.SelectionEntityObjectCurrentLevel);
-                            if (selectionEntity.EntityId == null && !ignoreDocs.Contains(selectionEntity.ParentSelectionName))
-                                ignoreDocs.Add(selectionEntity.ParentSelectionName);
+                            if (selectionEntity.EntityId == null && !ignoredSelectionNames.Contains(selectionEntity.ParentSelectionName))
+                                ignoredSelectionNames.Add(selectionEntity.ParentSelectionName);
                         }
                         else
                         {
@@ -355,9 +355,9 @@ namespace zalvitia.SelectionTransferOutputLogic
                                     usedBodies.Add(folderBody);
                                     selectionEntity.SelectionEntityObjectCurrentLevel = componentBodyHandler.GetCurrentLevelBodyFromOriginBody(selectionEntity.SelectionEntityOrigin as IBody2, iComponent);
                                     selectionEntity.EntityId = m_Modeldocextensions.GetPersistReference3(selectionEntity.SelectionEntityObjectCurrentLevel);
-                                    if (selectionEntity.EntityId != null || ignoreDocs.Contains(selectionEntity.ParentSelectionName))
+                                    if (selectionEntity.EntityId != null || ignoredSelectionNames.Contains(selectionEntity.ParentSelectionName))
                                         break;
-                                    ignoreDocs.Add(selectionEntity.ParentSelectionName);
+                                    ignoredSelectionNames.Add(selectionEntity.ParentSelectionName);
                                     break;
                                 }
                             }
@@ -373,19 +373,19 @@ namespace zalvitia.SelectionTransferOutputLogic
                                 if (currentLevelEntity != null)
                                 {
                                     selectionEntity.SelectionEntityObjectCurrentLevel = currentLevelEntity;
-                                    // A successful match removes the name from ignoreDocs again.
+                                    // A successful match removes the name from ignoredSelectionNames again.
                                     // The name added by earlier failed bodies of the same entity,
                                     // or by earlier entities, is cleared, so the last matched
                                     // entity wins.
-                                    if (!ignoreDocs.Contains(selectionEntity.ParentSelectionName))
+                                    if (!ignoredSelectionNames.Contains(selectionEntity.ParentSelectionName))
                                         break;
-                                    ignoreDocs.Remove(selectionEntity.ParentSelectionName);
+                                    ignoredSelectionNames.Remove(selectionEntity.ParentSelectionName);
                                     break;
                                 }
                                 // Every body that does not hold the entity marks the name as
                                 // ignored until some later body matches.
-                                if (!ignoreDocs.Contains(selectionEntity.ParentSelectionName))
-                                    ignoreDocs.Add(selectionEntity.ParentSelectionName);
+                                if (!ignoredSelectionNames.Contains(selectionEntity.ParentSelectionName))
+                                    ignoredSelectionNames.Add(selectionEntity.ParentSelectionName);
                             }
                         }
                     }
@@ -397,9 +397,9 @@ namespace zalvitia.SelectionTransferOutputLogic
             foreach (string key in _toUpdateDictionaryList.Keys)
             {
                 // Ignored names produce no entry at all and are not listed as empty or found.
-                if (!ignoreDocs.Contains(key))
+                if (!ignoredSelectionNames.Contains(key))
                 {
-                    string sDocumentName = m_SolidWorksDoc.GetTitle() + "." + key;
+                    string selectionId = m_SolidWorksDoc.GetTitle() + "." + key;
                     int selectionLevel = -1;
                     List<SelectionEntity> selectionEntityList = _toUpdateDictionaryList[key];
                     string selectionEntityTypeString = string.Empty;
@@ -486,16 +486,16 @@ namespace zalvitia.SelectionTransferOutputLogic
                             if (isBodyFound)
                             {
                                 isSelectionFound = true;
-                                this.CreateEntitySelectionString(selectionEntityTypeString, bodySelectionList, body, componentBody, cadProperty, sDocumentName, key);
+                                this.CreateEntitySelectionString(selectionEntityTypeString, bodySelectionList, body, componentBody, cadProperty, selectionId, key);
                             }
                         }
                     }
-                    if (!CustomSelections.CreateCurveSelectionString(selectionEntityTypeString, curveSelectionList, isSelectionFound, iComponent, cadProperty, sDocumentName, key, selectionLevel))
+                    if (!CustomSelections.CreateCurveSelectionString(selectionEntityTypeString, curveSelectionList, isSelectionFound, iComponent, cadProperty, selectionId, key, selectionLevel))
                     {
                         if (!emptySelectionsInDocument.Contains(key))
                             emptySelectionsInDocument.Add(key);
                         CustomSelections.AppendSelectionNotFoundString(out selectionLevel, selectionEntityType);
-                        cadProperty.AddSelection(sDocumentName, key, selectionLevel, (string) null);
+                        cadProperty.AddSelection(selectionId, key, selectionLevel, null);
                     }
                     else if (!foundSelectionsInDocument.Contains(key))
                         foundSelectionsInDocument.Add(key);
@@ -649,7 +649,7 @@ namespace zalvitia.SelectionTransferOutputLogic
                 object[] segments = (object[]) referenceCurve.GetSegments();
                 // The label map for a curve is looked up by the feature's persist reference, since
                 // a curve has no IBody2.
-                AssocBodyMap bodyAssocMap = this.m_AssocGlobalMap.getBodyAssocMap((IBody2) null, this.m_Modeldocextensions, featureId, false);
+                AssocBodyMap bodyAssocMap = this.m_AssocGlobalMap.getBodyAssocMap(null, this.m_Modeldocextensions, featureId, false);
                 foreach (Edge edge in segments)
                 {
                     if (!curveSelectionList.ContainsKey(bodyAssocMap))
@@ -674,14 +674,14 @@ namespace zalvitia.SelectionTransferOutputLogic
         /// </summary>
         private void ProcessBodySelection(out string selectionEntityTypeString, out bool isBodyFeatureSelection, Dictionary<IBody2, List<SelectionEntity>> bodySelectionList, SelectionEntity selectionEntity, out IBody2 iBody, out int selectionLevel)
         {
-            int id = 0;
+            int errors = 0;
             selectionEntityTypeString = string.Empty;
             selectionLevel = 3;
             isBodyFeatureSelection = false;
-            iBody = m_Modeldocextensions.GetObjectByPersistReference3(m_Modeldocextensions.GetPersistReference3(selectionEntity.SelectionEntityObjectCurrentLevel), out id) as IBody2;
+            iBody = m_Modeldocextensions.GetObjectByPersistReference3(m_Modeldocextensions.GetPersistReference3(selectionEntity.SelectionEntityObjectCurrentLevel), out errors) as IBody2;
             if (iBody == null)
-                iBody = m_Modeldocextensions.GetObjectByPersistReference3(selectionEntity.EntityId, out id) as IBody2;
-            object parentObject = m_Modeldocextensions.GetObjectByPersistReference3(selectionEntity.ParentBodyId, out id);
+                iBody = m_Modeldocextensions.GetObjectByPersistReference3(selectionEntity.EntityId, out errors) as IBody2;
+            object parentObject = m_Modeldocextensions.GetObjectByPersistReference3(selectionEntity.ParentBodyId, out errors);
             // For body folders, weld members and parents that are not features, the body itself is
             // returned with an empty type string and level 3, so the whole-body name is written.
             if (!(parentObject is IFeature) || (((IFeature) parentObject).GetSpecificFeature2() is BodyFolder || ((IFeature) parentObject).GetTypeName2() == "WeldMemberFeat"))
@@ -744,7 +744,7 @@ namespace zalvitia.SelectionTransferOutputLogic
         {
             if (featureType == "ImportedCurve" || featureType == "Helix" || (featureType == "3DSplineCurve" || featureType == "CurveInFile") || (featureType == "CompositeCurve" || featureType == "RefCurve"))
             {
-                AssocBodyMap bodyAssocMap = this.m_AssocGlobalMap.getBodyAssocMap((IBody2) null, this.m_Modeldocextensions, virtualWireBodyId, false);
+                AssocBodyMap bodyAssocMap = this.m_AssocGlobalMap.getBodyAssocMap(null, this.m_Modeldocextensions, virtualWireBodyId, false);
                 if (!curveSelectionList.ContainsKey(bodyAssocMap))
                     curveSelectionList.Add(bodyAssocMap, new List<IEntity>() { selectionEntity.SelectionEntityObjectCurrentLevel as IEntity });
                 else
@@ -767,11 +767,11 @@ namespace zalvitia.SelectionTransferOutputLogic
             List<int> labels = new List<int>();
             if (selectionEntityTypeString != string.Empty)
             {
-                string bodyMinLabelType = this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabelType;
-                int bodyMinLabel = this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabel;
+                string bodyMinLabelType = this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, null, false).BodyMinLabelType;
+                int bodyMinLabel = this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, null, false).BodyMinLabel;
                 // For example, type "Solid" and label 5 give "BodyMinSolid$5".
                 docVirtualWireName = string.Format("BodyMin{0}${1}", bodyMinLabelType, bodyMinLabel);
-                AssocBodyMap bodyAssocMap = this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false);
+                AssocBodyMap bodyAssocMap = this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, null, false);
                 List<string> addedLabels = new List<string>();
                 bool isLabelFound = false;
                 foreach (SelectionEntity selectionEntity in bodySelectionList[iBody])
@@ -832,9 +832,9 @@ namespace zalvitia.SelectionTransferOutputLogic
             else
             {
                 // Bodies whose label type is "Dummy" are never written as whole bodies.
-                if (this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabelType == "Dummy")
+                if (this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, null, false).BodyMinLabelType == "Dummy")
                     return;
-                string bodyMinName = "BodyMin" + this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabelType + "$" + this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, (byte[]) null, false).BodyMinLabel;
+                string bodyMinName = "BodyMin" + this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, null, false).BodyMinLabelType + "$" + this.m_AssocGlobalMap.getBodyAssocMap(body, this.m_Modeldocextensions, null, false).BodyMinLabel;
                 selectionLevel = body.GetType() == (int) swBodyType_e.swSheetBody ? 2 : 3;
                 cadProperty.AddSelection(selectionId, selectionName, selectionLevel, bodyMinName);
             }
@@ -876,7 +876,7 @@ namespace zalvitia.SelectionTransferOutputLogic
                             foreach (AssocEntity assocEntity in assocBodyMap.Edges)
                             {
                                 object edgeObject = ((IModelDoc2) iComponent.GetModelDoc2()).Extension.GetObjectByPersistReference3(assocEntity.GetPersistentId(), out errors);
-                                if ((object) entity == edgeObject && !labels.Contains(assocEntity.Label))
+                                if (entity == edgeObject && !labels.Contains(assocEntity.Label))
                                     labels.Add(assocEntity.Label);
                             }
                         }
