@@ -57,22 +57,22 @@ namespace zalvitia
 
             XmlElement modelNode = doc.CreateElement("OWSWMODEL");
 
-            XmlElement solidWorksDocPathExists = doc.CreateElement("SolidWorksDocPath");
-            XmlElement rennetorModelDocPathExists = doc.CreateElement("RennetorModelDocPath");
+            XmlElement solidWorksDocPathElement = doc.CreateElement("SolidWorksDocPath");
+            XmlElement rennetorModelDocPathElement = doc.CreateElement("RennetorModelDocPath");
 
             if (ModelSession.Instance.SolidWorksDoc != null)
             {
-                solidWorksDocPathExists.AppendChild(doc.CreateTextNode(ModelSession.Instance.SolidWorksDocPath));
+                solidWorksDocPathElement.AppendChild(doc.CreateTextNode(ModelSession.Instance.SolidWorksDocPath));
             }
             else if (ModelSession.Instance.LastClosedSolidWorksDocPath != null)
             {
-                solidWorksDocPathExists.AppendChild(doc.CreateTextNode(ModelSession.Instance.LastClosedSolidWorksDocPath));
+                solidWorksDocPathElement.AppendChild(doc.CreateTextNode(ModelSession.Instance.LastClosedSolidWorksDocPath));
             }
 
-            rennetorModelDocPathExists.AppendChild(doc.CreateTextNode(ModelSession.Instance.RennetorModelDocPath));
+            rennetorModelDocPathElement.AppendChild(doc.CreateTextNode(ModelSession.Instance.RennetorModelDocPath));
 
-            modelNode.AppendChild(solidWorksDocPathExists);
-            modelNode.AppendChild(rennetorModelDocPathExists);
+            modelNode.AppendChild(solidWorksDocPathElement);
+            modelNode.AppendChild(rennetorModelDocPathElement);
 
             root.AppendChild(modelNode);
 
@@ -99,7 +99,7 @@ namespace zalvitia
             {
                 string docPath = ModelSession.Instance.SolidWorksDocPath;
                 filesToSave = new string[3] { infoXmlPath, rennetorModelDocPath, docPath };
-                if (((IModelDoc2)doc).GetType() == Convert.ToInt32(SolidWorks.Interop.swconst.swDocumentTypes_e.swDocASSEMBLY))
+                if (doc.GetType() == Convert.ToInt32(SolidWorks.Interop.swconst.swDocumentTypes_e.swDocASSEMBLY))
                 {
                     // GetDependencies2 returns its strings in pairs, and the second string of each
                     // pair is kept. For eight strings, four paths follow the first three entries,
@@ -344,7 +344,7 @@ namespace zalvitia
                         try
                         {
                             int errors = 0, warnings = 0;
-                            ModelSession.Instance.RennetorModelDoc.Save3(1, ref errors, ref warnings);
+                            ModelSession.Instance.RennetorModelDoc.Save3(Convert.ToInt32(SolidWorks.Interop.swconst.swSaveAsOptions_e.swSaveAsOptions_Silent), ref errors, ref warnings);
                         }
                         finally
                         {
@@ -523,8 +523,7 @@ namespace zalvitia
         {
             int errors = 0;
             int warnings = 0;
-            bool resultSaveAs = ((ModelDoc2)SwAddin.SwApp.ActiveDoc).Extension.SaveAs(cadFile, 0, Convert.ToInt32(SolidWorks.Interop.swconst.swSaveAsOptions_e.swSaveAsOptions_Silent), null, ref errors, ref warnings);
-            return resultSaveAs;
+            return ((ModelDoc2)SwAddin.SwApp.ActiveDoc).Extension.SaveAs(cadFile, 0, Convert.ToInt32(SolidWorks.Interop.swconst.swSaveAsOptions_e.swSaveAsOptions_Silent), null, ref errors, ref warnings);
         }
     }
 }

@@ -88,14 +88,14 @@ namespace zalvitia
                         root.AppendChild(filetype);
                     }
 
-                    XmlElement mphPathExists = _solidWorksDocFileContentXml.CreateElement("MphFile");
-                    XmlElement dateTimeExists = _solidWorksDocFileContentXml.CreateElement("DateTime");
-                    mphPathExists.AppendChild(_solidWorksDocFileContentXml.CreateTextNode(_mphPath));
-                    dateTimeExists.AppendChild(_solidWorksDocFileContentXml.CreateTextNode(DateTime.Now.ToString()));
+                    XmlElement mphPathElement = _solidWorksDocFileContentXml.CreateElement("MphFile");
+                    XmlElement dateTimeElement = _solidWorksDocFileContentXml.CreateElement("DateTime");
+                    mphPathElement.AppendChild(_solidWorksDocFileContentXml.CreateTextNode(_mphPath));
+                    dateTimeElement.AppendChild(_solidWorksDocFileContentXml.CreateTextNode(DateTime.Now.ToString()));
 
                     XmlElement modelNode = _solidWorksDocFileContentXml.CreateElement("Model");
-                    modelNode.AppendChild(dateTimeExists);
-                    modelNode.AppendChild(mphPathExists);
+                    modelNode.AppendChild(dateTimeElement);
+                    modelNode.AppendChild(mphPathElement);
 
                     _solidWorksDocFileContentXml.DocumentElement.AppendChild(modelNode);
                 }

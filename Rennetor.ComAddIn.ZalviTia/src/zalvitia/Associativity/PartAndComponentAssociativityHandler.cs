@@ -105,8 +105,7 @@ namespace zalvitia.Associativity
                             // increment, whether or not the body was relabelled. For example, 6
                             // faces, 12 edges and 8 vertices at 0.001 add 0.026.
                             progressCounter += (gb.GetVertexCount() + gb.GetEdgeCount() + gb.GetFaceCount()) * progressCounterIncrements;
-                            BidirectionalHandler.SynchronizationProgressUpdateHandler delegateHandlerProg = synchronizationProgressUpdate;
-                            delegateHandlerProg(progressCounter);
+                            synchronizationProgressUpdate(progressCounter);
                         }
 
                         // The body is marked processed here even when it was unchanged, so its
@@ -255,8 +254,7 @@ namespace zalvitia.Associativity
             if (_IsOneWindowActive && synchronizationProgressUpdate != null)
             {
                 progressCounter += (geomEntities.Length * progressCounterIncrements);
-                BidirectionalHandler.SynchronizationProgressUpdateHandler delegateHandlerProg = synchronizationProgressUpdate;
-                delegateHandlerProg(progressCounter);
+                synchronizationProgressUpdate(progressCounter);
             }
 
             return progressCounter;
@@ -286,7 +284,7 @@ namespace zalvitia.Associativity
                 // The minimum label and its type are overwritten by each type processed in turn:
                 // faces, then edges, then vertices. So the body ends up holding the value from the
                 // last type that had persistent IDs.
-                this._MinLabel = UpdateAssocEntity((object[])geomEntities, assocEntities, ref progressCounter, progressCounterIncrements, ref synchronizationProgressUpdate, removedUnmatched);
+                this._MinLabel = UpdateAssocEntity(geomEntities, assocEntities, ref progressCounter, progressCounterIncrements, ref synchronizationProgressUpdate, removedUnmatched);
                 this._MinLabelType = labelType;
             }
         }
@@ -302,8 +300,7 @@ namespace zalvitia.Associativity
                     if (_IsOneWindowActive && synchronizationProgressUpdate != null)
                     {
                         progressCounter += progressCounterIncrements;
-                        BidirectionalHandler.SynchronizationProgressUpdateHandler delegateHandlerProg = synchronizationProgressUpdate;
-                        delegateHandlerProg(progressCounter);
+                        synchronizationProgressUpdate(progressCounter);
                     }
                     byte[] persistID = (byte[])_ModelDocExtension.GetPersistReference3(geomEntity);
                     if (persistID == null)
@@ -358,8 +355,7 @@ namespace zalvitia.Associativity
                     if (_IsOneWindowActive && synchronizationProgressUpdate != null)
                     {
                         progressCounter += progressCounterIncrements;
-                        BidirectionalHandler.SynchronizationProgressUpdateHandler delegateHandlerProg = synchronizationProgressUpdate;
-                        delegateHandlerProg(progressCounter);
+                        synchronizationProgressUpdate(progressCounter);
                     }
 
                     // Compare entity against entities recorded in modelDocExtension

@@ -340,8 +340,8 @@ namespace zalvitia.Associativity
         }
         private static void GetWirebodyVertexIdsAndLabels(AssocBodyMap assocBdyMap, Dictionary<byte[],int> assocVertexDict)
         {
-            PersistentIdList<AssocEntity> pervEdges = assocBdyMap.Vertices;
-            if (pervEdges != null && pervEdges.Count != 0)
+            PersistentIdList<AssocEntity> pervVertices = assocBdyMap.Vertices;
+            if (pervVertices != null && pervVertices.Count != 0)
             {
                 foreach (AssocEntity assEnty in assocBdyMap.Vertices)
                 {
