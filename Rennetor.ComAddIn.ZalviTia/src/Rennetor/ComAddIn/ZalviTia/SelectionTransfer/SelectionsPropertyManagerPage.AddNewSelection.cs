@@ -785,10 +785,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 brepCompPersistData =
                                     (byte[]) swModelDocExt.GetPersistReference3(b3);
 
-                                // The cast assumes GetBody returned a body; a type value of 2 is
-                                // taken here to mark a wire body, whose edges may come from a
-                                // curve feature.
-                                if (((IBody2) b3).GetType() == 2)
+                                // The cast assumes GetBody returned a body. A wire body's edges
+                                // may come from a curve feature.
+                                if (((IBody2) b3).GetType() == (int)swBodyType_e.swWireBody)
                                 {
                                     //Check if 3DSpline Curve or Other exist and are consumed. 
                                     Feature swFeat =
@@ -893,7 +892,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 // For a wire body, the owning curve feature is searched by the
                                 // vertex's first edge and by whether the vertex is one of that
                                 // edge's ends.
-                                if (((IBody2) b3).GetType()==2)
+                                if (((IBody2) b3).GetType() == (int)swBodyType_e.swWireBody)
                                 {
                                     Feature swFeat =
                                         (Feature) swModel.FirstFeature();
@@ -993,19 +992,16 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 switch (swFeatureType)
                                 {
                                     case "LocalLPattern":
-                                        var definition1 = patternFeature.GetDefinition();
-                                        var defination1 = (LocalLinearPatternFeatureData) definition1;
+                                        var defination1 = (LocalLinearPatternFeatureData) patternFeature.GetDefinition();
                                         PatternedComponents = defination1.SeedComponentArray;
                                         break;
                                     case "LocalCirPattern":
-                                        var definition2 = patternFeature.GetDefinition();
-                                        var defination2 = (LocalCircularPatternFeatureData) definition2;
+                                        var defination2 = (LocalCircularPatternFeatureData) patternFeature.GetDefinition();
                                         PatternedComponents = defination2.SeedComponentArray;
                                         break;
                                     case "DerivedLPattern":
                                     case "DerivedCirPattern":
-                                        var definition3 = patternFeature.GetDefinition();
-                                        var defination3 = (DerivedPatternFeatureData) definition3;
+                                        var defination3 = (DerivedPatternFeatureData) patternFeature.GetDefinition();
                                         PatternedComponents = defination3.SeedComponentArray;
                                         break;
                                     case "LocalChainPattern":
@@ -1032,15 +1028,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                         PatternedComponents = chainComponents.ToArray();
                                         break;
                                     case "CurvePattern":
-                                        var definition5 = patternFeature.GetDefinition();
-                                        var defination5 = (LocalCurvePatternFeatureData) definition5;
+                                        var defination5 = (LocalCurvePatternFeatureData) patternFeature.GetDefinition();
                                         PatternedComponents = defination5.PatternComponentArray;
                                         break;
                                     // The pattern feature array read here is always replaced below
                                     // by the component parents of the mirror feature.
                                     case "MirrorCompFeat":
-                                        var definition6 = patternFeature.GetDefinition();
-                                        var defination6 = (IMirrorPatternFeatureData) definition6;
+                                        var defination6 = (IMirrorPatternFeatureData) patternFeature.GetDefinition();
 
                                         if (defination6 is IMirrorPatternFeatureData)
                                         {
@@ -1066,8 +1060,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
                                         break;
                                     case "LocalSketchPattern":
-                                        var definition7 = patternFeature.GetDefinition();
-                                        var defination7 = (ILocalSketchPatternFeatureData) definition7;
+                                        var defination7 = (ILocalSketchPatternFeatureData) patternFeature.GetDefinition();
 
                                         PatternedComponents = defination7.PatternComponentArray;
 
@@ -1195,9 +1188,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
             }
 
-            // Returns focus to the page control with id 7 and to the entity box, whether or not a
+            // Returns focus to the Name label and to the entity box, whether or not a
             // set was added.
-            _SwPropertyManangerPage.SetFocus(7);
+            _SwPropertyManangerPage.SetFocus(_LabelID_Name);
             _SelectionEntityList_PM_Selectionbox.SetSelectionFocus();
         }
         #endregion

@@ -33,13 +33,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			PropertyManagerPageControl control;
 
 			// Common Controls //
-			options = _CheckBoxID_GenerateMaterialSelections;
+			options = (int)(swAddGroupBoxOptions_e.swGroupBoxOptions_Expanded | swAddGroupBoxOptions_e.swGroupBoxOptions_Visible);
 
 			// Settings Group //
 			tip = LocalizationHelper.LocalizeAndCapitalize("Settings");
 			// Group 1 holds the selection list, name and entity controls; the Options group added
 			// later uses 2.
-			_Selections_PM_Group = _SwPropertyManangerPage.AddGroupBox(1
+			_Selections_PM_Group = _SwPropertyManangerPage.AddGroupBox(_GroupID_Selections
 				, tip
 				, options);
 
@@ -51,21 +51,21 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			tip = LocalizationHelper.Localize("Selections");
 			// The label's position and width are set after it is created, and the filter buttons
 			// and list box are placed relative to its Top and Width.
-			_SelectionsList_PM_Label = _Selections_PM_Group.AddControl(8, controlType, tip,
+			_SelectionsList_PM_Label = _Selections_PM_Group.AddControl(_LabelID_SelectionsList, controlType, tip,
 				align, options, caption);
 			IPropertyManagerPageControl labelControl = (IPropertyManagerPageControl)_SelectionsList_PM_Label;
 			labelControl.Left = 0;
-			labelControl.Top = _ButtonID_Entities_Clear;
-			labelControl.Width = _TextboxID_Name;
+			labelControl.Top = 20;
+			labelControl.Width = 10;
 
 			// ListBox //
-			short addAtLeft = (short)(labelControl.Width + _ButtonID_Selections_Delete);
+			short addAtLeft = (short)(labelControl.Width + 17);
 			controlType = (short)(swPropertyManagerPageControlType_e.swControlType_Listbox);
 			align = (short)(swPropertyManagerPageControlLeftAlign_e.swControlAlign_LeftEdge);
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = "";
 			tip = "";
-			_SelectionsList_PM_Listbox = _Selections_PM_Group.AddControl(4, controlType, tip,
+			_SelectionsList_PM_Listbox = _Selections_PM_Group.AddControl(_SelectionTransferListID, controlType, tip,
 				align, options, caption);
 			// The Sorted style shows selection names alphabetically, not in the order they were
 			// added.
@@ -81,7 +81,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			listBoxControl.Width = 88;
 
 			// FilterObject Bitmap Button //
-			controlType = _CheckBoxID_GenerateMaterialSelections;
+			controlType = (short)swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton;
 			align = (int)swPropertyManagerPageControlLeftAlign_e.swControlAlign_LeftEdge;
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = LocalizationHelper.Localize("Filter Object Selections");
@@ -100,8 +100,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			control.Left = addAtLeft;
 
 			// FilterBoundary Bitmap Button //
-			addAtLeft += _ButtonID_Selections_Delete;
-			controlType = _CheckBoxID_GenerateMaterialSelections;
+			addAtLeft += 17;
+			controlType = (short)swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton;
 			align = (int)swPropertyManagerPageControlLeftAlign_e.swControlAlign_LeftEdge;
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = LocalizationHelper.Localize("Filter Face Selections");
@@ -119,8 +119,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			control.Left = addAtLeft;
 
 			// FilterEdge Bitmap Button //
-			addAtLeft += _ButtonID_Selections_Delete;
-			controlType = _CheckBoxID_GenerateMaterialSelections;
+			addAtLeft += 17;
+			controlType = (short)swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton;
 			align = (int)swPropertyManagerPageControlLeftAlign_e.swControlAlign_LeftEdge;
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = LocalizationHelper.Localize("Filter Edge Selections");
@@ -138,8 +138,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			control.Left = addAtLeft;
 
 			// FilterVertex Bitmap Button //
-			addAtLeft += _ButtonID_Selections_Delete;
-			controlType = _CheckBoxID_GenerateMaterialSelections;
+			addAtLeft += 17;
+			controlType = (short)swPropertyManagerPageControlType_e.swControlType_CheckableBitmapButton;
 			align = (int)swPropertyManagerPageControlLeftAlign_e.swControlAlign_LeftEdge;
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = LocalizationHelper.Localize("Filter Vertex Selections");
@@ -162,7 +162,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = LocalizationHelper.Localize("Add");
 			tip = "";
-			_AddSelection_PM_Button = _Selections_PM_Group.AddControl(16, controlType, tip,
+			_AddSelection_PM_Button = _Selections_PM_Group.AddControl(_ButtonID_Selections_Add, controlType, tip,
 				align, options, caption);
 			bitmapFile = iBmp.CreateFileFromResourceBitmap("zalvitia.Images.llcad_add_selection_16.png",
 					thisAssembly);
@@ -232,7 +232,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = "";
 			tip = LocalizationHelper.Localize("Name");
-			_Name_PM_Label = _Selections_PM_Group.AddControl(7, controlType, tip,
+			_Name_PM_Label = _Selections_PM_Group.AddControl(_LabelID_Name, controlType, tip,
 				align, options, caption);
 			((PropertyManagerPageControl)_Name_PM_Label).Top = (short)(listBoxHeight + margin);
 
@@ -245,7 +245,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			_SelectionName_PM_Textbox = _Selections_PM_Group.AddControl(_TextboxID_Name, controlType, tip,
 				align, options, caption);
 			control = (PropertyManagerPageControl)_SelectionName_PM_Textbox;
-			control.Top = (short)(listBoxHeight + margin + _CheckBoxID_GenerateMaterialSelections);
+			control.Top = (short)(listBoxHeight + margin + 12);
 			control.Left = 0;
 			control.Width = 88;
 			control.OptionsForResize = (int)(swPropMgrPageControlOnResizeOptions_e.swControlOptionsOnResize_LockLeft | swPropMgrPageControlOnResizeOptions_e.swControlOptionsOnResize_LockRight);
@@ -259,7 +259,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = "";
 			tip = LocalizationHelper.Localize("Entities");
-			_SelectionEntityList_PM_Label = _Selections_PM_Group.AddControl(9, controlType, tip,
+			_SelectionEntityList_PM_Label = _Selections_PM_Group.AddControl(_LabelID_SelectionEntityList, controlType, tip,
 				align, options, caption);
 			((PropertyManagerPageControl)_SelectionEntityList_PM_Label).Top = (short)(listBoxHeight + margin + _SelectionName_PM_Textbox.Height + margin);
 
@@ -296,13 +296,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			control = (PropertyManagerPageControl)_ClearEntities_PM_Button;
 			control.OptionsForResize = (int)swPropMgrPageControlOnResizeOptions_e.swControlOptionsOnResize_LockRight;
 			control.Width = 16;
-			control.Top = _ButtonID_Selections_Delete;
+			control.Top = 17;
 			// The Clear button sits 16 below the Delete entity button, so the two are stacked like
 			// the selection buttons above.
 			control.Top = (short)(listBoxHeight + margin + _SelectionName_PM_Textbox.Height + margin + 8 +
 																		16);
-			int entityLeft = 96;
-			control.Left = (short)entityLeft;
+			
+			control.Left = 96;
 
 			// Selections listbox //
 			controlType = (int)(swPropertyManagerPageControlType_e.swControlType_Selectionbox);
@@ -310,7 +310,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			options = (int)(swAddControlOptions_e.swControlOptions_Enabled | swAddControlOptions_e.swControlOptions_Visible);
 			caption = "";
 			tip = "";
-			_SelectionEntityList_PM_Selectionbox = _Selections_PM_Group.AddControl(6, controlType, tip,
+			_SelectionEntityList_PM_Selectionbox = _Selections_PM_Group.AddControl(_SelectionEntityListID, controlType, tip,
 				align, options, caption);
 			// The entity box uses the same height as the selection list, so both lists look the
 			// same.
@@ -326,9 +326,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 			InitializeSelectionEntityBox();
 
 			// Options Group //
-			options = _CheckBoxID_GenerateMaterialSelections;
+			options = (int)(swAddGroupBoxOptions_e.swGroupBoxOptions_Expanded | swAddGroupBoxOptions_e.swGroupBoxOptions_Visible);
 			tip = LocalizationHelper.Localize("Options");
-			_Options_PM_Group = _SwPropertyManangerPage.AddGroupBox(2
+			_Options_PM_Group = _SwPropertyManangerPage.AddGroupBox(_GroupID_Options
 				, tip
 				, options);
 

@@ -110,7 +110,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 swComp.Select4(true, swSelectionData, true);
                                 componentSelected = true;
                                 // Component: 20
-                                SetGeometricEntitiesSelectionFilters(_ButtonID_Entities_Clear);
+                                SetGeometricEntitiesSelectionFilters((int)swSelectType_e.swSelCOMPONENTS);
                             }
                             // Check if current body belongs to a Selection Entity (boundary/face/edge/vertex): if not, 
                             // it is to be selected.
@@ -158,10 +158,10 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                             {
                                                 // Only the first resolved entity sets the selection
                                                 // filter; later entities keep it.
-                                                if(activeEntity.GetType() == 26 && firstHint == false)
+                                                if(activeEntity.GetType() == (int)swSelectType_e.swSelHELIX && firstHint == false)
                                                 {
                                                     // Hint hole rather than cylindrical face.
-                                                    SetGeometricEntitiesSelectionFilters(26);
+                                                    SetGeometricEntitiesSelectionFilters((int)swSelectType_e.swSelHELIX);
                                                     firstHint = true;
                                                 }
                                                 else if(firstHint == false)
@@ -198,7 +198,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                     _UpdateEntityListFlag = true;
                                                     swBody.Select2(true, swSelectionData);
                                                     // Body: 76
-                                                    SetGeometricEntitiesSelectionFilters(76);
+                                                    SetGeometricEntitiesSelectionFilters((int)swSelectType_e.swSelSOLIDBODIES);
                                                 }
                                                 else
                                                 {
@@ -207,7 +207,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                                     {
                                                         _UpdateEntityListFlag = true;
                                                         swComponent.Select4(true, swSelectionData, false);
-                                                        SetGeometricEntitiesSelectionFilters(_ButtonID_Entities_Clear);
+                                                        SetGeometricEntitiesSelectionFilters((int)swSelectType_e.swSelCOMPONENTS);
                                                     }
                                                 }
                                             }

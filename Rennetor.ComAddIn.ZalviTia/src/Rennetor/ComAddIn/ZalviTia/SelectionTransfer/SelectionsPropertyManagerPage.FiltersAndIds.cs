@@ -61,17 +61,15 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             _SelectionEntityList_PM_Selectionbox.AllowMultipleSelectOfSameEntity = false;
             // Flags are OR-ed, giving a horizontally scrolling box that allows selecting several
             // items.
-            int gs_ItemText = (int)swPropertyManagerPageSelectionBoxStyle_e.swSelectionBoxStyle_HScroll
+            _SelectionEntityList_PM_Selectionbox.Style = (int)swPropertyManagerPageSelectionBoxStyle_e.swSelectionBoxStyle_HScroll
                                | (int)swPropertyManagerPageSelectionBoxStyle_e.swSelectionBoxStyle_MultipleItemSelect;
-            _SelectionEntityList_PM_Selectionbox.Style = gs_ItemText;
             InitializeGeometricEntitiesSelectionFilters();
         }
 
         //Change the list box style of the Selections list box.
         private void InitializeSelectionBox()
         {
-            int gs_ItemText = (int)swPropertyManagerPageListBoxStyle_e.swPropertyManagerPageListBoxStyle_MultipleItemSelect;
-            _SelectionsList_PM_Listbox.Style = gs_ItemText;
+            _SelectionsList_PM_Listbox.Style = (int)swPropertyManagerPageListBoxStyle_e.swPropertyManagerPageListBoxStyle_MultipleItemSelect;
         }
 
         //Change the selection filter of Geometric Entities Box
@@ -99,7 +97,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     _SelectionEntityList_PM_Selectionbox.SetSelectionFilters(new int[] { (int)swSelectType_e.swSelEDGES, (int)swSelectType_e.swSelREFEDGES, (int)swSelectType_e.swSelHELIX });
                 else
                 {
-                    _SelectionEntityList_PM_Selectionbox.SetSelectionFilters(new int[] { (int)selectionType });
+                    _SelectionEntityList_PM_Selectionbox.SetSelectionFilters(new int[] { selectionType });
                 }
             }
             else if (selectionType == (int)CommandId_e.FEATURE_SELECTION ||
@@ -228,11 +226,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
         }
 
 
-        /// <summary>
-        /// The add button id is derived as one above the revert-to-saved id, so the two ids must
-        /// stay adjacent.
-        /// </summary>
-        public int GetAddSelectionsButtonID() { return _ButtonID_RevertToSaved+1; }
+        public int GetAddSelectionsButtonID() { return _ButtonID_Selections_Add; }
         public int GetDeleteSelectionsButtonID() { return _ButtonID_Selections_Delete; }
         public int GetClearSelectionsButtonID() { return _ButtonID_Selections_Clear; }
 
@@ -243,11 +237,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
         public int GetMergeSelectionsButtonID() { return _ButtonID_Selections_Merge; }
 
-        /// <summary>
-        /// This id is a fixed value, not a stored field, and must match the id under which the
-        /// geometric entities box is created.
-        /// </summary>
-        public int GetGeometricEntitiesListID() {return 6;}
+        public int GetGeometricEntitiesListID() {return _SelectionEntityListID;}
 
         public int GetNewSelectionNameTextBoxID() { return _TextboxID_Name; }
 
@@ -333,7 +323,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     }
                 }
 
-                // Every row is deselected first, so the rows ticked while adding (row 0 after 303,
+                // Every row is deselected first, so the rows ticked while adding (row 0 selected above,
                 // or the single match) end up as the only selection.
                 int noOfSelections = _SelectionsList_PM_Listbox.ItemCount;
                 for (int idx = 0; idx < noOfSelections; ++idx)

@@ -321,19 +321,19 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                         {
                             foreach (byte[] itemIds in selMiddle.EntityIdSelectionDictionary[selEntityId])
                             {
-                                int componentiipe = -1;
-                                object retItem = mActiveModel.Extension.GetObjectByPersistReference3(itemIds, out componentiipe);
+                                int componenttype = -1;
+                                object retItem = mActiveModel.Extension.GetObjectByPersistReference3(itemIds, out componenttype);
 
                                 // When the body id no longer resolves in the top model, it is
                                 // looked up inside the owning component's own model. The result of
                                 // that lookup is not used here.
-                                if (compOriginBodyHandler != null && mActiveModel.Extension.GetObjectByPersistReference3(selEntityId, out componentiipe) == null)
+                                if (compOriginBodyHandler != null && mActiveModel.Extension.GetObjectByPersistReference3(selEntityId, out componenttype) == null)
                                 {
                                     if (retItem is IEntity)
                                     {
                                         IBody2 swBody = EntityUtils.GetBodyFromIEntity(retItem as IEntity) as IBody2;
                                         IComponent2 compVal = compOriginBodyHandler.GetComponentFromBody(swBody);
-                                        compOriginBodyHandler.GetCurrentLevelBodyFromOriginBody(((ModelDoc2)compVal.GetModelDoc2()).Extension.GetObjectByPersistReference3(selEntityId, out componentiipe) as IBody2, compVal);
+                                        compOriginBodyHandler.GetCurrentLevelBodyFromOriginBody(((ModelDoc2)compVal.GetModelDoc2()).Extension.GetObjectByPersistReference3(selEntityId, out componenttype) as IBody2, compVal);
                                     }
                                 }
 

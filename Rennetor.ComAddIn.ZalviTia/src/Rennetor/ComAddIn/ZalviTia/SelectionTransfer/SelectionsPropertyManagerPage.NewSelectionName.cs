@@ -391,7 +391,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 var item = _SelectionsList_PM_Listbox[(short)i];
                 if (item.StartsWith("Selection "))
                 {
-                    var sub = item.Substring(_TextboxID_Name);
+                    var sub = item.Substring("Selection ".Length);
                     try
                     {
                         int value = int.Parse(sub);

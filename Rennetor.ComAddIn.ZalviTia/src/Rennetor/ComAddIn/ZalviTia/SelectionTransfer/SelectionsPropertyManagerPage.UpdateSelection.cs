@@ -73,10 +73,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 foreach (IBody2 body in bodies)
                                 {
                                     compid = swModelDocExt.GetPersistReference3(body);
-                                    byte[] entOld = entid;
                                     if (numberOfSelectedItems == 1)
                                     {
-                                        _SelectionHandler.AddToSelectionList(myModel.GetTitle(), selectionName, entOld, compid);                                                                        
+                                        _SelectionHandler.AddToSelectionList(myModel.GetTitle(), selectionName, entid, compid);                                                                        
                                     }
                                 }
                             }
@@ -299,10 +298,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 compid = swModelDocExt.GetPersistReference3(body3);
                                 if (compid != null)
                                 {
-                                    byte[] enti = entid;                                   
                                     if (numberOfSelectedItems == 1)
                                     {
-                                        _SelectionHandler.AddToSelectionList(myModel.GetTitle(), selectionName, enti, compid);                                        
+                                        _SelectionHandler.AddToSelectionList(myModel.GetTitle(), selectionName, entid, compid);                                        
                                     }
                                 }
                                 else
@@ -332,10 +330,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     if (body3.Name == bodyFeature.Name)
                                     {
                                         compid = swModelDocExt.GetPersistReference3(bodyFeature);
-                                        byte[] enti = entid;
                                         if (numberOfSelectedItems == 1)
                                     {
-                                        _SelectionHandler.AddToSelectionList(myModel.GetTitle(), selectionName, enti, compid);
+                                        _SelectionHandler.AddToSelectionList(myModel.GetTitle(), selectionName, entid, compid);
                                     }
                                 }                                   
                                 }
@@ -594,7 +591,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             }
             // Focus goes back to the page control and the entity selection box once all picks are
             // processed, so that further picks land in the same list.
-            _SwPropertyManangerPage.SetFocus(7);
+            _SwPropertyManangerPage.SetFocus(_LabelID_Name);
             _SelectionEntityList_PM_Selectionbox.SetSelectionFocus();
         }
     }

@@ -70,12 +70,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                         _ListOfComponents = SwUtils.GetChildComponents(swRootComp);
                         foreach (IComponent2 component in _ListOfComponents)
                         {
-                            _SwSelectionsHandler.GenerateMaterialSelections(component, (IModelDoc2) swModelDoc, null, 0);
+                            _SwSelectionsHandler.GenerateMaterialSelections(component, swModelDoc, null, 0);
                         }
                     }
                     else
                     {
-                        _SwSelectionsHandler.GenerateMaterialSelections(null, (IModelDoc2) swModelDoc, null, 0);
+                        _SwSelectionsHandler.GenerateMaterialSelections(null, swModelDoc, null, 0);
                     }
 
                     if (_SwSelectionsHandler.MaterialSelections != null)
@@ -135,9 +135,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     ((IModelDoc2) SwApp.ActiveDoc).ClearSelection2(true);
                     _SelectionsPMPPage.PopulateEntityListBox(new[] {(short) j});
                     _SelectionsPMPPage.RemoveSelectionEntities();
-                    // If the list box id still points at the name text box, it is switched to 4.
+                    // If the list box id still points at the name text box, it is switched to the selection list.
                     if (_ListBoxId == _SelectionsPMPPage.GetNewSelectionNameTextBoxID())
-                        _ListBoxId = 4;
+                        _ListBoxId = _SelectionsPMPPage.GetSelectionListID();
                 }
             }
         }

@@ -22,7 +22,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 		{
 			// The update flag is set while the page refills the box itself, so reacting then would
 			// record the page's own changes as new user picks.
-			if (!_SelectionsPMPPage._UpdateEntityListFlag && (_ListBoxId != 10))
+			if (!_SelectionsPMPPage._UpdateEntityListFlag && (_ListBoxId != _SelectionsPMPPage.GetNewSelectionNameTextBoxID()))
 			{
 				if (Id == _SelectionsPMPPage.GetGeometricEntitiesListID())
 				{
@@ -185,8 +185,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 										foreach (IBody2 body in componentBodies)
 										{
 											persistentBodyId = modelDocExtension.GetPersistReference3(body);
-											byte[] tempPersist = persistentId;
-											_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, tempPersist, persistentBodyId);
+											_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentId, persistentBodyId);
 										}
 									}
 									else
@@ -218,7 +217,6 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 							{
 								swSelectType_e selEntityType = (swSelectType_e)iEntity.GetType();
 
-								byte[] compPersistentId = null;
 
 								switch (selEntityType)
 								{
@@ -229,9 +227,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 									case swSelectType_e.swSelFACES:
 										object body0 = ((Face2)modSelObj).GetBody();
 										persistentBodyId = modelDocExtension.GetPersistReference3(body0);
-										byte[] tempFPersistentId = persistentId;
-										compPersistentId = persistentBodyId;
-										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, compPersistentId, tempFPersistentId);
+										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentBodyId, persistentId);
 										break;
 									case swSelectType_e.swSelEDGES:
 										Edge modEdge = (Edge)modSelObj;
@@ -387,8 +383,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 											persistentBodyId = modelDocExtension.GetPersistReference3(body);
 											if (persistentBodyId != null)
 											{
-												byte[] tempSolidPersistentId = persistentId;
-												_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, tempSolidPersistentId, persistentBodyId);
+												_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentId, persistentBodyId);
 											}
 											else
 											{//Set the global value to true to trigger a an alternate lookup for hidden and assigned as nonvisible bodies
@@ -408,8 +403,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 													if (body.Name == aBodyInner.Name)
 													{
 														persistentBodyId = modelDocExtension.GetPersistReference3(aBodyInner);
-														byte[] tempSolidPersistentId = persistentId;
-														_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, tempSolidPersistentId, persistentBodyId);
+														_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentId, persistentBodyId);
 													}
 												}
 											}
@@ -418,16 +412,12 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 									case swSelectType_e.swSelSOLIDBODIES:
 										Body2 solidModBody = (Body2)modSelObj;
 										persistentBodyId = modelDocExtension.GetPersistReference3(solidModBody);
-										byte[] tempSolidPersistentIdTwo = persistentId;
-										byte[] tempSolidPersistentBodyIdTwo = persistentBodyId;
-										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, tempSolidPersistentBodyIdTwo, tempSolidPersistentIdTwo);
+										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentBodyId, persistentId);
 										break;
 									case swSelectType_e.swSelSURFACEBODIES:
 										Body2 surfaceBody = (Body2)modSelObj;
 										persistentBodyId = modelDocExtension.GetPersistReference3(surfaceBody);
-										byte[] tempSurfacePersistentIdTwo = persistentId;
-										byte[] tempSurfacePersistentBodyIdTwo = persistentBodyId;
-										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, tempSurfacePersistentBodyIdTwo, tempSurfacePersistentIdTwo);
+										_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentBodyId, persistentId);
 										break;
 									case swSelectType_e.swSelBODYFEATURES:
 									case swSelectType_e.swSelREFSURFACES:

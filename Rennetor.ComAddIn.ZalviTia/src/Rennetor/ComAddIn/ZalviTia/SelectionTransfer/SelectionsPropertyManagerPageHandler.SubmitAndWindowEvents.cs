@@ -144,7 +144,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
         public void OnListboxRMBUp(int Id, int PosX, int PosY)
         {
             // The menu is shown only for the control with this Id.
-            if (Id == 4)
+            if (Id == _SelectionsPMPPage.GetSelectionListID())
             {
                 Point ptScreen = System.Windows.Forms.Control.MousePosition;
                 // Delete is offered only while a group name is set.
