@@ -1115,7 +1115,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     {
                         var part = (SolidWorks.Interop.sldworks.PartDoc)swModel;
                         // Get all bodies
-                        object[] ary = part.GetBodies2(-1, true);
+                        object[] ary = part.GetBodies2((int)SolidWorks.Interop.swconst.swBodyType_e.swAllBodies, true);
 
                         if (ary != null && ary.Length > 0)
                         {

@@ -398,7 +398,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     string IDTitle;
                     // Value 1 is swDocPART. Part and assembly tabs get different tags so each
                     // document type keeps its own tab.
-                    if (Types[type] == 1)
+                    if (Types[type] == (int)swDocumentTypes_e.swDocPART)
                     {
                         IDTitle = "comsolmultiphysics";
                     }
@@ -431,7 +431,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     {
                         //Reuse existing tab - as opposed to letting it spawn new empty tabs.
                         UseCmdMgr = true;
-                        if (Types[type] == 1)
+                        if (Types[type] == (int)swDocumentTypes_e.swDocPART)
                         {
                             _analyzeCmdTabPartDoc = iCmdTab;
                             _analyzeCmdTabPartDoc.Active = false;
@@ -480,7 +480,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                     }
                     else
                     {
-                        if (Types[type] == 1)
+                        if (Types[type] == (int)swDocumentTypes_e.swDocPART)
                         {
                             _analyzeCmdTabPartDoc = _iCmdMgr.AddCommandTab(Types[type], IDTitle);
                             _analyzeCmdTabPartDoc.Active = false;

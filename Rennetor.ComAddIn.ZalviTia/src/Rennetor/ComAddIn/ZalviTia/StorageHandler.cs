@@ -345,7 +345,7 @@ namespace Rennetor.ComAddIn.ZalviTia
                 var writtenBytes = System.IntPtr.Zero;
                 stream.Write(xmlByteArray, xmlByteArray.Length, writtenBytes); 
                 // Commits the stream; the bytes-written output is ignored.
-                stream.Commit(1);
+                stream.Commit((int)tagSTGC.STGC_OVERWRITE);
             }
             catch (Exception)
             {

@@ -917,7 +917,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                                     ISketch selSketch = tempModelFeature as ISketch;
                                     // If the sketch is Fully definded (indicated by the value 3)
                                     // then it can not be changed any more. If so, break to avoid generating an error.
-                                    if (selSketch.GetConstrainedStatus() == 3)
+                                    if (selSketch.GetConstrainedStatus() == (int)swConstrainedStatus_e.swFullyConstrained)
                                         break;
                                     int err = 0;
 
@@ -1067,10 +1067,10 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                         _SetEquationData._SwApp.CloseDoc((rootComponent.GetModelDoc2() as IModelDoc2).GetPathName());
 
                     //close the doc in the assembly that changed
-                    if (original != null && original.GetPathName() != (_SetEquationData._SOLIDWORKSDocument as IModelDoc2).GetPathName())
+                    if (original != null && original.GetPathName() != _SetEquationData._SOLIDWORKSDocument.GetPathName())
                     {
                         // Reactivates the target document if the edit left another one active.
-                        _SetEquationData._SwApp.ActivateDoc3((_SetEquationData._SOLIDWORKSDocument as IModelDoc2).GetPathName(), true, (int)swRebuildOnActivation_e.swRebuildActiveDoc, ref errors);
+                        _SetEquationData._SwApp.ActivateDoc3(_SetEquationData._SOLIDWORKSDocument.GetPathName(), true, (int)swRebuildOnActivation_e.swRebuildActiveDoc, ref errors);
                     }
 
                     //edit the assembly again

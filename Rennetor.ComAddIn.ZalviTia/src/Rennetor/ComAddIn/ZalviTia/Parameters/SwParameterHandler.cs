@@ -387,11 +387,11 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                                 // dimensionless. It is only angular or length when the right side
                                 // contains a digit.
                                 if (Regex.IsMatch(rightSide, @"\d") && unitResolver.EndsWithUnitType(UnitResolver.ANGULAR, unit))
-                                    unitType = 1;
+                                    unitType = ParameterData.ANGULARUNIT;
                                 else if (Regex.IsMatch(rightSide, @"\d") && unitResolver.EndsWithUnitType(UnitResolver.LENGTH, unit))
-                                    unitType = 0;
+                                    unitType = ParameterData.LENGTHUNIT;
                                 else
-                                    unitType = 2;
+                                    unitType = ParameterData.DIMENSIONLESS;
 
                                 if (parameterInfo.SetParameter(leftSide, rightSide, unit, unitType, (valueStrIsValid ? (int)ParameterData.ParameterTypeDriver.DRIVER : (int)ParameterData.ParameterTypeDriver.DRIVEN), false))
                                     return parameterInfo;
@@ -829,11 +829,11 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             UnitResolver unitResolver = new UnitResolver();
             // Units come from the component document's own linear and angular settings, not from
             // the active document.
-            lengthUnit = unitResolver.ConvertToRennetorUnit((int)UnitResolver.LENGTH, 
+            lengthUnit = unitResolver.ConvertToRennetorUnit(UnitResolver.LENGTH, 
                 ((IModelDoc2)component.GetModelDoc2()).GetUserPreferenceIntegerValue(
                 (int)swUserPreferenceIntegerValue_e.swUnitsLinear), 
                 1);
-            anglularUnit = unitResolver.ConvertToRennetorUnit((int)UnitResolver.ANGULAR, 
+            anglularUnit = unitResolver.ConvertToRennetorUnit(UnitResolver.ANGULAR, 
                 ((IModelDoc2)component.GetModelDoc2()).GetUserPreferenceIntegerValue(
                 (int)swUserPreferenceIntegerValue_e.swUnitsAngular), 
                 1);
@@ -1445,7 +1445,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     parameterList.Add(newParameterInfo);
                     return;
                 }
-                else if (parameterExisting.Type == 2)
+                else if (parameterExisting.Type == ParameterData.DIMENSIONLESS)
                 {
                     parameterExisting.SetParameterType(newParameterInfo.Type);
                     parameterExisting.SetParameterValue(newParameterInfo.Value);
@@ -1524,10 +1524,10 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                 ModelDocExtension ext = ((IModelDoc2)SwApp.ActiveDoc).Extension;
                 // dimType 0 uses the document's linear detailing precision and 1 its angular one.
                 // Other types keep the precision argument, which defaults to 2.
-                if (dimType == 0)
+                if (dimType == ParameterData.LENGTHUNIT)
                     precision = ext.GetUserPreferenceInteger((int)swUserPreferenceIntegerValue_e.swDetailingLinearDimPrecision,
                                                              (int)swUserPreferenceOption_e.swDetailingLinearDimension);
-                else if (dimType == 1)
+                else if (dimType == ParameterData.ANGULARUNIT)
                     precision = ext.GetUserPreferenceInteger((int)swUserPreferenceIntegerValue_e.swDetailingAngularDimPrecision,
                                                              (int)swUserPreferenceOption_e.swDetailingAngleDimension);
                 result = CreateValueString(val, precision);
@@ -1538,7 +1538,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             }
             // Without an explicit unit, the document units read in Initialize are appended.
             // Dimensionless values get no unit.
-            if (dimType == 0)
+            if (dimType == ParameterData.LENGTHUNIT)
             {
                 if (unit != "")
                 {
@@ -1549,7 +1549,7 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     result += " " + _LengthUnit;
                 }
             }
-            else if (dimType == 1)
+            else if (dimType == ParameterData.ANGULARUNIT)
             {
                 if (unit != "")
                 {
@@ -1620,11 +1620,11 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                         leftSide = leftSide + "@" + swDocFileName;
                     int unitType = -1;
                     if (Regex.IsMatch(rightSide, @"\d") && unitResolver.EndsWithUnitType(UnitResolver.ANGULAR, rightSide))
-                        unitType = 1;
+                        unitType = ParameterData.ANGULARUNIT;
                     else if (Regex.IsMatch(rightSide, @"\d") && unitResolver.EndsWithUnitType(UnitResolver.LENGTH, rightSide))
-                        unitType = 0;
+                        unitType = ParameterData.LENGTHUNIT;
                     else
-                        unitType = 2;
+                        unitType = ParameterData.DIMENSIONLESS;
 
                     if (unit != "")
                         rightSide = rightSide.Replace(unit, "");

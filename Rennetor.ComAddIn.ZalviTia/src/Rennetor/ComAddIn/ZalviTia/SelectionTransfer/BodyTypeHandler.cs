@@ -23,7 +23,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
       {
         // A body type of 1 means a sheet body, which is classified as a surface body; every other
         // body type is classified as solid.
-        return ((SolidWorks.Interop.sldworks.IBody2)body).GetType() == 1
+        return ((SolidWorks.Interop.sldworks.IBody2)body).GetType() == (int)SolidWorks.Interop.swconst.swBodyType_e.swSheetBody
                  ? SelectionEntity.SURFACEBODY
                  : SelectionEntity.SOLIDBODY;
       }
@@ -34,7 +34,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
       {
         // A feature is cast to IEntity here. An entity type of 118 is classified as a body folder,
         // and any other type as a body feature.
-        return ((SolidWorks.Interop.sldworks.IEntity)body).GetType() == 118
+        return ((SolidWorks.Interop.sldworks.IEntity)body).GetType() == (int)SolidWorks.Interop.swconst.swSelectType_e.swSelBODYFOLDER
                  ? SelectionEntity.BODYFOLDER
                  : SelectionEntity.BODYFEATURE;
       }

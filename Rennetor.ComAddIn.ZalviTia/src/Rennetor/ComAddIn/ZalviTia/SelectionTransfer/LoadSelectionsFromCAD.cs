@@ -764,8 +764,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 // count differs from the body's is stored as one face entry per
                                 // body face. When the counts match, it is kept as a whole solid
                                 // body.
-                                if ((BodyType == (int)SelectionEntity.BODYFEATURE && entityType == (int)SelectionEntity.SOLIDBODY) ||
-                                    (BodyType == (int)SelectionEntity.BODYFEATURE && entityType == (int)SelectionEntity.SURFACEBODY))
+                                if ((BodyType == SelectionEntity.BODYFEATURE && entityType == SelectionEntity.SOLIDBODY) ||
+                                    (BodyType == SelectionEntity.BODYFEATURE && entityType == SelectionEntity.SURFACEBODY))
                                 {
                                     if (((IFeature)LevelEntityFeatureObject).GetTypeName2() != "WeldMemberFeat")
                                     {
@@ -819,8 +819,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                             }
                             else
                             {
-                                if ((BodyType == (int)SelectionEntity.BODYFEATURE && entityType == (int)SelectionEntity.SOLIDBODY) ||
-                                    (BodyType == (int)SelectionEntity.BODYFEATURE && entityType == (int)SelectionEntity.SURFACEBODY))
+                                if ((BodyType == SelectionEntity.BODYFEATURE && entityType == SelectionEntity.SOLIDBODY) ||
+                                    (BodyType == SelectionEntity.BODYFEATURE && entityType == SelectionEntity.SURFACEBODY))
                                 {
                                     if (((IFeature)LevelEntityFeatureObject).GetTypeName2() != "WeldMemberFeat")
                                     {

@@ -88,7 +88,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 stream.Write(bytes, bytes.Length, pcbWritten);
 
                 // Commit changes to storage
-                stream.Commit(1);
+                stream.Commit((int)tagSTGC.STGC_OVERWRITE);
             }
             catch (Exception)
             {

@@ -289,7 +289,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 stream.Write(selectionDataArray, selectionDataArray.Length, pcbWritten);
 
                 // Commit changes to storage
-                stream.Commit(1);
+                stream.Commit((int)tagSTGC.STGC_OVERWRITE);
 
                 // Marks the document dirty so SolidWorks will persist the third-party storage when
                 // the document is saved.
@@ -382,8 +382,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 // that follows adds nothing.
                 swStorage.CreateStream(_solidWorksDocStreamName, (uint)(CreateStgMode.STGM_WRITE | CreateStgMode.STGM_CREATE | CreateStgMode.STGM_SHARE_EXCLUSIVE), 0, 0, out stream);
                 IntPtr pcbWritten = IntPtr.Zero;
-                stream.Write(stringAsByteArray, (int)stringAsByteArray.Length, pcbWritten);
-                stream.Commit(1);
+                stream.Write(stringAsByteArray, stringAsByteArray.Length, pcbWritten);
+                stream.Commit((int)tagSTGC.STGC_OVERWRITE);
             }
             catch (Exception)
             {

@@ -410,9 +410,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
       _solidWorksDoc = solidWorksDoc;
       ModelDocExtension docExtension = _solidWorksDoc.Extension;
-      List<string> mp1;
-      List<string> mp2;
-      List<string> mp3;
+      List<string> mpNames;
+      List<string> mpValues;
+      List<string> mpUnits;
 
       // Only parts and assemblies are handled; every other document type leaves
       // _MaterialSelections null.
@@ -485,9 +485,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
               else if (tmpMatName.Length == 1)
                 m_MaterialNameDictionary.Add(tmpMatName[0], new Material(matName));
 
-              mp1 = new List<string>();
-              mp2 = new List<string>();
-              mp3 = new List<string>();
+              mpNames = new List<string>();
+              mpValues = new List<string>();
+              mpUnits = new List<string>();
               // The flag value 1 is the only value that looks up the properties; any other value
               // leaves the property dictionaries unchanged.
               if (sendMatProp == 1)
@@ -498,7 +498,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 // becomes the database name; with no bar both are the whole name.
                 string matId = nameDBId[nameDBId.Length - 1];
                 string dbName = nameDBId[0].ToUpper();
-                SwUtils.GetMaterialPropertiesFromDB(matId, dbName, DBName, out mp1, out mp2, out mp3);
+                SwUtils.GetMaterialPropertiesFromDB(matId, dbName, DBName, out mpNames, out mpValues, out mpUnits);
               }
 
               foreach (byte[] key in objectEdgeDictionary.EntityDictionary.Keys)
@@ -512,13 +512,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                   // so the last lookup for a key wins.
                   if (_MaterialPropIds.ContainsKey(matName + ".curve"))
                   {
-                    _MaterialPropIds[matName + ".curve"] = mp1;
-                    _MaterialPropValues[matName + ".curve"] = mp2;
-                    _MaterialPropUnits[matName + ".curve"] = mp3;
+                    _MaterialPropIds[matName + ".curve"] = mpNames;
+                    _MaterialPropValues[matName + ".curve"] = mpValues;
+                    _MaterialPropUnits[matName + ".curve"] = mpUnits;
                   } else {
-                    _MaterialPropIds.Add(matName + ".curve", mp1);
-                    _MaterialPropValues.Add(matName + ".curve", mp2);
-                    _MaterialPropUnits.Add(matName + ".curve", mp3);
+                    _MaterialPropIds.Add(matName + ".curve", mpNames);
+                    _MaterialPropValues.Add(matName + ".curve", mpValues);
+                    _MaterialPropUnits.Add(matName + ".curve", mpUnits);
                   }
                 }
               }
@@ -533,9 +533,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
               if ((body.GetType() == (int)swBodyType_e.swSolidBody && BidirectionalHandler.m_ObjectTypeFilterSolids) ||
                   (body.GetType() == (int)swBodyType_e.swSheetBody && BidirectionalHandler.m_ObjectTypeFilterSurfaces))
                 {
-                mp1 = new List<string>();
-                mp2 = new List<string>();
-                mp3 = new List<string>();
+                mpNames = new List<string>();
+                mpValues = new List<string>();
+                mpUnits = new List<string>();
                 // A part with a single body takes the part-level material; with several bodies
                 // each body reports its own material, because they can differ.
                 if (solidbodies_.Length == 1)
@@ -609,7 +609,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     string[] nameDBId = matName.Split(new char[] { '|' });
                     string matId = nameDBId[nameDBId.Length - 1];
                     string dbName = nameDBId[0].ToUpper();
-                    SwUtils.GetMaterialPropertiesFromDB(matId, dbName, DBName, out mp1, out mp2, out mp3);
+                    SwUtils.GetMaterialPropertiesFromDB(matId, dbName, DBName, out mpNames, out mpValues, out mpUnits);
                   }
 
                   // Bodies that are neither solid nor sheet produce no selection even though the
@@ -622,15 +622,15 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                       {
                         if (_MaterialPropIds.ContainsKey(matName))
                         {
-                          _MaterialPropIds[matName] = mp1;
-                          _MaterialPropValues[matName] = mp2;
-                          _MaterialPropUnits[matName] = mp3;
+                          _MaterialPropIds[matName] = mpNames;
+                          _MaterialPropValues[matName] = mpValues;
+                          _MaterialPropUnits[matName] = mpUnits;
                         }
                         else
                         {
-                          _MaterialPropIds.Add(matName, mp1);
-                          _MaterialPropValues.Add(matName, mp2);
-                          _MaterialPropUnits.Add(matName, mp3);
+                          _MaterialPropIds.Add(matName, mpNames);
+                          _MaterialPropValues.Add(matName, mpValues);
+                          _MaterialPropUnits.Add(matName, mpUnits);
                         }
                       }
                       break;
@@ -640,15 +640,15 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                       {
                         if (_MaterialPropIds.ContainsKey(matName + ".surface"))
                         {
-                          _MaterialPropIds[matName + ".surface"] = mp1;
-                          _MaterialPropValues[matName + ".surface"] = mp2;
-                          _MaterialPropUnits[matName + ".surface"] = mp3;
+                          _MaterialPropIds[matName + ".surface"] = mpNames;
+                          _MaterialPropValues[matName + ".surface"] = mpValues;
+                          _MaterialPropUnits[matName + ".surface"] = mpUnits;
                         }
                         else
                         {
-                          _MaterialPropIds.Add(matName + ".surface", mp1);
-                          _MaterialPropValues.Add(matName + ".surface", mp2);
-                          _MaterialPropUnits.Add(matName + ".surface", mp3);
+                          _MaterialPropIds.Add(matName + ".surface", mpNames);
+                          _MaterialPropValues.Add(matName + ".surface", mpValues);
+                          _MaterialPropUnits.Add(matName + ".surface", mpUnits);
                         }
                       }
                       break;
@@ -1634,7 +1634,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
         return selectionDataEntities;
       foreach (SelectionEntity selectionEntity in GetActiveTransferList[documentName][componentName])
       {
-        selectionDataEntities.Add((object)selectionEntity);
+        selectionDataEntities.Add(selectionEntity);
       }
       return selectionDataEntities;
     }
