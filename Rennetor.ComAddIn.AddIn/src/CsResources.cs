@@ -356,11 +356,7 @@ namespace Rennetor.ComAddIn.AddIn
             }
             // Icons are extracted by every instance, since its folder was just cleared. The flag
             // is set afterwards even if extraction found nothing.
-            _allIconsAreExtracted = false;
-            if (!_allIconsAreExtracted)
-            {
-                ExtractAllIconResources();
-            }
+            ExtractAllIconResources();
             _allIconsAreExtracted = true;
         }
 

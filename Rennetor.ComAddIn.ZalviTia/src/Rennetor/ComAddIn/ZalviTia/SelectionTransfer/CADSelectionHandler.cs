@@ -537,10 +537,6 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 {
                     sels.RemoveSelection(selectionName);
                 }
-                // _selHandler is the most recently created or visited handler, not necessarily one
-                // in this file's list. It is null until AddToSelectionList has run once.
-                if (_selHandler != null && _FileNameSelectionList[cadPathFileName].Contains(_selHandler))
-                    _selHandler.RemoveSelection(selectionName);
             }
         }
 
@@ -552,8 +548,6 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 {
                     sels.RemoveSelection(selectionName);
                 }
-                if (_selTransferHandler != null && _SelectionsTransferList[cadPathFileName].Contains(_selTransferHandler))
-                    _selTransferHandler.RemoveSelection(selectionName);
             }
         }
 
