@@ -176,6 +176,21 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void ASubassemblyHoldingAPartWithoutBodiesIsPickedAndShown()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "body B solid faces=6 edges=12 vertices=8");
+                sw.File("e.sldprt", "solidworks-standin part", "units mm");
+                sw.File("s.sldasm", "solidworks-standin assembly", "units mm", "component P-1 p.sldprt", "component E-1 e.sldprt");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component S-1 s.sldasm");
+                string output = sw.Run("open " + assembly, "click ShowSelectionsPMPageCallback", "select S-1", "page list 4 0", "page #picked", "page ok");
+                Assert.DoesNotContain("error:", output);
+                Assert.Contains("Selectionbox \"\" items=[S-1]", SwHost.Answer(output, "page #picked"));
+            }
+        }
+
+        [Fact]
         public void DeletingSeveralEntitiesOfASelectionDeletesTheHighlightedOnes()
         {
             using (SwHost sw = new SwHost())

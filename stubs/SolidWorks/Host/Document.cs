@@ -123,7 +123,7 @@ namespace SolidWorksHost
 				?? (object)AllFeatures().FirstOrDefault(f => f.Id == id)
 				?? (object)AllDimensions().FirstOrDefault(d => d.FullName == id)?.Display
 				?? (object)AllFeatures().Where(f => f.Sketch != null).SelectMany(f => f.Sketch.Segments).FirstOrDefault(s => s.Id == id)
-				?? Components.FirstOrDefault(c => c.Name2 == id)
+				?? (object)Components.FirstOrDefault(c => c.Name2 == id)
 				?? (id == "Equations" ? EquationFolder : null);
 		}
 

@@ -48,7 +48,7 @@ namespace SolidWorksHost
 		public object Copy() => MemberwiseClone();
 	}
 
-	/// <summary>What SolidWorks hands out as an IEntity: all that is selectable but a body.</summary>
+	/// <summary>What SolidWorks hands out as an IEntity: all that is selectable but a body or a component.</summary>
 	public class Entity : Selectable, IEntity { }
 
 	public class Face : Entity, SolidWorks.Interop.sldworks.Face, Face2
@@ -264,7 +264,7 @@ namespace SolidWorksHost
 	}
 
 	/// <summary>An assembly component: a part or sub-assembly file placed with a transform.</summary>
-	public class Component : Entity, Component2
+	public class Component : Selectable, Component2
 	{
 		public string Name2 { get; set; }
 		public int Visible { get; set; } = (int)swComponentVisibilityState_e.swComponentVisible;
@@ -291,10 +291,10 @@ namespace SolidWorksHost
 		public object GetCorresponding(object Obj) => Obj is Selectable s && s.Doc == Model ? Instance(s) : null;
 		public dynamic GetModelDoc2() => Model;
 		public ModelDoc2 IGetModelDoc() => Model;
-		public object[] GetChildren() => Children.ToArray<object>();
+		public object[] GetChildren() => (Root || Model == null ? Children : Model.RootComponent.Children).ToArray<object>();
 		public object[] GetMates() => new object[0];
-		public object[] GetBodies2(int BodyType) => Model == null ? new object[0] : Model.BodiesOf(BodyType).Select(b => Instance((Body)b)).ToArray<object>();
-		public object[] GetBodies3(int BodyType, out object BodiesInfo) { object[] b = GetBodies2(BodyType); BodiesInfo = b.Select(x => 0).ToArray(); return b; }
+		public object[] GetBodies2(int BodyType) => Model == null || Model.BodiesOf(BodyType).Length == 0 ? null : Model.BodiesOf(BodyType).Select(b => Instance((Body)b)).ToArray<object>();
+		public object[] GetBodies3(int BodyType, out object BodiesInfo) { object[] b = GetBodies2(BodyType); BodiesInfo = b?.Select(x => 0).ToArray(); return b; }
 		public object GetBody() => Instance(Model?.Bodies.FirstOrDefault());
 		public SolidWorks.Interop.sldworks.Feature FirstFeature() => Model?.Features.FirstOrDefault();
 		public bool IsRoot() => Root;

@@ -228,9 +228,9 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                         // reference, not the child's.
                                         swModelDocExt.GetPersistReference3(childComponent);
 
-                                        // Assumes every child component returns a body array; a
-                                        // child with no bodies would make this foreach throw.
-                                        foreach (IBody2 body in (object[]) childComponent.GetBodies2(-1))
+                                        // A child with no bodies returns no body array and adds
+                                        // nothing.
+                                        foreach (IBody2 body in (object[]) childComponent.GetBodies2(-1) ?? new object[0])
                                         {
                                             brepCompPersistData =
                                                 (byte[]) swModelDocExt.GetPersistReference3(body);
@@ -1094,10 +1094,10 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     }
                                     else
                                     {
-                                        // Assumes each instance component returns a body array; a
-                                        // component with no bodies would make this foreach throw.
+                                        // An instance component with no bodies of its own, such as
+                                        // a subassembly, returns no body array and adds nothing.
                                         var childBodies = (Object[]) tempComponent.GetBodies3(-1, out
-                                                                                          configName);
+                                                                                          configName) ?? new Object[0];
 
                                         foreach (IBody2 body in childBodies)
                                         {
@@ -1151,7 +1151,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 
                                         foreach (IBody2 body in (Object[]) tempComponent1.GetBodies3(-1,
                                                                                                    out
-                                                                                                   configName))
+                                                                                                   configName) ?? new Object[0])
                                         {
                                             if (body.Visible)
                                             {

@@ -86,7 +86,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 foreach (IComponent2 cmp in _ListOfComponents)
                                 {
                                     swModelDocExt.GetPersistReference3(cmp);
-                                    foreach (IBody2 body in cmp.GetBodies2((int)swBodyType_e.swAllBodies))
+                                    foreach (IBody2 body in cmp.GetBodies2((int)swBodyType_e.swAllBodies) ?? new object[0])
                                     {
                                         compid = swModelDocExt.GetPersistReference3(body);
                                         if (numberOfSelectedItems == 1)
@@ -518,7 +518,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 }
 
                                 // gather up visible bodies
-                                foreach (IBody2 body3 in tempComp.GetBodies3((int)swBodyType_e.swAllBodies, out temp))
+                                foreach (IBody2 body3 in tempComp.GetBodies3((int)swBodyType_e.swAllBodies, out temp) ?? new object[0])
                                 {
                                     // Only visible bodies are recorded, so suppressed or hidden
                                     // instance bodies never enter the selection.
@@ -564,7 +564,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                 if (tempComp != null)
                                 {
                                     var temp = new object();
-                                    foreach (IBody2 body in tempComp.GetBodies3((int)swBodyType_e.swAllBodies, out temp))
+                                    foreach (IBody2 body in tempComp.GetBodies3((int)swBodyType_e.swAllBodies, out temp) ?? new object[0])
                                     {
                                         if (body.Visible)
                                         {

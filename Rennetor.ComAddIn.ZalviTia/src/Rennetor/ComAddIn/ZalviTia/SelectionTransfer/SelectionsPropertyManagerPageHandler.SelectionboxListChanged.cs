@@ -196,7 +196,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 										_ListOfComponents = SwUtils.GetChildComponents(iComponent2);
 										foreach (IComponent2 childComponent in _ListOfComponents)
 										{
-											foreach (IBody2 body in (object[])childComponent.GetBodies2((int)swBodyType_e.swAllBodies))
+											foreach (IBody2 body in (object[])childComponent.GetBodies2((int)swBodyType_e.swAllBodies) ?? new object[0])
 											{
 												persistentBodyId = modelDocExtension.GetPersistReference3(body);
 												_SwSelectionsHandler.AddToSelectionList(modelDocTitle, selectionName, persistentId, persistentBodyId);
@@ -672,7 +672,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 												swChildFeat = swChildFeat.GetNextSubFeature() as Feature;
 												continue;
 											}
-											object[] aBody = (object[])aComp.GetBodies3((int)swBodyType_e.swAllBodies, out obj);
+											object[] aBody = (object[])aComp.GetBodies3((int)swBodyType_e.swAllBodies, out obj) ?? new object[0];
 											foreach (IBody2 body in aBody)
 											{
 												// Hidden bodies are left out, so only what the user
@@ -708,7 +708,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
 											if (null != aComp)
 											{
 												object obj = new object();
-												foreach (IBody2 body in ((object[])aComp.GetBodies3((int)swBodyType_e.swAllBodies, out obj)))
+												foreach (IBody2 body in ((object[])aComp.GetBodies3((int)swBodyType_e.swAllBodies, out obj) ?? new object[0]))
 												{
 													if (body.Visible)
 														visBodies.Add(body);
