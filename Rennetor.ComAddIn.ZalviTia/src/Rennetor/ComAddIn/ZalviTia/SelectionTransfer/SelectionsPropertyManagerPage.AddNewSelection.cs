@@ -25,6 +25,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
             if (selectionName == "")
             {
                 item = _SelectionName_PM_Textbox.Text.Trim();   
+                selectionName = item;
             }
             else
             {
@@ -109,9 +110,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     // further down shrink it while the loop runs.
                     for (int i = 1; i <= swSelMgr.GetSelectedObjectCount2(-1); i++)
                     {
-                        // Reads what is already stored under selectionName, not item. When the
-                        // name came from the text box, selectionName is empty, so this looks up
-                        // the empty name.
+                        // Reads what is already stored under the set name.
                         List<byte[]> entityList = _SelectionHandler.GetBodyIdList(swModel.GetTitle(), 
                             selectionName);
 
