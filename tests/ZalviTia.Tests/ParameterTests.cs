@@ -28,7 +28,7 @@ namespace ZalviTia.Tests
                     "page control 3", "page control 3 select 2", "page button 5", "page control 0 #added",
                     "page control 3 menu Add All", "page control 0 select 0", "page control 0 key Delete", "page control 0 #after delete",
                     "page control 0 menu Clear", "page control 0 #cleared", "page cancel",
-                    "click ShowParametersPMPageCallback", "page control 0 #after cancel", "page control 3 select 2", "page button 5", "page ok",
+                    "click ShowParametersPMPageCallback", "page control 0 #after cancel", "page control 3 #reopened", "page control 3 select 2", "page button 5", "page ok",
                     "save", "click ShowParametersPMPageCallback", "page control 0 menu Clear", "page button 9", "page control 0 #reverted", "page ok");
                 string upper = SwHost.Answer(output, "page control 3");
                 Assert.Contains("len | 7 mm", upper);
@@ -41,6 +41,8 @@ namespace ZalviTia.Tests
                 Assert.Contains("8 row(s)", afterDelete);
                 Assert.Contains("0 row(s)", SwHost.Answer(output, "page control 0 #cleared"));
                 Assert.Contains("0 row(s)", SwHost.Answer(output, "page control 0 #after cancel"));
+                // Listing the spline leaves its handles' tangent-driving state as it was.
+                Assert.Contains("9 row(s)", SwHost.Answer(output, "page control 3 #reopened"));
                 Assert.Contains("storage SolidWorksDocParameterList OriginalSolidWorksFileStream " + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("D1@Sketch1")), File.ReadAllText(sw.Dir + "p.sldprt"));
                 Assert.Contains("0 D1@Sketch1", SwHost.Answer(output, "page control 0 #reverted"));
             }

@@ -1134,9 +1134,9 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                     // The handle's tangent-driving state is captured before it is forced on below.
                     // Tangent values are only emitted when the handle was already tangent-driving.
                     bool tangentControl = handle.TangentDriving;
-                    // The handle is made editable and tangent-driving before its values are read.
-                    // These are changes to the model, which is why the document is rebuilt at the
-                    // end.
+                    // The handle is made editable and tangent-driving before its values are read,
+                    // and its tangent-driving state is restored after them. These are changes to
+                    // the model, which is why the document is rebuilt at the end.
                     if (!handle.Editable) 
                         handle.Editable = true;
                     if (!tangentControl) 
@@ -1195,8 +1195,8 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
                             "@" + fatherFeatureName + "@" + fatherName;
                         typesUnit[actualHandlerIndex] = "deg";
                         typesValues[actualHandlerIndex] = ParameterData.ANGULARUNIT;
-                        handle.TangentDriving = tangentControl; 
                     }
+                    handle.TangentDriving = tangentControl; 
                 }
             }
             if (parameters==null)
