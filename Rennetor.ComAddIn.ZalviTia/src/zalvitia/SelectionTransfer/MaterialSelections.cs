@@ -268,16 +268,16 @@ namespace zalvitia.SelectionTransfer
 								}
 							}
 						}
+						// Resets the label memory once per material selection key so duplicate
+						// suppression does not carry over to the next key.
+						if(_isBodyMinApplied)
+						{
+							_isBodyMinApplied = false;
+							_BodyMinLabel = 0;
+						}
+						else
+							_BodyMinLabel = 0;
 					}
-					// Resets the label memory once per material selection key so duplicate
-					// suppression does not carry over to the next key.
-					if(_isBodyMinApplied)
-					{
-						_isBodyMinApplied = false;
-						_BodyMinLabel = 0;
-					}
-					else
-						_BodyMinLabel = 0;
 				}
 			}
 			return cadProperty;
