@@ -39,18 +39,18 @@ namespace zalvitia
 			            // Matches on the component name up to its last '-', so "Part1-2" matches
 			            // entries holding "Part1". A name without '-' makes LastIndexOf return -1
 			            // and Substring throw.
-			            if(r.Contains(oldName) && r.Contains(comp.Name2.Substring(0, comp.Name2.LastIndexOf('-'))))
+			            if(("@" + r + "@").Contains("@" + oldName + "@") && r.Contains(comp.Name2.Substring(0, comp.Name2.LastIndexOf('-'))))
 					    {
 						    _ParameterAndSelectionsUI.SwParameterHandler.RemoveFromParameterList(_ActiveDoc.GetPathName(), r);
-                            // Replace changes every occurrence of the old name in the entry, not
-                            // just the dimension part.
-                            _ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), r.Replace(oldName, NewName));
+                            // The old name is matched and replaced only as whole '@'-separated
+                            // parts, but every such part of the entry, not just the dimension part.
+                            _ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), ("@" + r + "@").Replace("@" + oldName + "@", "@" + NewName + "@").Trim('@'));
 					    }
                     }
-		            else if(r.Contains(oldName))
+		            else if(("@" + r + "@").Contains("@" + oldName + "@"))
 				    {
 						_ParameterAndSelectionsUI.SwParameterHandler.RemoveFromParameterList(_ActiveDoc.GetPathName(), r);
-						_ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), r.Replace(oldName, NewName));   
+						_ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), ("@" + r + "@").Replace("@" + oldName + "@", "@" + NewName + "@").Trim('@'));   
 				    }   
                 }
             }
