@@ -1504,9 +1504,8 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
           if (type == null)
             return;
 
-          //Have to use this to make sure that current active transferlist has been updated accordingly.
-          m_ActiveTransferList = new Dictionary
-              <string, Dictionary<string, List<SelectionEntity>>>();
+          //Have to use this to make sure that this document's active transferlist has been updated accordingly.
+          DeleteSelectionsFromActiveTransferList(docName);
 
           // The member names are passed as strings because the other assembly's types cannot be
           // cast to this one's; renaming those public members breaks this lookup.
