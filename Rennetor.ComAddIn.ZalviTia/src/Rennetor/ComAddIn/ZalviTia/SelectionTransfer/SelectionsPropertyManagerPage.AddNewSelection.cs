@@ -1033,7 +1033,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     // The pattern feature array read here is always replaced below
                                     // by the component parents of the mirror feature.
                                     case "MirrorCompFeat":
-                                        var defination6 = (IMirrorPatternFeatureData) patternFeature.GetDefinition();
+                                        var defination6 = patternFeature.GetDefinition() as IMirrorPatternFeatureData;
 
                                         if (defination6 is IMirrorPatternFeatureData)
                                         {

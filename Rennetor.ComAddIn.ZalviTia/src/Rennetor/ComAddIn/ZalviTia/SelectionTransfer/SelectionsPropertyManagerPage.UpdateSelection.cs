@@ -472,7 +472,7 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                                     components = curve.PatternComponentArray;
                                     break;
                                 case "MirrorCompFeat":
-                                    var mirror = (IMirrorPatternFeatureData)feature.GetDefinition();
+                                    var mirror = feature.GetDefinition() as IMirrorPatternFeatureData;
                                     if (mirror != null)
                                     {
                                         components = mirror.IGetPatternFeatureArray();
