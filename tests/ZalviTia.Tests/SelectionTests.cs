@@ -176,6 +176,28 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void TickingTheMaterialBoxInAnAssemblyOfAPartWithoutMaterial()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.File("p.sldprt", "solidworks-standin part", "units mm", "body B solid faces=6 edges=12 vertices=8");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component P-1 p.sldprt");
+                string output = sw.Run("open " + assembly, "click ShowSelectionsPMPageCallback", "page check 12 off", "page check 12 on", "page ok");
+                Assert.DoesNotContain("error:", output);
+            }
+        }
+
+        [Fact]
+        public void PicksAfterTheNameBoxIsLeftUnchangedAreStored()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                sw.Run("open " + Part(sw), "click ShowSelectionsPMPageCallback", "page text 10 Selection 1", "select Body1.F1", "page ok", "save");
+                Assert.Contains("SelectionFileStream " + System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("Selection 1Body1Body1.F1")), File.ReadAllText(sw.Dir + "f.sldprt"));
+            }
+        }
+
+        [Fact]
         public void ASubassemblyHoldingAPartWithoutBodiesIsPickedAndShown()
         {
             using (SwHost sw = new SwHost())

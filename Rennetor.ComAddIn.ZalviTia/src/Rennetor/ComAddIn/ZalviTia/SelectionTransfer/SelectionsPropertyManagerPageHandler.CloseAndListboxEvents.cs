@@ -99,16 +99,23 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                     List<string> list = new List<string>();
 
                     IModelDoc2 modelDoc = SwApp.ActiveDoc;
-                    // This generates the material groups only to learn their names.
+                    // This generates the material groups only to learn their names, for an
+                    // assembly once for each of its part components, as leaving the name box does.
                     // ClearSelectionList below discards them again.
-                    _SwSelectionsHandler.GenerateMaterialSelections(null, modelDoc, null, 0);
-                    foreach (string selection in _SwSelectionsHandler.MaterialSelections.Keys)
+                    IComponent2 rootComponent = modelDoc is AssemblyDoc ? modelDoc.ConfigurationManager.ActiveConfiguration.GetRootComponent3(true) : null;
+                    foreach (IComponent2 component in rootComponent != null ? zalvitia.SwUtils.GetChildComponents(rootComponent) : new List<IComponent2> { null })
                     {
-                        // The name is the text after the first '|' up to the next '|' or the end.
-                        // For example, "Doc|Steel|x" gives "Steel". A key with no '|' gives an
-                        // empty string.
-                        string selectionName = Regex.Match(selection, @"(?<=\|)([^\|]+)").ToString();
-                        list.Add(selectionName);
+                        _SwSelectionsHandler.GenerateMaterialSelections(component, modelDoc, null, 0);
+                        // A document or component without materials gives no material selections.
+                        if (_SwSelectionsHandler.MaterialSelections != null)
+                            foreach (string selection in _SwSelectionsHandler.MaterialSelections.Keys)
+                            {
+                                // The name is the text after the first '|' up to the next '|' or the end.
+                                // For example, "Doc|Steel|x" gives "Steel". A key with no '|' gives an
+                                // empty string.
+                                string selectionName = Regex.Match(selection, @"(?<=\|)([^\|]+)").ToString();
+                                list.Add(selectionName);
+                            }
                     }
                     for (int i = 0; i < num; i++)
                     {

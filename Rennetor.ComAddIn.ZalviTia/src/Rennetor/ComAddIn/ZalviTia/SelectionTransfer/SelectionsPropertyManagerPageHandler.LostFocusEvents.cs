@@ -24,9 +24,13 @@ namespace Rennetor.ComAddIn.ZalviTia.SelectionTransfer
                 var listNames = _SelectionsPMPPage._SelectionsList_PM_Listbox;
                 // With no item selected there is nothing to rename. When the trimmed text still
                 // equals the currently selected item the name is unchanged, so nothing is checked
-                // or renamed. Only the first selected index is read.
+                // or renamed, and the list box id leaves the name text box so that picks are
+                // taken again. Only the first selected index is read.
                 if (_SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItemsCount() == 0 || listNames[((short[]) _SelectionsPMPPage._SelectionsList_PM_Listbox.GetSelectedItems())[0]] == _SelectionsPMPPage._SelectionName_PM_Textbox.Text.Trim())
+                {
+                    _ListBoxId = _SelectionsPMPPage.GetSelectionListID();
                     return;
+                }
 
                 var itemCount = _SelectionsPMPPage._SelectionsList_PM_Listbox.ItemCount;
                 var textBoxValue = _SelectionsPMPPage._SelectionName_PM_Textbox.Text.Trim();
