@@ -49,6 +49,20 @@ namespace ZalviTia.Tests
         }
 
         [Fact]
+        public void ASplineOfAComponentListsOnlyItsHandles()
+        {
+            using (SwHost sw = new SwHost())
+            {
+                Part(sw, "p.sldprt", "mm");
+                string assembly = sw.File("a.sldasm", "solidworks-standin assembly", "units mm", "component P-1 p.sldprt");
+                string output = sw.Run("open " + assembly, "select P-1/Spline1@Sketch1", "click ShowParametersPMPageCallback", "page control 3", "page cancel");
+                string listed = SwHost.Answer(output, "page control 3");
+                Assert.Contains("0 P1_X@Spline1@Sketch1@Boss-Extrude1@p.sldprt | 0", listed);
+                Assert.Contains("4 row(s)", listed);
+            }
+        }
+
+        [Fact]
         public void PopupItemAddsAndRemovesTheSelectedDimension()
         {
             using (SwHost sw = new SwHost())

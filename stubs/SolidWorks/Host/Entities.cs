@@ -212,7 +212,7 @@ namespace SolidWorksHost
 		public SketchObject Sketch;
 		public List<SplineHandleObject> Handles = new List<SplineHandleObject>();
 		int ISketchSegment.GetType() => Kind;
-		public SolidWorks.Interop.sldworks.Sketch GetSketch() => Sketch;
+		public SolidWorks.Interop.sldworks.Sketch GetSketch() => Mine(Sketch);
 		public string GetName() => Name;
 		public object[] GetSplineHandles() => Handles.ToArray<object>();
 	}

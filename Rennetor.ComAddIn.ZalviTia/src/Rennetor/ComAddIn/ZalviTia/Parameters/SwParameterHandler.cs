@@ -1205,10 +1205,11 @@ namespace Rennetor.ComAddIn.ZalviTia.Parameters
             {
                 parameterInfo = new ParameterData();
                 // When the sketch sits in a component, the component title is appended as one more
-                // '@' address. This makes names from different parts distinct.
+                // '@' address. This makes names from different parts distinct. Slots left unfilled
+                // keep no name and are skipped, as they are without a component.
                 if (cadName != string.Empty)
                 {
-                    if (parameterInfo.SetParameter(parameters[idx] + "@" + cadName, parameterValues[idx].ToString(_numberFormat), 
+                    if (parameterInfo.SetParameter(parameters[idx] == null ? null : parameters[idx] + "@" + cadName, parameterValues[idx].ToString(_numberFormat), 
                             typesUnit[idx], typesValues[idx], (int)ParameterData.ParameterTypeDriver.DRIVER, constrainedStatus))
                     {
                         // Duplicates are detected by exact name, so selecting the same spline
