@@ -34,23 +34,24 @@ namespace zalvitia
                 
                 foreach (string r in initialList)
                 {
+                    // The old name is matched and replaced only as whole '@'-separated parts.
+                    string delimitedEntry = "@" + r + "@";
                     if (comp != null)
 		            {
 			            // Matches on the component name up to its last '-', so "Part1-2" matches
 			            // entries holding "Part1". A name without '-' makes LastIndexOf return -1
 			            // and Substring throw.
-			            if(("@" + r + "@").Contains("@" + oldName + "@") && r.Contains(comp.Name2.Substring(0, comp.Name2.LastIndexOf('-'))))
+			            if(delimitedEntry.Contains("@" + oldName + "@") && r.Contains(comp.Name2.Substring(0, comp.Name2.LastIndexOf('-'))))
 					    {
 						    _ParameterAndSelectionsUI.SwParameterHandler.RemoveFromParameterList(_ActiveDoc.GetPathName(), r);
-                            // The old name is matched and replaced only as whole '@'-separated
-                            // parts, but every such part of the entry, not just the dimension part.
-                            _ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), ("@" + r + "@").Replace("@" + oldName + "@", "@" + NewName + "@").Trim('@'));
+                            // Every such part of the entry is replaced, not just the dimension part.
+                            _ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), delimitedEntry.Replace("@" + oldName + "@", "@" + NewName + "@").Trim('@'));
 					    }
                     }
-		            else if(("@" + r + "@").Contains("@" + oldName + "@"))
+		            else if(delimitedEntry.Contains("@" + oldName + "@"))
 				    {
 						_ParameterAndSelectionsUI.SwParameterHandler.RemoveFromParameterList(_ActiveDoc.GetPathName(), r);
-						_ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), ("@" + r + "@").Replace("@" + oldName + "@", "@" + NewName + "@").Trim('@'));   
+						_ParameterAndSelectionsUI.SwParameterHandler.AddToParameterList(_ActiveDoc.GetPathName(), delimitedEntry.Replace("@" + oldName + "@", "@" + NewName + "@").Trim('@'));   
 				    }   
                 }
             }

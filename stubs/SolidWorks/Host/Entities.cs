@@ -293,7 +293,7 @@ namespace SolidWorksHost
 		public ModelDoc2 IGetModelDoc() => Model;
 		public object[] GetChildren() => (Root || Model == null ? Children : Model.RootComponent.Children).ToArray<object>();
 		public object[] GetMates() => new object[0];
-		public object[] GetBodies2(int BodyType) => Model == null || Model.BodiesOf(BodyType).Length == 0 ? null : Model.BodiesOf(BodyType).Select(b => Instance((Body)b)).ToArray<object>();
+		public object[] GetBodies2(int BodyType) { object[] b = Model?.BodiesOf(BodyType); return b == null || b.Length == 0 ? null : b.Select(x => Instance((Body)x)).ToArray<object>(); }
 		public object[] GetBodies3(int BodyType, out object BodiesInfo) { object[] b = GetBodies2(BodyType); BodiesInfo = b?.Select(x => 0).ToArray(); return b; }
 		public object GetBody() => Instance(Model?.Bodies.FirstOrDefault());
 		public SolidWorks.Interop.sldworks.Feature FirstFeature() => Model?.Features.FirstOrDefault();
